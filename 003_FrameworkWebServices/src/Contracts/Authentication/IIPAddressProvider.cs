@@ -1,0 +1,7 @@
+namespace Framework.WebServices.Contracts.Authentication
+{
+	public interface IIPAddressProvider
+	{
+		string GetIPAddress();
+	}
+}

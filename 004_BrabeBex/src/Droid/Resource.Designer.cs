@@ -1,0 +1,15 @@
+#pragma warning disable 1591
+
+namespace BrabeBex.Droid {
+	
+	
+	/// <summary>
+	///  AAPT generated resource map.
+	/// </summary>
+	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.1.111")]
+	public partial class Resource {
+		static Resource() {
+			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using Newtonsoft.Json.Linq;
+using GalraNo.ObsaNor;
+
+namespace BrabeBex.Models
+{
+    /// <summary>
+    /// Pairs a school's numeric ID with its display name for lookups.
+    /// </summary>
+    public class SchoolLookupModel
+    {
+        public int SchoolID { get; set; }
+        public string SchoolName { get; set; }
+    }
+}

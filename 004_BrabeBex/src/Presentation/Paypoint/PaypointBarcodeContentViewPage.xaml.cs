@@ -1,0 +1,30 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace BrabeBex.Presentation.Paypoint
+{
+ [XamlCompilation(XamlCompilationOptions.Compile)]
+public partial class PaypointBarcodeContentViewPage : ContentPage
+{
+	public PaypointBarcodeContentViewPage ()
+	{
+		InitializeComponent ();
+	}
+    PaypointBarcodeContentView _obj;
+    /// <summary>
+    /// Each appearance swaps in a new barcode view, so no earlier view instance is ever shown
+    /// again.
+    /// </summary>
+    protected override void OnAppearing()
+    {
+        _obj = new PaypointBarcodeContentView();
+        this.Content = _obj;
+    }
+}
+}
