@@ -82,7 +82,7 @@ namespace Framework.Business.Parent.Environment
                     // initialization.
                     var token = await ServiceTokenProvider.GetTokenAsync();
                     _userDataService
-                        .SaveUserActivityAsync(SelectedAccountProfile.ContactId, SelectedAccountProfile.StudentId, MCASUserActivityType.Login, token)
+                        .SaveUserActivityAsync(SelectedAccountProfile.ContactId, SelectedAccountProfile.StudentId, MCASUserActivityType.UserLogin, token)
                         .SafeFireAndForget(ex => {
                             _logger.Error(ex, "SaveUserActivityAsync() - unhandled exception");
                         });
@@ -173,7 +173,7 @@ namespace Framework.Business.Parent.Environment
                 await UpdateDetailsAsync();
 
                 _userDataService
-                    .SaveUserActivityAsync(accountProfile.ContactId, accountProfile.StudentId, MCASUserActivityType.Login, startSignInResult.ServiceToken)
+                    .SaveUserActivityAsync(accountProfile.ContactId, accountProfile.StudentId, MCASUserActivityType.UserLogin, startSignInResult.ServiceToken)
                     .SafeFireAndForget(ex => {
                         _logger.Error(ex, "SaveUserActivityAsync() - unhandled exception");
                     });

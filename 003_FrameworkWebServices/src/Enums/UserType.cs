@@ -7,6 +7,7 @@ namespace Framework.WebServices.Enums
     {
         MIS,
         MCAS,
-        VLE
+        VLE,
+        Parent = MCAS
     }
 }

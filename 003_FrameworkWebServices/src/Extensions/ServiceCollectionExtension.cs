@@ -10,6 +10,7 @@ using Framework.WebServices.ServiceExecutor;
 using Framework.WebServices.WebServices.Administration.School;
 using Framework.WebServices.WebServices.Framework;
 using Framework.WebServices.WebServices.MCAS;
+using System.Collections.Generic;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -24,7 +25,13 @@ namespace Framework.WebServices.Extensions
 			serviceCollection.AddTransient<LogHandler>();
 
 			//Configuration
-			var configuration = new ConfigurationBuilder().Build();
+			// BRABEBEX_SERVER points the base-address proxy and the cloud services at one server.
+			var server = System.Environment.GetEnvironmentVariable("BRABEBEX_SERVER");
+			var configuration = new ConfigurationBuilder().AddInMemoryCollection(string.IsNullOrEmpty(server) ? new Dictionary<string, string>() : new Dictionary<string, string>
+			{
+				["BaseAddressProviderUrl"] = $"{server}/proxy/baseurl/mcas",
+				["CloudBaseAddress"] = $"{server}/nucleus/api"
+			}).Build();
 			serviceCollection.AddSingleton<IConfiguration>(configuration);
 
 			//Framework Services

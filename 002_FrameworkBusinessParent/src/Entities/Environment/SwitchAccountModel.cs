@@ -30,7 +30,7 @@ namespace Framework.Business.Parent.Entities.Environment
         public string ContactName { get; }
         public byte[] ContactPhoto { get; }
 
-        public SelectAccountContactModel(string schoolId, int contactId, string contactName, byte[] contactPhoto)
+        public SelectAccountContactModel(string schoolId, int contactId, string contactName, byte[] contactPhoto = null)
         {
             SchoolId = schoolId;
             ContactId = contactId;

@@ -1,5 +1,4 @@
 using Framework.WebServices.Models.Authentication;
-using Framework.WebServices.Models.WebServices.Framework.Person;
 using System.Threading.Tasks;
 
 namespace Framework.WebServices.Contracts.WebServices.Framework
