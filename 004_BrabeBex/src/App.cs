@@ -1,7 +1,6 @@
 using BrabeBex.Helpers;
 using BrabeBex.Presentation;
 using Xamarin.Forms;
-using BrabeBex.Business.Services;
 using System;
 using Plugin.LatestVersion;
 using System.Threading.Tasks;

@@ -1,10 +1,8 @@
-using Framework.Business.Constant.Environment;
 using Framework.Business.Contracts.Environment;
 using Framework.WebServices.Enums;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Threading.Tasks;
-using Framework.Business.Constant;
 using Serilog;
 
 namespace BrabeBex
@@ -46,9 +44,7 @@ namespace BrabeBex
                 }
             }
 
-            // This is the same text as MCAS_BASE_URL. If one of them changes and the other does
-            // not, the default host here and the field will no longer agree.
-            return "https://www.parentportal.example";
+            return MCAS_BASE_URL;
         }
 
         /// <summary>
