@@ -1,0 +1,2 @@
+// Stands in for the school's web services: `dotnet run --project stubs/SchoolServer`.
+SchoolServer.SchoolServerHost.Build(args).Run();

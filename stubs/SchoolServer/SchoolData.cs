@@ -1,0 +1,188 @@
+// Stands in for the school's data (schools, parent contacts, pupils and their records) held by the school's web services.
+using System.Collections.Concurrent;
+using System.Text.Json;
+
+namespace SchoolServer;
+
+public class Seed
+{
+    public string MinimumAppVersion { get; set; }
+    public Dictionary<string, string> DefaultSettings { get; set; } = new();
+    public List<Page> Pages { get; set; } = new();
+    public List<School> Schools { get; set; } = new();
+    public List<Contact> Contacts { get; set; } = new();
+    public List<Pupil> Pupils { get; set; } = new();
+    public List<SchoolMessage> Messages { get; set; } = new();
+    public List<BehaviourField> BehaviourFields { get; set; } = new();
+    public Dictionary<string, List<Dictionary<string, object>>> Lookups { get; set; } = new();
+    public Dictionary<string, string> Content { get; set; } = new();
+}
+
+public class Page
+{
+    public string Name { get; set; }
+    public string Title { get; set; }
+    public string SubTitle { get; set; }
+    public int SortOrder { get; set; }
+    public string Icon { get; set; }
+    public bool IsSideMenu { get; set; }
+    public bool IsUserMenu { get; set; }
+    public bool IsFooterMenu { get; set; }
+}
+
+public class BehaviourField { public string FieldName { get; set; } public string DisplayedName { get; set; } public int PositionFromTop { get; set; } }
+
+public class AddressInfo
+{
+    public string BuildingNameNumber { get; set; }
+    public string Street { get; set; }
+    public string Town { get; set; }
+    public string AdministrativeArea { get; set; }
+    public string PostCode { get; set; }
+    public string Formatted => string.Join(", ", new[] { BuildingNameNumber, Street, Town, AdministrativeArea, PostCode }.Where(s => !string.IsNullOrEmpty(s)));
+}
+
+public class School
+{
+    public string ID { get; set; }
+    public string SchoolName { get; set; }
+    public int LEAID { get; set; }
+    public bool Active { get; set; } = true;
+    public AddressInfo Address { get; set; }
+    public string Telephone { get; set; }
+    public string Email { get; set; }
+    public string Logo { get; set; }
+    public Dictionary<string, string> Settings { get; set; } = new();
+    public List<string> DisabledPages { get; set; } = new();
+    public SchoolCalendar Calendar { get; set; } = new();
+    public List<Option> Options { get; set; } = new();
+    public List<Document> Documents { get; set; } = new();
+    public List<ConsentType> ConsentTypes { get; set; } = new();
+}
+
+public class Contact
+{
+    public int ID { get; set; }
+    public string SchoolID { get; set; }
+    public string Title { get; set; }
+    public string FirstName { get; set; }
+    public string LastName { get; set; }
+    public string Email { get; set; }
+    public string PasswordHash { get; set; }
+    public string Telephone { get; set; }
+    public string Photo { get; set; }
+    public List<int> Pupils { get; set; } = new();
+    public string FullName => $"{Title} {FirstName} {LastName}".Trim();
+}
+
+public class Pupil
+{
+    public int ID { get; set; }
+    public string SchoolID { get; set; }
+    public string FirstName { get; set; }
+    public string MiddleName { get; set; }
+    public string LastName { get; set; }
+    public string PreferredFirstName { get; set; }
+    public string DateOfBirth { get; set; }
+    public string Gender { get; set; }
+    public string TutorGroup { get; set; }
+    public int YearGroupID { get; set; }
+    public string StudentGroups { get; set; }
+    public bool ShowDinnerMoney { get; set; }
+    public string Photo { get; set; }
+    public string Upn { get; set; }
+    public PupilRecords Records { get; set; } = new();
+    public string PreferredFullName => $"{PreferredFirstName ?? FirstName} {LastName}";
+    public int Age(DateTime today)
+    {
+        var dob = DateTime.Parse(DateOfBirth);
+        var age = today.Year - dob.Year;
+        return dob.AddYears(age) > today ? age - 1 : age;
+    }
+}
+
+public class SchoolState
+{
+    public SchoolState(Seed seed)
+    {
+        Seed = seed;
+        MinimumAppVersion = seed.MinimumAppVersion;
+        Messages = seed.Messages;
+        foreach (var m in Messages.Where(m => m.Date[0] is '+' or '-' or 'Y'))
+        {
+            var parts = m.Date.Split(' ');
+            m.Date = Dates.Iso(Dates.At(Dates.Resolve(parts[0]), parts.Length > 1 ? parts[1] : null));
+        }
+        NextId = Math.Max(1000, Messages.Select(m => m.ID).DefaultIfEmpty().Max());
+    }
+    public Seed Seed { get; }
+    public string MinimumAppVersion { get; set; }
+    public ConcurrentDictionary<string, IssuedToken> Tokens { get; } = new();
+    public List<UserActivity> Activities { get; } = new();
+    public List<DeviceRegistration> Devices { get; } = new();
+    public List<SchoolMessage> Messages { get; }
+    public Dictionary<(int setup, int pupil), string> OptionChoices { get; } = new();
+    public ConcurrentDictionary<string, OptionSession> OptionSessions { get; } = new();
+    public Dictionary<(int pupil, int consentType), bool> ConsentAnswers { get; } = new();
+    public Dictionary<int, HashSet<int>> AcknowledgedDocuments { get; } = new();
+    public Dictionary<int, JsonElement> SavedPersonalDetails { get; } = new();
+    public object Sync { get; } = new();
+    public int NextId = 1000;
+
+    public School School(string id) => Seed.Schools.FirstOrDefault(s => s.ID == id);
+    public Contact Contact(string schoolId, int id) => Seed.Contacts.FirstOrDefault(c => c.SchoolID == schoolId && c.ID == id);
+    public Pupil Pupil(string schoolId, int id) => Seed.Pupils.FirstOrDefault(p => p.SchoolID == schoolId && p.ID == id);
+    public IEnumerable<Pupil> PupilsOf(Contact c) => c.Pupils.Select(id => Pupil(c.SchoolID, id)).Where(p => p != null);
+
+    /// <summary>Default settings overlaid with the school's own ones.</summary>
+    public Dictionary<string, string> Settings(School school)
+    {
+        var all = new Dictionary<string, string>(Seed.DefaultSettings);
+        foreach (var kv in school.Settings) all[kv.Key] = kv.Value;
+        return all;
+    }
+
+    public static string HashPassword(string password) =>
+        Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(password))).ToLowerInvariant();
+
+    public static SchoolState Load(string path) =>
+        new(JsonSerializer.Deserialize<Seed>(File.ReadAllText(path), new JsonSerializerOptions { PropertyNameCaseInsensitive = true, ReadCommentHandling = JsonCommentHandling.Skip }));
+}
+
+public record IssuedToken(string Token, string Email, string SchoolId, List<(string SchoolId, int ContactId)> Scope, DateTime ExpiresUtc);
+
+public record UserActivity(string SchoolId, int ContactId, int StudentId, string TypeId, string Description, string Source, string DateTime);
+
+public class DeviceRegistration
+{
+    public int PersonDeviceID { get; set; }
+    public string SchoolId { get; set; }
+    public int PersonID { get; set; }
+    public string UniqueDeviceID { get; set; }
+    public string DeviceToken { get; set; }
+    public int DeviceTypeID { get; set; }
+    public string AppVersion { get; set; }
+    public string DeviceVersion { get; set; }
+}
+
+public class SchoolMessage
+{
+    public int ID { get; set; }
+    public string SchoolID { get; set; }
+    public int SenderID { get; set; }
+    public string Sender { get; set; }
+    public int RecipientID { get; set; }
+    public string Subject { get; set; }
+    public string Message { get; set; }
+    public string Date { get; set; }
+    public bool IsRead { get; set; }
+}
+
+public class OptionSession
+{
+    public string Key { get; set; }
+    public string SchoolId { get; set; }
+    public int ContactId { get; set; }
+    public int StudentId { get; set; }
+    public int SetupID { get; set; }
+}
