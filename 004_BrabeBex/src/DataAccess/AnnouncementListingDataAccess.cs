@@ -9,7 +9,6 @@ using BrabeBex.Interfaces;
 using BrabeBex.Models;
 using Serilog;
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 
 namespace BrabeBex.DataAccess
 {

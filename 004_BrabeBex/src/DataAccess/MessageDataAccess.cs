@@ -708,7 +708,7 @@ namespace BrabeBex.DataAccess
         {
             try
             {
-                IRestResponse response;
+                bool response;
                 ComposeMessageModel composeMessageModel = new ComposeMessageModel();
                 {
                     composeMessageModel.senderID = Settings.userID;

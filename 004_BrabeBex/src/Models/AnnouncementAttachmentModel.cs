@@ -1,4 +1,3 @@
-using GalraNo.ObsaNor;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

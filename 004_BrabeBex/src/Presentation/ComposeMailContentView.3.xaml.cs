@@ -3,33 +3,25 @@ namespace BrabeBex.Presentation {
     using System;
     using Xamarin.Forms.Xaml;
     using ImageCircle.Forms.Plugin.Abstractions;
-    using BrabeBex.Business.SharedObjects;
-    using BrabeBex.Business.Managers;
     using Rg.Plugins.Popup.Extensions;
     using System.Web;
     
     
     public partial class ComposeMailContentView : ContentView {
 
-        public static bool shouldDisplayPage = true;
-
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private void __InitComponentRuntime() {
-            Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(ComposeMailContentView));
-            NavigationGrid = this.FindByName<Grid>("NavigationGrid");
-            btnCross = this.FindByName<Button>("btnCross");
-            btnCrossForPushNotification = this.FindByName<Button>("btnCrossForPushNotification");
-            pinLabel = this.FindByName<Label>("pinLabel");
-            labelTo = this.FindByName<Label>("labelTo");
-            EntryTo = this.FindByName<CustomEntryPCL.CustomEntry>("EntryTo");
-            dropDownImage = this.FindByName<Image>("dropDownImage");
-            dropDownButton = this.FindByName<Button>("dropDownButton");
-            subjectEntry = this.FindByName<CustomEntryPCL.CustomEntry>("subjectEntry");
-            messageBodyEntry = this.FindByName<CustomEntryPCL.CustomEditor>("messageBodyEntry");
-            sendButton = this.FindByName<CustomEntryPCL.CustomButton>("sendButton");
-            teacherListingScrollView = this.FindByName<ScrollView>("teacherListingScrollView");
-            teacherListView = this.FindByName<ListView>("teacherListView");
-        }
+        private Grid NavigationGrid;
+        private Button btnCross;
+        private Button btnCrossForPushNotification;
+        private Label pinLabel;
+        private Label labelTo;
+        private CustomEntryPCL.CustomEntry EntryTo;
+        private Image dropDownImage;
+        private Button dropDownButton;
+        private CustomEntryPCL.CustomEntry subjectEntry;
+        private CustomEntryPCL.CustomEditor messageBodyEntry;
+        private CustomEntryPCL.CustomButton sendButton;
+        private ScrollView teacherListingScrollView;
+        private ListView teacherListView;
 
         private static DataTemplate CreateTeacherItemTemplate() {
             return new DataTemplate(() => {
@@ -40,25 +32,17 @@ namespace BrabeBex.Presentation {
                 return cell;
             });
         }
-    }
-}
-namespace BrabeBex.Presentation {
-    using Rg.Plugins.Popup.Pages;
-    using Xamarin.Forms;
-    using System;
-    using Xamarin.Forms.Xaml;
-    
-    
-    [Xamarin.Forms.Xaml.XamlCompilationAttribute(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class MessageSentAlertView : Rg.Plugins.Popup.Pages.PopupPage {
 
-        public MessageSentAlertView() {
-            this.InitializeComponent();
-            okButton.Clicked += OkButton_Clicked;
-        }
+        /// <summary>
+        /// Builds one recipient row of the drop-down list.
+        /// </summary>
+        private class TeacherTemplateLoader {
+            public object[] parentValues;
+            public ComposeMailContentView root;
 
-        async void OkButton_Clicked(object sender, EventArgs e) {
-            await Rg.Plugins.Popup.Services.PopupNavigation.PopAsync(true);
+            public object LoadDataTemplate() {
+                return CreateTeacherItemTemplate().CreateContent();
+            }
         }
     }
 }

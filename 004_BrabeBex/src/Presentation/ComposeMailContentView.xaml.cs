@@ -14,8 +14,6 @@ using BrabeBex.DataAccess;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using Microsoft.ApplicationInsights;
-using Microsoft.ApplicationInsights.Extensibility;
 using Framework.WebServices;
 using Framework.Logging;
 using Microsoft.AppCenter.Crashes;
@@ -321,7 +319,7 @@ namespace BrabeBex.Presentation
                                 ComposeMessageModel newMessage = new ComposeMessageModel
                                 { senderID = Helpers.Settings.userID, recipientID = _selectedTeacherID, messageSubject = subjectEntry.Text, messageBody = messageBodyEntry.Text };
 
-                                await DataAccess.DataAccess.postRequestWebService_rawContentType(Constant.SEND_MESSAGE, newMessage);
+                                await DataAccess.DataAccess.postRequestWebService_rawContentType(Constant.SEND_SCHOOL_MESSAGE, newMessage);
                                 // Connectivity is checked again after posting. Without it, the
                                 // "after" count is not refreshed, and the count comparison then
                                 // runs on a stale value.

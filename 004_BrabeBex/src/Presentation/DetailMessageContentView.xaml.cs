@@ -1,14 +1,11 @@
 namespace BrabeBex.Presentation
 {
     using System;
-    using BrabeBex.Business;
-    using BrabeBex.BusinessModels;
 
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
-    using BrabeBex.Resources;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DetailMessageContentView : ContentView

@@ -1,20 +1,14 @@
-using BrabeBex.Persistence;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
-using BrabeBex.Business;
-using BrabeBex.WebServices.Proxies;
-using BrabeBex.WebServices;
 using Framework.WebServices;
 using Framework.Business.Parent;
 using Framework.Business;
-using BrabeBex.Business.DTO;
 using Newtonsoft.Json;
 
 namespace BrabeBex.Presentation
 
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MessageListingContentview : ContentView
     {
         /// <summary>
@@ -42,11 +36,6 @@ namespace BrabeBex.Presentation
         private Label subjectLabelValue;
         private Label dateLabel;
         private Label message;
-
-        public MessageListingContentview()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Builds the whole view in code; the list, empty label and hidden detail pane share one

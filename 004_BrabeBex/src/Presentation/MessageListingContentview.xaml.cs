@@ -392,7 +392,7 @@ namespace BrabeBex.Presentation
 				if (DataAccess.DataAccess.CheckConnection())
 				{
 					DependencyService.Get<IProgressInterface>().Show("Loading...");
-					DeleteMessage();
+					await DeleteMessage();
 					cancelButton.IsVisible = true;
 					cancelButton.Text = "";
 					cancelButton.IsEnabled = false;

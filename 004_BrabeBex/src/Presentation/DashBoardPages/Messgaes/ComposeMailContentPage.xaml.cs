@@ -112,7 +112,7 @@ namespace BrabeBex.Presentation.DashBoardPages.Messgaes
                 }
                 else if (messageBodyEntry.Text.Length>8000)
                 {
-                    message = "Message should not greater than 250 characters";
+                    message = "Message should not greater than 8000 characters";
                 }
                 else
                 {
@@ -152,7 +152,7 @@ namespace BrabeBex.Presentation.DashBoardPages.Messgaes
                                     };
 
                                 /********** Calling webservice to send message *********/
-                                await DataAccess.DataAccess.postRequestWebService_rawContentType(Constant.SEND_MESSAGE, _composeMessageModel);
+                                await DataAccess.DataAccess.postRequestWebService_rawContentType(Constant.SEND_SCHOOL_MESSAGE, _composeMessageModel);
                                 if (DataAccess.DataAccess.CheckConnection())
                                 {
                                 // This refreshes the after-send count. The boolean result is not

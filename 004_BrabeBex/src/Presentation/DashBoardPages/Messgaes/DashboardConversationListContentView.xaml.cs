@@ -2,11 +2,9 @@ using System;
 using System.Linq;
 using BrabeBex.DataAccess;
 using BrabeBex.Models;
-using BrabeBex.Persistence;
 using BrabeBex.Presentation;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static BrabeBex.Persistence.UserDialogsHelper;
 
 namespace BrabeBex.Presentation.DashBoardPages.Messgaes
 {

@@ -1,8 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BrabeBex.Business;
-using BrabeBex.Persistence;
 using Xam.Plugin.TabView;
 
 

@@ -128,7 +128,7 @@ namespace BrabeBex.Presentation.DashBoardPages.Messgaes
         {
             // The compose button is hidden only when both settings are off; either one alone keeps
             // it visible.
-            if (!Global.ConfigurationData.QUALEDORClassListPanelPopupAllowMessageTeacherDirectly && !Global.ConfigurationData.QUALEDORNotificationSettingsEnableContactSchool)
+            if (!Global.ConfigurationData.MCASClassListPanelPopupAllowMessageTeacherDirectly && !Global.ConfigurationData.MCASNotificationSettingsEnableContactSchool)
             {
                 btnCompose.IsVisible = false;
             }

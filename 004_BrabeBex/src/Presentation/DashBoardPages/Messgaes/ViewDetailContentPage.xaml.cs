@@ -63,7 +63,7 @@ namespace BrabeBex.Presentation.DashBoardPages.Messgaes
                     {
                         if (await DeleteMessage())
                         {
-                            DashboardConversationListPage.shouldDisplayPage = true;
+                            DashboardMessageContentPage.shouldDisplayPage = true;
                             // Decrement only for an unread message, so the global unread count
                             // drops by at most one per delete.
                             if (selectedReceivedModel != null && selectedReceivedModel.IsUnRead)
@@ -175,8 +175,9 @@ namespace BrabeBex.Presentation.DashBoardPages.Messgaes
                 // guard keeps the toolbar items from being added twice.
                 if (ToolbarItems.Count == 0)
                 {
-                    // Reply is offered only when the configuration allows contacting the school.
-                    if (Global.ConfigurationData.QUALEDORNotificationSettingsEnableContactSchool)
+                    // Reply is offered only when the configuration allows contacting the sender:
+                    // the school office (sender "0") or a teacher.
+                    if (selectedReceivedModel.SenderID == "0" ? Global.ConfigurationData.MCASNotificationSettingsEnableContactSchool : Global.ConfigurationData.MCASClassListPanelPopupAllowMessageTeacherDirectly)
                     {
                         ToolbarItem item1 = new ToolbarItem
                         {
@@ -255,7 +256,7 @@ namespace BrabeBex.Presentation.DashBoardPages.Messgaes
         {
             base.OnDisappearing();
             // Set on every exit, whether the message was deleted or not.
-            DashboardConversationListPage.shouldDisplayPage = true;
+            DashboardMessageContentPage.shouldDisplayPage = true;
             Global.RemoveToolBarItemFromMasterDEtailPage();
         }
         
