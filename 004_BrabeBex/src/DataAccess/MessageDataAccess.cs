@@ -1,4 +1,5 @@
 using RestSharp;
+using BottomBar.XamarinForms;
 using BrabeBex.Helpers;
 using BrabeBex.Models;
 using System;
@@ -664,6 +665,13 @@ namespace BrabeBex.DataAccess
 
                 var response = await tcs.Task;
                 LogHelper.LogWebServiceResponse(response);
+                if (response.IsSuccessful)
+                {
+                    // The unread count (messages entry, tab badge) is taken again from the server.
+                    await GetReceivedMessagesListing();
+                    if (Global.bottomBarPage != null && Global.bottomBarPage.Children.Count == 5)
+                        Global.bottomBarPage.Children[0].SetBadgeCount(Global.numberOfUnreadMessages);
+                }
                 return response.IsSuccessful;
             }
             catch (Exception exception)

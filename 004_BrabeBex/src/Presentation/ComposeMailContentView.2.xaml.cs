@@ -1,6 +1,7 @@
 using CustomEntryPCL;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using System.Collections.Generic;
 
 namespace BrabeBex.Presentation
 {
@@ -62,7 +63,7 @@ namespace BrabeBex.Presentation
             Grid.SetColumn(rightNavigationButton, 2);
             NavigationGrid.Children.Add(rightNavigationButton);
 
-            relativeLayout.Children.Add(NavigationGrid);
+            ((ICollection<View>)relativeLayout.Children).Add(NavigationGrid);
 
             // Recipient
             labelTo = new Label();
@@ -74,7 +75,7 @@ namespace BrabeBex.Presentation
             RelativeLayout.SetXConstraint(labelTo, Constraint.RelativeToParent(parent => parent.Width * 0.05));
             RelativeLayout.SetWidthConstraint(labelTo, Constraint.RelativeToParent(parent => parent.Width * 0.9));
             RelativeLayout.SetHeightConstraint(labelTo, Constraint.RelativeToParent(parent => parent.Height * 0.05));
-            relativeLayout.Children.Add(labelTo);
+            ((ICollection<View>)relativeLayout.Children).Add(labelTo);
 
             EntryTo = new CustomEntry();
             EntryTo.BackgroundColor = Color.FromRgb(246, 246, 246);
@@ -85,7 +86,7 @@ namespace BrabeBex.Presentation
             RelativeLayout.SetXConstraint(EntryTo, Constraint.RelativeToView(labelTo, (parent, view) => view.X * 1));
             RelativeLayout.SetWidthConstraint(EntryTo, Constraint.RelativeToView(labelTo, (parent, view) => view.Width * 1));
             RelativeLayout.SetHeightConstraint(EntryTo, Constraint.RelativeToParent(parent => parent.Height * 0.08));
-            relativeLayout.Children.Add(EntryTo);
+            ((ICollection<View>)relativeLayout.Children).Add(EntryTo);
 
             dropDownImage = new Image();
             dropDownImage.Source = "messageDropDown";
@@ -93,7 +94,7 @@ namespace BrabeBex.Presentation
             RelativeLayout.SetYConstraint(dropDownImage, Constraint.RelativeToView(EntryTo, (parent, view) => view.Y * 1));
             RelativeLayout.SetXConstraint(dropDownImage, Constraint.RelativeToView(EntryTo, (parent, view) => view.Width * 0.97));
             RelativeLayout.SetHeightConstraint(dropDownImage, Constraint.RelativeToView(EntryTo, (parent, view) => view.Height * 1));
-            relativeLayout.Children.Add(dropDownImage);
+            ((ICollection<View>)relativeLayout.Children).Add(dropDownImage);
 
             dropDownButton = new Button();
             dropDownButton.BackgroundColor = Color.Transparent;
@@ -102,7 +103,7 @@ namespace BrabeBex.Presentation
             RelativeLayout.SetXConstraint(dropDownButton, Constraint.RelativeToView(labelTo, (parent, view) => view.X * 1));
             RelativeLayout.SetWidthConstraint(dropDownButton, Constraint.RelativeToView(labelTo, (parent, view) => view.Width * 1));
             RelativeLayout.SetHeightConstraint(dropDownButton, Constraint.RelativeToParent(parent => parent.Height * 0.08));
-            relativeLayout.Children.Add(dropDownButton);
+            ((ICollection<View>)relativeLayout.Children).Add(dropDownButton);
 
             // Subject
             var subjectLabel = new Label();
@@ -114,7 +115,7 @@ namespace BrabeBex.Presentation
             RelativeLayout.SetXConstraint(subjectLabel, Constraint.RelativeToView(labelTo, (parent, view) => view.X * 1));
             RelativeLayout.SetWidthConstraint(subjectLabel, Constraint.RelativeToView(labelTo, (parent, view) => view.Width * 1));
             RelativeLayout.SetHeightConstraint(subjectLabel, Constraint.RelativeToView(labelTo, (parent, view) => view.Height * 1));
-            relativeLayout.Children.Add(subjectLabel);
+            ((ICollection<View>)relativeLayout.Children).Add(subjectLabel);
 
             subjectEntry = new CustomEntry();
             ((Entry)subjectEntry).Completed += Handle_Completed;
@@ -124,7 +125,7 @@ namespace BrabeBex.Presentation
             RelativeLayout.SetXConstraint(subjectEntry, Constraint.RelativeToView(labelTo, (parent, view) => view.X * 1));
             RelativeLayout.SetWidthConstraint(subjectEntry, Constraint.RelativeToView(labelTo, (parent, view) => view.Width * 1));
             RelativeLayout.SetHeightConstraint(subjectEntry, Constraint.RelativeToView(EntryTo, (parent, view) => view.Height * 1));
-            relativeLayout.Children.Add(subjectEntry);
+            ((ICollection<View>)relativeLayout.Children).Add(subjectEntry);
 
             // Message body
             var messageLabel = new Label();
@@ -136,7 +137,7 @@ namespace BrabeBex.Presentation
             RelativeLayout.SetXConstraint(messageLabel, Constraint.RelativeToView(labelTo, (parent, view) => view.X * 1));
             RelativeLayout.SetWidthConstraint(messageLabel, Constraint.RelativeToView(labelTo, (parent, view) => view.Width * 1));
             RelativeLayout.SetHeightConstraint(messageLabel, Constraint.RelativeToView(labelTo, (parent, view) => view.Height * 1));
-            relativeLayout.Children.Add(messageLabel);
+            ((ICollection<View>)relativeLayout.Children).Add(messageLabel);
 
             messageBodyEntry = new CustomEditor();
             messageBodyEntry.BackgroundColor = Color.FromRgb(246, 246, 246);
@@ -144,7 +145,7 @@ namespace BrabeBex.Presentation
             RelativeLayout.SetXConstraint(messageBodyEntry, Constraint.RelativeToView(labelTo, (parent, view) => view.X * 1));
             RelativeLayout.SetWidthConstraint(messageBodyEntry, Constraint.RelativeToView(labelTo, (parent, view) => view.Width * 1));
             RelativeLayout.SetHeightConstraint(messageBodyEntry, Constraint.RelativeToView(EntryTo, (parent, view) => view.Height * 4));
-            relativeLayout.Children.Add(messageBodyEntry);
+            ((ICollection<View>)relativeLayout.Children).Add(messageBodyEntry);
 
             // Send
             sendButton = new CustomButton();
@@ -157,7 +158,7 @@ namespace BrabeBex.Presentation
             RelativeLayout.SetYConstraint(sendButton, Constraint.RelativeToParent(parent => parent.Height * 0.83));
             RelativeLayout.SetXConstraint(sendButton, Constraint.RelativeToParent(parent => parent.Width * 0.2));
             RelativeLayout.SetWidthConstraint(sendButton, Constraint.RelativeToParent(parent => parent.Width * 0.6));
-            relativeLayout.Children.Add(sendButton);
+            ((ICollection<View>)relativeLayout.Children).Add(sendButton);
 
             // Teacher drop-down list
             teacherListingScrollView = new ScrollView();
@@ -186,7 +187,7 @@ namespace BrabeBex.Presentation
             teacherListView.ItemTemplate = teacherTemplate;
 
             teacherListingScrollView.Content = teacherListView;
-            relativeLayout.Children.Add(teacherListingScrollView);
+            ((ICollection<View>)relativeLayout.Children).Add(teacherListingScrollView);
 
             scrollView.Content = relativeLayout;
             Content = scrollView;

@@ -3,7 +3,6 @@ namespace BrabeBex.Presentation {
     using System;
     using Xamarin.Forms.Xaml;
     using ImageCircle.Forms.Plugin.Abstractions;
-    using Rg.Plugins.Popup.Extensions;
     using System.Web;
     
     
