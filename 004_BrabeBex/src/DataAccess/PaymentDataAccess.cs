@@ -22,7 +22,7 @@ namespace BrabeBex.DataAccess
         /// Final step of a card order: orderCode and worldPayReturn go into the path unescaped, so
         /// both have to be URL-safe.
         /// </summary>
-        public async Task<BRANELOROrderTransactionResponse> EndOrderProcessAsync(string orderCode, string worldPayReturn)
+        public async Task<MCSOrderTransactionResponse> EndOrderProcessAsync(string orderCode, string worldPayReturn)
         {
             try
             {
@@ -58,7 +58,7 @@ namespace BrabeBex.DataAccess
                 LogHelper.LogWebServiceResponse(response, true);
                 // An empty or non-JSON body deserializes to null or throws into the catch, so a
                 // null result may mean either a failed call or an unreadable response.
-                BRANELOROrderTransactionResponse result = Newtonsoft.Json.JsonConvert.DeserializeObject<BRANELOROrderTransactionResponse>(response.Content);
+                MCSOrderTransactionResponse result = Newtonsoft.Json.JsonConvert.DeserializeObject<MCSOrderTransactionResponse>(response.Content);
                 Log.Logger.Information("EndOrderProcess executed... {@BRANELOROrderTransactionResponse}", result);
                 return result;
             }
@@ -120,11 +120,11 @@ namespace BrabeBex.DataAccess
         /// First step of a card order; the returned response is what the 3-D Secure and end-order
         /// calls follow on from.
         /// </summary>
-        public async Task<BRANELOROrderTransactionResponse> StartOrderProcess(PaymentProcessObj ob)
+        public async Task<MCSOrderTransactionResponse> StartOrderProcess(PaymentProcessObj ob)
         {
             // This default is always replaced: by the deserialized body on success, or by null
             // from the catch.
-            BRANELOROrderTransactionResponse result = new BRANELOROrderTransactionResponse();
+            MCSOrderTransactionResponse result = new MCSOrderTransactionResponse();
             try
             {
                 string token = await DataAccess.GetToken();
@@ -159,7 +159,7 @@ namespace BrabeBex.DataAccess
                 LogHelper.LogWebServiceResponse(response, true);
                 // A non-2xx status is not checked here; the body is deserialized whatever the
                 // status code.
-                result = Newtonsoft.Json.JsonConvert.DeserializeObject<BRANELOROrderTransactionResponse>(response.Content);
+                result = Newtonsoft.Json.JsonConvert.DeserializeObject<MCSOrderTransactionResponse>(response.Content);
                 return result;
             }
             catch (Exception ex)
@@ -174,7 +174,7 @@ namespace BrabeBex.DataAccess
         /// Second step of a card order, posting the 3-D Secure result parameters; like the other
         /// steps it returns null on any exception.
         /// </summary>
-        public async Task<BRANELOROrderTransactionResponse> After3DSecurity(SagePayParameter ob)
+        public async Task<MCSOrderTransactionResponse> After3DSecurity(SagePayParameter ob)
         {
             try
             {
@@ -209,7 +209,7 @@ namespace BrabeBex.DataAccess
                 IRestResponse response = await taskCompletionSource.Task;
                 LogHelper.LogWebServiceResponse(response, true);
 
-                return Newtonsoft.Json.JsonConvert.DeserializeObject<BRANELOROrderTransactionResponse>(response.Content);
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<MCSOrderTransactionResponse>(response.Content);
             }
             catch (Exception ex)
             {

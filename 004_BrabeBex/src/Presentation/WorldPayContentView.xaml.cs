@@ -17,7 +17,7 @@ namespace BrabeBex.Presentation
 {
     public partial class WorldPayContentView : ContentView
     {
-        private readonly BRANELOROrderTransactionResponse _orderTransactionResponse;
+        private readonly MCSOrderTransactionResponse _orderTransactionResponse;
         private readonly double _orderAmount;
         private readonly int _orderQuantity;
         private readonly string _orderId;
@@ -26,7 +26,7 @@ namespace BrabeBex.Presentation
 
         private ILogger _logger;
 
-        public WorldPayContentView(BRANELOROrderTransactionResponse orderTransactionResponse, double orderAmount, int orderQuantity, string orderId = " ", bool isQuickCheckout = false)
+        public WorldPayContentView(MCSOrderTransactionResponse orderTransactionResponse, double orderAmount, int orderQuantity, string orderId = " ", bool isQuickCheckout = false)
         {
             _orderTransactionResponse = orderTransactionResponse;
             _orderAmount = orderAmount;

@@ -26,7 +26,7 @@ namespace BrabeBex.Presentation.QuickCheckout
         public int _totalProductQuantity;
         private readonly string _orderNumber;
         private readonly SagePayParameter _sagePayParameter;
-        private readonly BRANELOROrderTransactionResponse _orderTransactionResponse;
+        private readonly MCSOrderTransactionResponse _orderTransactionResponse;
         public double _tottalProductAmount;
         public ILogger Logger { get; set; }
         #endregion
@@ -41,7 +41,7 @@ namespace BrabeBex.Presentation.QuickCheckout
         #endregion
 
         public QuickPaymentContentView(string url, double productTotalAmount, int totalProductQuantity, string orderNumber,
-            SagePayParameter sagePayParameter, BRANELOROrderTransactionResponse orderTransactionResponse)
+            SagePayParameter sagePayParameter, MCSOrderTransactionResponse orderTransactionResponse)
         {
             InitializeComponent();
             Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;

@@ -25,7 +25,7 @@ namespace BrabeBex.Presentation.Store
 
         private readonly SagePayParameter _sagePayParameter;
 
-        private readonly BRANELOROrderTransactionResponse _orderTransactionResponse;
+        private readonly MCSOrderTransactionResponse _orderTransactionResponse;
 
         public ILogger Logger { get; set; }
 
@@ -40,7 +40,7 @@ namespace BrabeBex.Presentation.Store
             int totalProductQuantity,
             string orderNumber,
             SagePayParameter sagePayParameter,
-            BRANELOROrderTransactionResponse orderTransactionResponse)
+            MCSOrderTransactionResponse orderTransactionResponse)
         {
             InitializeComponent();
             Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
@@ -292,7 +292,7 @@ namespace BrabeBex.Presentation.Store
                 }
 
                 PaymentDataAccess paymentDataAccess = new();
-                BRANELOROrderTransactionResponse result = await paymentDataAccess.After3DSecurity(_sagePayParameter);
+                MCSOrderTransactionResponse result = await paymentDataAccess.After3DSecurity(_sagePayParameter);
 
                 // An empty status code or code "2000" throws so that the policy tries the call
                 // again.
