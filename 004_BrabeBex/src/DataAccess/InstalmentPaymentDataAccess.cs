@@ -3,13 +3,11 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BrabeBex.Droid;
 using BrabeBex.Helpers;
 using BrabeBex.Models;
 using RestSharp;
 using Serilog;
 using Xamarin.Forms;
-using MCAS.BehaviourEventPopup.View;
 using BrabeBex.Models.Store;
 
 namespace BrabeBex.DataAccess

@@ -1,5 +1,4 @@
 using RestSharp;
-using BrabeBex.Droid;
 using BrabeBex.Helpers;
 using BrabeBex.Models;
 using BrabeBex.Service;

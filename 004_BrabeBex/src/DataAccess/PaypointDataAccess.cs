@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using RestSharp;
-using BrabeBex.Droid;
 using BrabeBex.Helpers;
 using BrabeBex.Models;
 using Serilog;

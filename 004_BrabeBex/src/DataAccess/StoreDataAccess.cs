@@ -10,8 +10,6 @@ using Newtonsoft.Json.Linq;
 using Serilog;
 using BrabeBex.Models;
 using BrabeBex.Models.Store;
-using BrabeBex.Models.LoginModels;
-using BrabeBex.Models.FeedbackModels;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Xamarin.Forms;

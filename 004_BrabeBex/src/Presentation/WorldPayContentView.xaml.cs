@@ -10,7 +10,6 @@ using BrabeBex.Presentation.Store;
 using BrabeBex.Service;
 using Serilog;
 using Xamarin.Forms;
-using Environment = BrabeBex.Constants.Environment;
 using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace BrabeBex.Presentation

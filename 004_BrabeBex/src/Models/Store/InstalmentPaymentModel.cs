@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using BrabeBex.Models.Media;
 using System;
 using System.Collections.Generic;
 

@@ -1,10 +1,3 @@
-using BrabeBex.Business;
-using BrabeBex.Domain;
-using BrabeBex.Extension;
-using Syncfusion.XForms.Internals;
-using Syncfusion.XForms.MaterialDesign;
-using Syncfusion.ListView.XForms;
-using BrabeBex.Persistence;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -19,7 +12,7 @@ namespace BrabeBex.Presentation.Store
         private object CreateCardDetailsTemplate()
         {
             var templateRoot = new StackLayout();
-            var nameScope = new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.INameScope nameScope = new Xamarin.Forms.Internals.NameScope();
             // The row gets its own name scope so "imageDelete" can be registered once per row
             // without clashing with other rows or the page.
             Xamarin.Forms.Internals.NameScope.SetNameScope(templateRoot, nameScope);

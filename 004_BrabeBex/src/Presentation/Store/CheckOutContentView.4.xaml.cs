@@ -1,6 +1,4 @@
 using Xamarin.Forms;
-using BrabeBex.Business.Services;
-using BrabeBex.Business;
 
 using Xamarin.Forms.Xaml;
 
@@ -78,21 +76,6 @@ namespace BrabeBex.Presentation.Store
             clubPaymentLayout.Children.Add(separator);
 
             return clubPaymentLayout;
-        }
-
-        /// <summary>
-        /// Looks up a resource by key, checking this view's own Resources before the
-        /// application-wide dictionary, so a local entry overrides an app-level one with the same
-        /// key. Returns null when neither has the key.
-        /// </summary>
-        private object FindStaticResource(string key)
-        {
-            object value;
-            if (Resources != null && Resources.TryGetValue(key, out value))
-                return value;
-            if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
-                return value;
-            return null;
         }
     }
 }

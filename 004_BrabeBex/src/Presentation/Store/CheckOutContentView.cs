@@ -1,8 +1,6 @@
 namespace BrabeBex.Presentation.Store
 {
-    using Autofac;
     using CustomEntryPCL;
-    using Firebase.Messaging;
     using Framework.Business.Parent.Contracts.Environment;
     using Framework.WebServices.Models.WebServices.MCAS.User;
     using Microsoft.Extensions.DependencyInjection;
@@ -13,8 +11,6 @@ namespace BrabeBex.Presentation.Store
     using BrabeBex.Helpers;
     using BrabeBex.Models;
     using BrabeBex.Models.Store;
-    using BrabeBex.Presentation.Calendar;
-    using BrabeBex.Presentation.Dashboard;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -5,6 +5,8 @@ using BrabeBex.Models.Store;
 using Serilog;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
@@ -17,6 +19,157 @@ namespace BrabeBex.Presentation.Store
 {
     public partial class CheckOutContentView : ContentView
     {
+        private bool _isBusy;
+        private double _totalAmount;
+        private int _productQuantity;
+        /// <summary>The offline order being paid (from Outstanding Payments); null for a basket checkout.</summary>
+        private OutstandingPaymentModel IsDirectCheckout;
+        private double payPointBalance;
+        private bool _isPaypointAccountSelected;
+        private bool _isOfflinePaymentSelected;
+        private TransferPaymentModel selectedTransferPaymentModel;
+        private bool isUseNewCard;
+        private bool isListViewOpen = true;
+        private bool isCardAddFieldShow = true;
+        private bool userNewCardIsShow;
+        private bool _shouldSaveCard;
+        private string _cvv = "";
+        private string _selectedExpMonthId = "";
+        private string _selectedExpYear = "";
+        private int _selectedCardTypeId;
+        private CardDetailsModel _selectedModel = new CardDetailsModel();
+        private CardDetailsModel model;
+        private ObservableCollection<CardDetailsModel> collection = new ObservableCollection<CardDetailsModel>();
+        public ILogger Logger { get; set; } = Log.Logger.ForContext<CheckOutContentView>();
+
+        private bool IsAddCardFieldStackViewVisible
+        {
+            get => addCardFieldStackView.IsVisible;
+            set => addCardFieldStackView.IsVisible = value;
+        }
+
+        private bool IsAddCardCVCNumberVisible
+        {
+            get => AddCardCVCNumber.IsVisible;
+            set => AddCardCVCNumber.IsVisible = value;
+        }
+
+        /// <summary>
+        /// Basket checkout: the amount comes as shown in the basket ("£12.00"), the quantity as the item count.
+        /// </summary>
+        public CheckOutContentView(string totalAmountText, string quantity) : this(totalAmountText, quantity, null)
+        {
+        }
+
+        /// <summary>
+        /// directCheckout set: pays that outstanding (offline) order; amount and quantity as text ("12", "1").
+        /// </summary>
+        public CheckOutContentView(string totalAmountText, string quantity, OutstandingPaymentModel directCheckout) : this()
+        {
+            IsDirectCheckout = directCheckout;
+            _totalAmount = double.Parse(totalAmountText.Replace("£", "").Trim(), NumberStyles.Any, CultureInfo.CurrentCulture);
+            _productQuantity = int.Parse(quantity);
+
+            btnConfirm.Clicked += BtnConfirm_ClickedAsync;
+            btnBack.Clicked += BtnBack_Clicked;
+            btnSaveCard.CommandParameter = "0";
+            btnSaveCard.Clicked += SaveButtonClicked;
+            btnWorldPaySaveCard.CommandParameter = "0";
+            btnWorldPaySaveCard.Clicked += SaveButtonClicked;
+            btnDropdown.Clicked += DropDownButton_Clicked;
+            labelSelectPaymentOptions.Clicked += DropDownButton_Clicked;
+            pickerCardType.ItemsSource = new List<string> { "Visa", "American Express", "Mastercard" };
+            pickerCardType.SelectedIndexChanged += PickerCardType_SelectedIndexChanged;
+            pickerExpMonth.ItemsSource = CultureInfo.InvariantCulture.DateTimeFormat.AbbreviatedMonthNames.Take(12).ToList();
+            pickerExpMonth.SelectedIndexChanged += PickerExpMonth_SelectedIndexChanged;
+            pickerExpYear.ItemsSource = Enumerable.Range(DateTime.Now.Year, 15).Select(y => y.ToString()).ToList();
+            pickerExpYear.SelectedIndexChanged += PickerExpYear_SelectedIndexChanged;
+            entryAddress.TextChanged += EntryAddress_TextChanged;
+            entryCity.TextChanged += City_TextChanged;
+            entryPostalCode.TextChanged += EntryPostalCode_TextChanged;
+
+            // Page whose script functions give the browser details a 3-D Secure check needs.
+            WebViewColorDepth.Source = new HtmlWebViewSource
+            {
+                Html = "<html><body><script>function getUserAgent(){return navigator.userAgent;}" +
+                       "function getColorDepth(){return String(screen.colorDepth);}" +
+                       "function getOrderDate(){return new Date().toISOString();}</script></body></html>"
+            };
+            amountLabel.Text = "£" + _totalAmount.ToString("0.00");
+
+            StackLayoutWorldPaySaveCard.IsVisible = Global.ConfigurationData.IsWorldPayEnabled;
+            PayPointStatckV.IsVisible = Global.ConfigurationData.QUALEDORPayPointEnabled;
+            // Offline payment is offered only when every item allows it, and never to settle an offline order.
+            OfflinePaymentStack.IsVisible = IsDirectCheckout == null && Global.CheckoutCartList.Count > 0 &&
+                Global.CheckoutCartList.All(i => string.Equals(i.IsOfflinePaymentEnabled, "true", StringComparison.OrdinalIgnoreCase));
+
+            Initial();
+        }
+
+        /// <summary>
+        /// (Re)loads saved cards, club/dinner balances and the PayPoint balance, then picks the default option.
+        /// </summary>
+        private async Task Initial()
+        {
+            DependencyService.Get<IProgressInterface>()?.Show("Loading...");
+            try
+            {
+                await GetCardDetails();
+                await GetPaypointBalance();
+                AssignCardList();
+            }
+            finally
+            {
+                DependencyService.Get<IProgressInterface>()?.Hide();
+            }
+        }
+
+        /// <summary>
+        /// Redraws the saved-card rows so each shows its current selection mark.
+        /// </summary>
+        private void AssignCardList()
+        {
+            listViewCardListing.ItemsSource = null;
+            listViewCardListing.ItemsSource = collection;
+        }
+
+        /// <summary>
+        /// Drops club/trip lines whose basket hold has run out from the checkout (and the basket),
+        /// taking their value off the amount to pay.
+        /// </summary>
+        private void CheckItemTimers()
+        {
+            var expired = Global.CheckoutCartList.Where(p => p.IsItemOfTypeClubsAndTrips && p.HideClubTimer == 0 && p.ExpiryDateTime < DateTime.Now).ToList();
+            foreach (var item in expired)
+            {
+                Global.CheckoutCartList.Remove(item);
+                var inBasket = Global.cartListing.FirstOrDefault(p => p.Index == item.Index && p.ItemId == item.ItemId);
+                if (inBasket != null)
+                {
+                    LogHelper.LogCartListWillRemoveItem(inBasket, "CheckOutContentView - CheckItemTimers");
+                    Global.cartListing.Remove(inBasket);
+                }
+                _totalAmount -= item.Price * item.ProductCount;
+                _productQuantity -= item.ProductCount;
+            }
+            if (expired.Count > 0)
+            {
+                amountLabel.Text = "£" + _totalAmount.ToString("0.00");
+            }
+        }
+
+        private sealed class CardListingTemplate
+        {
+            internal CheckOutContentView root;
+            internal object LoadDataTemplate() => root.CreateCardDetailsTemplate();
+        }
+
+        private sealed class ClubsListTemplate
+        {
+            internal CheckOutContentView root;
+            internal object LoadDataTemplate() => root.LoadClubPaymentTemplate();
+        }
+
         /// <summary>
         /// Runs the whole checkout: builds the order, attaches card details when a card is used,
         /// checks app version and stock, submits, then routes on the returned status code. Any
@@ -519,15 +672,15 @@ namespace BrabeBex.Presentation.Store
             var strEncode = Encode(str);
 
             string strURL = Constant.GetMCASBaseUrl(schoolInfo.SchoolID) + "/MCAS/";
-            strURL = strURL + "MCSAppPayment.aspx?" + "AccessKey=" + strEncode + "&acsUrl=" + response.AcsUrl + "&ID=" + response.TransactionId + "&internalOrderID=" + response.InternalOrderID;
+            strURL = strURL + "MCSAppPayment.aspx?" + "AccessKey=" + Uri.EscapeDataString(strEncode) + "&acsUrl=" + Uri.EscapeDataString(response.AcsUrl ?? "") + "&ID=" + response.TransactionId + "&internalOrderID=" + response.InternalOrderID;
 
             if (response.StatusCode == "2007")
             {
-                strURL = strURL + "&paReq=" + Encode(response.PaReq);
+                strURL = strURL + "&paReq=" + Uri.EscapeDataString(Encode(response.PaReq));
             }
             else
             {
-                strURL = strURL + "&cReq=" + Encode(response.cReq);
+                strURL = strURL + "&cReq=" + Uri.EscapeDataString(Encode(response.cReq));
             }
             return strURL;
         }

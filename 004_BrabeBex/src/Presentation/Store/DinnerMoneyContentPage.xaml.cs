@@ -2,12 +2,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CustomRenderer;
-using BrabeBex.Businesses;
-using static BrabeBex.Businesses.UtilBusinessObject;
-using BrabeBex.Infrastructure;
-using BrabeBex.Utilities.Globalization;
-using BrabeBex.DataAccessor.DataObjects;
 
 
 namespace BrabeBex.Presentation.Store

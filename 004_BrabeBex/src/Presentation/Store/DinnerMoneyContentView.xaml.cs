@@ -9,7 +9,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using BottomBar.XamarinForms;
-using Global = BrabeBex.Helpers.Global;
+using Global = BrabeBex.Global;
 
 namespace BrabeBex.Presentation.Store
 {

@@ -12,7 +12,6 @@ using XamForms.Controls;
 using BrabeBex.DataAccess;
 using BrabeBex.Helpers;
 using BrabeBex.Models;
-using BrabeBex.Extensions;
 using BrabeBex.Models.ClubsAndTrips;
 using System.Xml.Linq;
 using BrabeBex.Models.QuickTopup;

@@ -4,6 +4,8 @@ using Xamarin.Forms;
 namespace BrabeBex.Presentation.Store {
     public partial class OutstandingBalanceDetailContentView : ContentView {
         private sealed partial class BalanceItemTemplate {
+            internal object[] parentValues = new object[0];
+
             /// <summary>
             /// Builds one list row; bindings resolve against each item's BindingContext, so the
             /// item must expose SelectedColour, BulletPoint, DisplayKey and Cost.

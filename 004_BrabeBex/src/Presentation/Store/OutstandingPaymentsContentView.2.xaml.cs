@@ -1,8 +1,6 @@
 using Xamarin.Forms;
-using BrabeBex.Services;
 using BrabeBex.Controls;
 using BrabeBex.Models;
-using BrabeBex.Resx;
 
 namespace BrabeBex.Presentation.Store
 {
@@ -20,11 +18,6 @@ namespace BrabeBex.Presentation.Store
         private StackLayout balanceHeaderStack;
         private ListView listViewOutstandingBalances;
         private Label lblEmpty;
-
-        public OutstandingPaymentsContentView()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Row 0 of headerGrid gets no child, so the orders section in row 1 starts the visible
@@ -165,7 +158,7 @@ namespace BrabeBex.Presentation.Store
                 IsVisible = false,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HeightRequest = 70,
-                ItemTemplate = new DataTemplate(CreateOutstandingPaymentCell)
+                ItemTemplate = new DataTemplate(new OutstandingPaymentTemplate { root = this }.LoadDataTemplate)
             };
             listViewOutstandingPayments.ItemTapped += ListViewOutstandingPayments_ItemSelected;
             Grid.SetRow(listViewOutstandingPayments, 0);
@@ -402,7 +395,7 @@ namespace BrabeBex.Presentation.Store
                 IsVisible = false,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Footer = "",
-                ItemTemplate = new DataTemplate(CreateOutstandingBalanceCell)
+                ItemTemplate = new DataTemplate(new ms { root = this }.LoadDataTemplate)
             };
             listViewOutstandingBalances.ItemTapped += ListViewOutstandingBalance_ItemSelected;
             Grid.SetRow(listViewOutstandingBalances, 0);

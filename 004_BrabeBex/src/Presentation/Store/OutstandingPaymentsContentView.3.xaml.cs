@@ -1,9 +1,6 @@
 using Framework.Business;
 using Framework.Business.Parent;
 using Newtonsoft.Json;
-using BrabeBex.Business;
-using BrabeBex.Business.Parent;
-using BrabeBex.Business.Parent.Store;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Xaml.Diagnostics;
@@ -12,20 +9,6 @@ namespace BrabeBex.Presentation.Store
 {
 	public partial class OutstandingPaymentsContentView : ContentView
 	{
-		private void __InitComponentRuntime()
-		{
-			// The XAML must be loaded before FindByName, or every lookup returns null.
-			Extensions.LoadFromXaml(this, typeof(OutstandingPaymentsContentView));
-			headerGrid = (global::Xamarin.Forms.Grid)this.FindByName("headerGrid");
-			headerStack = (global::Xamarin.Forms.StackLayout)this.FindByName("headerStack");
-			listViewOutstandingPayments = (global::Xamarin.Forms.ListView)this.FindByName("listViewOutstandingPayments");
-			instalmentHeaderGrid = (global::Xamarin.Forms.Grid)this.FindByName("instalmentHeaderGrid");
-			listViewInstalmentPayments = (global::Xamarin.Forms.ListView)this.FindByName("listViewInstalmentPayments");
-			balanceHeaderStack = (global::Xamarin.Forms.StackLayout)this.FindByName("balanceHeaderStack");
-			listViewOutstandingBalances = (global::Xamarin.Forms.ListView)this.FindByName("listViewOutstandingBalances");
-			lblEmpty = (global::Xamarin.Forms.Label)this.FindByName("lblEmpty");
-		}
-
 		private sealed class OutstandingPaymentTemplate
 		{
 			internal OutstandingPaymentsContentView root;

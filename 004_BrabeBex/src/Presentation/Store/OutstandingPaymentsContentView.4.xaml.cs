@@ -3,21 +3,9 @@ using Xamarin.Forms.Xaml;
 
 namespace BrabeBex.Presentation.Store 
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class OutstandingPaymentsContentView : ContentView 
 	{
-		/// <summary>
-		/// A single shared template; each call to CreateOutstandingPaymentCell builds a fresh cell,
-		/// so no views are shared between rows.
-		/// </summary>
-		public static readonly DataTemplate OutstandingPaymentTemplate = new DataTemplate(CreateOutstandingPaymentCell);
-
-		public OutstandingPaymentsContentView () 
-		{
-			InitializeComponent ();
-		}
-
-		private static ViewCell CreateOutstandingPaymentCell()
+		private static ViewCell CreateInstalmentPaymentCell()
 		{
 			// Throws if the application resources have no "FontSemiBold" entry, so that key must
 			// be defined before any row is created.

@@ -1,5 +1,4 @@
 using BrabeBex.Models.Store;
-using BrabeBex.Presentation.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
         

@@ -1,4 +1,3 @@
-using BrabeBex.Domain.UseCases.ProductSales.GetSaleItems;
 using BrabeBex.Presentation.Store;
 using System;
 using Xamarin.Forms;

@@ -1,16 +1,10 @@
 using Plugin.Connectivity;
-using BrabeBex.Data;
-using BrabeBex.Data.DataServices;
 using BrabeBex.Models.Store;
-using BrabeBex.Util;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BrabeBex.PushNotification;
-using BrabeBex.Mobile;
 using Syncfusion.SfChart.XForms;
 using Newtonsoft.Json;
 using Plugin.HtmlLabel;
-using BrabeBex.Util.App_CenterEvent;
 using Microsoft.AppCenter.Analytics;
 
 namespace BrabeBex.Presentation.Store
