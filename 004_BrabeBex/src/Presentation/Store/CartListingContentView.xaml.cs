@@ -6,6 +6,7 @@ using CustomEntryPCL;
 using BrabeBex.DataAccess;
 using BrabeBex.Helpers;
 using BrabeBex.Models.Store;
+using BottomBar.XamarinForms;
 using Serilog;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
