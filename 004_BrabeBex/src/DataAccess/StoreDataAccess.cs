@@ -101,7 +101,7 @@ namespace BrabeBex.DataAccess
             string urlToUse = await Constant.GetBaseUrl(schoolInfo.SchoolID);
             var restClient = new RestClient(urlToUse);
 
-            string endPoint = Constant.PRODUCT_IMAGE + "/" + productId;
+            string endPoint = Constant.PRODUCT_IMAGE + productId;
             var tcs = new TaskCompletionSource<IRestResponse>();
             try
             {

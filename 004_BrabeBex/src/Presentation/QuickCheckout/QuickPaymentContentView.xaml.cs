@@ -354,15 +354,21 @@ namespace BrabeBex.Presentation.QuickCheckout
         #region EventHandlers
 
         /// <summary>
-        /// Losing the network during payment ends the flow and clears the cart, but the polling
-        /// timer is not stopped.
+        /// Losing the network during payment ends the flow (and the polling) and clears the cart.
         /// </summary>
         private async void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
+            // Once the payment has ended the handler detaches itself.
+            if (!_shouldRepeat)
+            {
+                Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
+                return;
+            }
             switch (e.NetworkAccess)
             {
                 case NetworkAccess.None:
                     Logger.Warning("Connectivity_ConnectivityChanged to NetworkAccess.None");
+                    _shouldRepeat = false;
 
                     StackLayoutMain.IsVisible = false;
                     var message =

@@ -339,16 +339,22 @@ namespace BrabeBex.Presentation.Store
         }
 
         /// <summary>
-        /// Only a full loss of network is handled; this handler stays subscribed for the life of
-        /// the process and can run after the payment has ended.
+        /// Only a full loss of network is handled; it ends the payment (and the polling).
         /// </summary>
         private async void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
+            // Once the payment has ended the handler detaches itself.
+            if (!_shouldRepeat)
+            {
+                Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
+                return;
+            }
             NetworkAccess accessType = e.NetworkAccess;
 
             if (accessType == NetworkAccess.None)
             {
                 Logger.Warning("Connectivity_ConnectivityChanged to NetworkAccess.None");
+                _shouldRepeat = false;
 
                 // The payment page is hidden before the alert so it cannot be used while the
                 // parent reads the message.
