@@ -3,9 +3,14 @@ using Xamarin.Forms;
 namespace BrabeBex.Controls
 {
     /// <summary>
-    /// List view drawn without scroll bars (the platform renderer hides them).
+    /// A ListView that never shows scroll bars (used inside pages that scroll as a whole).
     /// </summary>
     public class CustomListViewNoScrollBars : ListView
     {
+        public CustomListViewNoScrollBars()
+        {
+            VerticalScrollBarVisibility = ScrollBarVisibility.Never;
+            HorizontalScrollBarVisibility = ScrollBarVisibility.Never;
+        }
     }
 }
