@@ -53,8 +53,8 @@ public static class AccountEndpoints
                         .Select(m => new
                         {
                             MessageID = m.ID, m.Date, IsSchoolMessage = m.SenderID == 0 || m.RecipientID == 0,
-                            Sender = m.SenderID == 0 ? caller.School.SchoolName : m.Sender,
-                            Recipient = m.RecipientID == 0 ? caller.School.SchoolName : caller.Contact.FullName,
+                            Sender = MessageEndpoints.PartyName(s, caller.School, m.SenderID),
+                            Recipient = MessageEndpoints.PartyName(s, caller.School, m.RecipientID),
                             m.RecipientID, m.SenderID, m.Message, m.Subject, m.IsRead
                         }).ToList()
                 });
@@ -65,14 +65,15 @@ public static class AccountEndpoints
             var caller = ctx.Caller();
             var b = await ctx.Body();
             string subject = b.Get("messageSubject"), body = b.Get("messageBody");
-            if (b.GetInt("senderID") != caller.Contact.ID || b.GetInt("recipientID") != 0 || string.IsNullOrWhiteSpace(subject)
+            var to = b.GetInt("recipientID") ?? -1;
+            if (b.GetInt("senderID") != caller.Contact.ID || (to != 0 && !Derived.TeachersOf(s, caller).Any(t => t.ID == to)) || string.IsNullOrWhiteSpace(subject)
                 || subject.Length > 250 || string.IsNullOrWhiteSpace(body) || body.Length > 8000)
                 return Results.BadRequest(new { Message = "The message could not be sent." });
             lock (s.Sync)
                 s.Messages.Add(new SchoolMessage
                 {
                     ID = ++s.NextId, SchoolID = caller.School.ID, SenderID = caller.Contact.ID, Sender = caller.Contact.FullName,
-                    RecipientID = 0, Subject = subject, Message = body, Date = Dates.Iso(DateTime.Now), IsRead = true
+                    RecipientID = to, Subject = subject, Message = body, Date = Dates.Iso(DateTime.Now), IsRead = to == 0
                 });
             return Results.Json(true);
         });

@@ -102,4 +102,25 @@ public static class Auth
     }
 
     public static int? GetInt(this JsonElement e, string name) => int.TryParse(e.Get(name), out var v) ? v : null;
+
+    public static decimal GetDec(this JsonElement e, string name) =>
+        decimal.TryParse(e.Get(name), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
+
+    public static bool GetBool(this JsonElement e, string name) => string.Equals(e.Get(name), "true", StringComparison.OrdinalIgnoreCase);
+
+    /// <summary>Property by name ignoring case; default when absent.</summary>
+    public static JsonElement Child(this JsonElement e, string name) =>
+        e.ValueKind == JsonValueKind.Object ? e.EnumerateObject().FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)).Value : default;
+
+    /// <summary>A body sent as a bare JSON value ("\"7001\"", 7001) as text.</summary>
+    public static string Text(this JsonElement e) => e.ValueKind switch
+    {
+        JsonValueKind.String => e.GetString(),
+        JsonValueKind.Undefined or JsonValueKind.Null => null,
+        _ => e.GetRawText()
+    };
+
+    /// <summary>Ids from "1,2, 3" (non-numbers skipped).</summary>
+    public static List<int> Ids(string csv) =>
+        (csv ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(x => int.TryParse(x, out var v) ? v : (int?)null).OfType<int>().ToList();
 }

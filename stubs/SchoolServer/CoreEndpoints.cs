@@ -95,6 +95,7 @@ public static class CoreEndpoints
             var contacts = caller.Token.Scope.Where(a => a.SchoolId == caller.School.ID).Select(a => s.Contact(a.SchoolId, a.ContactId)).ToList();
             var photo = contacts.FirstOrDefault(c => c.ID == id)?.Photo
                 ?? contacts.SelectMany(s.PupilsOf).FirstOrDefault(p => p.ID == id)?.Photo;
+            if (photo == null && caller.School.Staff.Any(x => x.ID == id)) return SchoolServerHost.JsonString("");
             return photo == null ? Results.NotFound() : SchoolServerHost.JsonString("data:image/jpg;base64," + photo);
         });
 

@@ -145,11 +145,13 @@ public static class Dates
 
     /// <summary>
     /// Seed dates: "Y-09-04" / "Y+1-02-17" (Y = start year of the given school year, default the current one),
-    /// "+3" / "-10" (days from today) or a plain date.
+    /// "+3" / "-10" (days from today), "-1w3" (weekday 3 of the week one week back) or a plain date.
     /// </summary>
     public static DateTime Resolve(string text, int? year = null)
     {
         if (string.IsNullOrEmpty(text)) return DateTime.MinValue;
+        var w = text.IndexOf('w');
+        if (w > 0) return Monday(DateTime.Today).AddDays(7 * int.Parse(text.Substring(0, w), CultureInfo.InvariantCulture) + int.Parse(text.Substring(w + 1), CultureInfo.InvariantCulture) - 1);
         if (text[0] == '+' || text[0] == '-') return DateTime.Today.AddDays(int.Parse(text, CultureInfo.InvariantCulture));
         if (text[0] == 'Y')
         {
@@ -160,6 +162,15 @@ public static class Dates
         }
         return DateTime.Parse(text, CultureInfo.InvariantCulture);
     }
+
+    /// <summary>A seed moment: a date as in <see cref="Resolve"/>, optionally followed by " HH:mm".</summary>
+    public static DateTime When(string text)
+    {
+        var parts = (text ?? "").Split(' ');
+        return parts.Length > 1 ? At(Resolve(parts[0]), parts[1]) : Resolve(parts[0]);
+    }
+
+    public static DateTime Monday(DateTime d) => d.Date.AddDays(-(((int)d.DayOfWeek + 6) % 7));
 
     public static string Iso(DateTime d) => d.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
     public static string Uk(DateTime d) => d.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);

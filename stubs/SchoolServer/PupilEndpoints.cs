@@ -404,7 +404,7 @@ public static class PupilEndpoints
             s.Seed.Lookups.TryGetValue(name.ToLowerInvariant(), out var rows) ? Results.Json(new { Table = rows }) : Results.NotFound());
     }
 
-    static IResult WithPupil(HttpContext ctx, SchoolState s, int sid, Func<Pupil, object> body)
+    public static IResult WithPupil(HttpContext ctx, SchoolState s, int sid, Func<Pupil, object> body)
     {
         var pupil = OwnPupil(ctx.Caller(), s, sid);
         return pupil == null ? Results.NotFound() : Results.Json(body(pupil));

@@ -16,6 +16,14 @@ public class Seed
     public List<BehaviourField> BehaviourFields { get; set; } = new();
     public Dictionary<string, List<Dictionary<string, object>>> Lookups { get; set; } = new();
     public Dictionary<string, string> Content { get; set; } = new();
+    public List<Card> Cards { get; set; } = new();
+    public List<LedgerEntry> Ledger { get; set; } = new();
+    public List<Order> Orders { get; set; } = new();
+    public List<PaymentPlan> Plans { get; set; } = new();
+    public List<ClubPlace> ClubPlaces { get; set; } = new();
+    public List<ClubBooking> ClubBookings { get; set; } = new();
+    public List<DinnerRegister> DinnerRegisters { get; set; } = new();
+    public List<EveningBooking> EveningBookings { get; set; } = new();
 }
 
 public class Page
@@ -58,6 +66,12 @@ public class School
     public List<Option> Options { get; set; } = new();
     public List<Document> Documents { get; set; } = new();
     public List<ConsentType> ConsentTypes { get; set; } = new();
+    public List<Staff> Staff { get; set; } = new();
+    public List<Announcement> Announcements { get; set; } = new();
+    public List<Product> Products { get; set; } = new();
+    public List<Club> Clubs { get; set; } = new();
+    public DinnerSetup Dinner { get; set; } = new();
+    public List<ParentsEvening> ParentsEvenings { get; set; } = new();
 }
 
 public class Contact
@@ -113,7 +127,7 @@ public class SchoolState
             var parts = m.Date.Split(' ');
             m.Date = Dates.Iso(Dates.At(Dates.Resolve(parts[0]), parts.Length > 1 ? parts[1] : null));
         }
-        NextId = Math.Max(1000, Messages.Select(m => m.ID).DefaultIfEmpty().Max());
+        NextId = Math.Max(1000, Messages.Select(m => m.ID).Concat(seed.Orders.Select(o => o.ID)).DefaultIfEmpty().Max());
     }
     public Seed Seed { get; }
     public string MinimumAppVersion { get; set; }
@@ -128,6 +142,9 @@ public class SchoolState
     public Dictionary<int, JsonElement> SavedPersonalDetails { get; } = new();
     public object Sync { get; } = new();
     public int NextId = 1000;
+    /// <summary>The card payment provider's answer: declined unless a test's own code sets this.</summary>
+    public bool CardPaymentsSucceed { get; set; }
+    public Dictionary<(string school, int contact), int[]> WorldPayReturns { get; } = new();
 
     public School School(string id) => Seed.Schools.FirstOrDefault(s => s.ID == id);
     public Contact Contact(string schoolId, int id) => Seed.Contacts.FirstOrDefault(c => c.SchoolID == schoolId && c.ID == id);
@@ -176,6 +193,8 @@ public class SchoolMessage
     public string Message { get; set; }
     public string Date { get; set; }
     public bool IsRead { get; set; }
+    public int StudentID { get; set; }
+    public List<FileItem> Attachments { get; set; } = new();
 }
 
 public class OptionSession

@@ -30,6 +30,7 @@ public static class SchoolServerHost
         CoreEndpoints.Map(app);
         AccountEndpoints.Map(app);
         PupilEndpoints.Map(app);
+        MessageEndpoints.Map(app);
         return app;
     }
 
