@@ -10,8 +10,6 @@ using Newtonsoft.Json.Linq;
 using Serilog;
 using BrabeBex.Models;
 using BrabeBex.Models.Store;
-using BrabeBex.Models.LoginModels;
-using BrabeBex.Models.FeedbackModels;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Xamarin.Forms;
@@ -103,7 +101,7 @@ namespace BrabeBex.DataAccess
             string urlToUse = await Constant.GetBaseUrl(schoolInfo.SchoolID);
             var restClient = new RestClient(urlToUse);
 
-            string endPoint = Constant.PRODUCT_IMAGE + "/" + productId;
+            string endPoint = Constant.PRODUCT_IMAGE + productId;
             var tcs = new TaskCompletionSource<IRestResponse>();
             try
             {

@@ -10,14 +10,13 @@ using BrabeBex.Presentation.Store;
 using BrabeBex.Service;
 using Serilog;
 using Xamarin.Forms;
-using Environment = BrabeBex.Constants.Environment;
 using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace BrabeBex.Presentation
 {
     public partial class WorldPayContentView : ContentView
     {
-        private readonly BRANELOROrderTransactionResponse _orderTransactionResponse;
+        private readonly MCSOrderTransactionResponse _orderTransactionResponse;
         private readonly double _orderAmount;
         private readonly int _orderQuantity;
         private readonly string _orderId;
@@ -26,7 +25,7 @@ namespace BrabeBex.Presentation
 
         private ILogger _logger;
 
-        public WorldPayContentView(BRANELOROrderTransactionResponse orderTransactionResponse, double orderAmount, int orderQuantity, string orderId = " ", bool isQuickCheckout = false)
+        public WorldPayContentView(MCSOrderTransactionResponse orderTransactionResponse, double orderAmount, int orderQuantity, string orderId = " ", bool isQuickCheckout = false)
         {
             _orderTransactionResponse = orderTransactionResponse;
             _orderAmount = orderAmount;

@@ -25,7 +25,7 @@ namespace BrabeBex.Presentation.Store
 
         private readonly SagePayParameter _sagePayParameter;
 
-        private readonly BRANELOROrderTransactionResponse _orderTransactionResponse;
+        private readonly MCSOrderTransactionResponse _orderTransactionResponse;
 
         public ILogger Logger { get; set; }
 
@@ -40,7 +40,7 @@ namespace BrabeBex.Presentation.Store
             int totalProductQuantity,
             string orderNumber,
             SagePayParameter sagePayParameter,
-            BRANELOROrderTransactionResponse orderTransactionResponse)
+            MCSOrderTransactionResponse orderTransactionResponse)
         {
             InitializeComponent();
             Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
@@ -292,7 +292,7 @@ namespace BrabeBex.Presentation.Store
                 }
 
                 PaymentDataAccess paymentDataAccess = new();
-                BRANELOROrderTransactionResponse result = await paymentDataAccess.After3DSecurity(_sagePayParameter);
+                MCSOrderTransactionResponse result = await paymentDataAccess.After3DSecurity(_sagePayParameter);
 
                 // An empty status code or code "2000" throws so that the policy tries the call
                 // again.
@@ -339,16 +339,22 @@ namespace BrabeBex.Presentation.Store
         }
 
         /// <summary>
-        /// Only a full loss of network is handled; this handler stays subscribed for the life of
-        /// the process and can run after the payment has ended.
+        /// Only a full loss of network is handled; it ends the payment (and the polling).
         /// </summary>
         private async void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
+            // Once the payment has ended the handler detaches itself.
+            if (!_shouldRepeat)
+            {
+                Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
+                return;
+            }
             NetworkAccess accessType = e.NetworkAccess;
 
             if (accessType == NetworkAccess.None)
             {
                 Logger.Warning("Connectivity_ConnectivityChanged to NetworkAccess.None");
+                _shouldRepeat = false;
 
                 // The payment page is hidden before the alert so it cannot be used while the
                 // parent reads the message.
