@@ -112,11 +112,10 @@ namespace BrabeBex.DataAccess
 
 
         /// <summary>
-        /// Records one consent. The result is logged but never returned, so callers cannot see a
-        /// rejected save. Convert.ToInt32 throws on a non-numeric userID, and that is caught and
-        /// logged.
+        /// Records one consent and returns whether the server accepted it. Convert.ToInt32 throws
+        /// on a non-numeric userID, and that is caught, logged and gives false.
         /// </summary>
-        public async Task SaveUserDocumentConsent(string documentID)
+        public async Task<bool> SaveUserDocumentConsent(string documentID)
         {
             try
             {
@@ -149,11 +148,12 @@ namespace BrabeBex.DataAccess
 
                 var restResponse = response;
                 LogHelper.LogWebServiceResponse(restResponse, false);
-                var status = restResponse.IsSuccessful;
+                return restResponse.IsSuccessful;
             }
             catch (Exception ex)
             {
                 Serilog.Log.Logger.Error(ex, "SaveUserDocumentConsent failed!");
+                return false;
             }
         }
 
@@ -730,7 +730,7 @@ namespace BrabeBex.DataAccess
                             // A Value such as "3,7" marks options 3 and 7. An id that is not in
                             // LookupData is ignored. Selections are only set here, never cleared,
                             // so flags that are already set stay set.
-                            string[] options = udf.Value.Split(",", StringSplitOptions.None);
+                            string[] options = udf.Value.Split(new[] { "," }, StringSplitOptions.None);
                             foreach (var checkItem in udf.LookupData)
                             {
                                 if (options.Contains(checkItem.UserDefinedFieldOptionID.ToString()))
@@ -1387,7 +1387,7 @@ namespace BrabeBex.DataAccess
             }
             catch (Exception ex)
             {
-                Serilog.Log.Logger.Error(ex, "SavePersonalData failed!");
+                Serilog.Log.Logger.Error(ex, "SaveAdditionalContactPersonalData failed!");
                 return false;
             }
         }

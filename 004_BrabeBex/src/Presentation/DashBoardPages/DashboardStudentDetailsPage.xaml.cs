@@ -182,13 +182,14 @@ namespace BrabeBex.Presentation.DashBoardPages
                 var switcher = (Switch)sender;
                 if (switcher != null)
                 {
-                    // ClassId is bound to DocumentID, so it carries the document's id as a string;
-                    // the save result is ignored.
+                    // ClassId is bound to DocumentID, so it carries the document's id as a string.
                     var classId = switcher.ClassId;
-                    if (!string.IsNullOrEmpty(classId))
+                    if (!string.IsNullOrEmpty(classId) && e.Value)
                     {
                         DataCollectionDataAccess dataAccess = new DataCollectionDataAccess();
                         bool isTrue = await dataAccess.SaveUserDocumentConsent(classId);
+                        // A consent the server did not record is not shown as given.
+                        switcher.IsToggled = isTrue;
                     }
                 }
             }

@@ -11,13 +11,9 @@ namespace BrabeBex.Presentation.DashBoardPages
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Text.RegularExpressions;
-    using Business.Parent;
-    using Business;
     using Models.DataCollection;
     using BrabeBex.Models;
-    using BrabeBex.Models.BindableModels;
     using Xamarin.Forms.Xaml;
-    using BrabeBex.Business;
 
     public partial class DataCollectionPopUpView
     {

@@ -8,9 +8,6 @@ using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
 using BrabeBex.Controls;
 using BrabeBex.Models;
-using BrabeBex.Models.RetrospectiveData;
-using BrabeBex.Persistence.ORM;
-using BrabeBex.Utils;
 
 namespace BrabeBex.Presentation.DashBoardPages
 {

@@ -2,32 +2,12 @@ using System;
 using System.Collections.Generic;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
-using static Framework.Util.Constant;
 using Application = Xamarin.Forms.Application;
-using ObjImage = BrabeBex.Framework.Parent.Persistence.Model.Image;
 
 namespace BrabeBex.Presentation.DashBoardPages
 {
     public partial class DataCollectionPopUpView : PopupPage
     {
-        /// <summary>
-        /// Removes the school whose row's delete button was tapped; the row's bound item tells
-        /// which one.
-        /// </summary>
-        private void BtnDeletePreviousSchool_OnClicked(object sender, EventArgs e)
-        {
-            try
-            {
-                // Relies on the CommandParameter binding set in the template, which passes the
-                // row's own item.
-                ObjPreviousSchoolCollection item = (ObjPreviousSchoolCollection)((Button)sender).CommandParameter;
-                PreviousSchoolList.Remove(item);
-            }
-            catch (Exception ex)
-            {
-            }
-        }
-
         /// <summary>
         /// Builds the row layout for the previous-schools list: name on top, dates and delete
         /// button beneath.

@@ -2,10 +2,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Rg.Plugins.Popup.Extensions;
-using BrabeBex.Business.Parent.Services;
-using BrabeBex.Presentation.GlobalView;
-using BrabeBex.Utility;
-using BrabeBex.Utility.Localize;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -4,6 +4,7 @@ using Xamarin.Forms.Internals;
 namespace BrabeBex.Presentation.DashBoardPages {
     public partial class DataCollectionPopUpView : global::Rg.Plugins.Popup.Pages.PopupPage {
         private sealed partial class sb {
+            internal DataCollectionPopUpView root;
             /// <summary>
             /// Builds one list row: a three-column grid where each drop-down is a transparent
             /// Picker laid over a grey label-and-arrow strip in the same cell, plus a cancel image

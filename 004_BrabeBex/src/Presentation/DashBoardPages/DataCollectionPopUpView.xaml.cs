@@ -5,12 +5,9 @@ using CustomEntryPCL;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using BrabeBex.DataAccess;
-using BrabeBex.Dependencies;
-using BrabeBex.Framework;
 using BrabeBex.Helpers;
 using BrabeBex.Models;
 using BrabeBex.Models.DataCollection;
-using BrabeBex.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -33,12 +30,13 @@ namespace BrabeBex.Presentation.DashBoardPages
             {
                 txtSurgeryDescription.Text = this._person.StudentAdditionalDetails.NewSurgeryDetails.Description;
                 txtSurgeryPhone.Text = this._person.StudentAdditionalDetails.NewSurgeryDetails.Telephone;
-                txtSurgeryPostCode.Text = this._person.StudentAdditionalDetails.NewSurgeryDetails.Address.PostCode;
+                txtSurgeryPostCode.Text = this._person.StudentAdditionalDetails.NewSurgeryDetails.Address?.PostCode;
 
                 // "OldSurgery" makes the lookup reselect the stored surgery address by AddressID
                 // once results arrive. If that address is not among the results, FirstOrDefault
                 // yields null and the picker is left with no selection.
-                GetPostCodeAddresses("OldSurgery", this._person.StudentAdditionalDetails.NewSurgeryDetails.Address.PostCode);
+                if (this._person.StudentAdditionalDetails.NewSurgeryDetails.Address != null)
+                    GetPostCodeAddresses("OldSurgery", this._person.StudentAdditionalDetails.NewSurgeryDetails.Address.PostCode);
             }
         }
 
@@ -328,7 +326,7 @@ namespace BrabeBex.Presentation.DashBoardPages
             }
 
             var dataAccess = new DataCollectionDataAccess();
-            var schools = await dataAccess.GetSchools();
+            var schools = await dataAccess.GetSchools() ?? new List<SchoolLookupModel>();
             // The placeholder with SchoolID -1 sits at index 0. Selecting index 0 therefore means
             // no school has been chosen yet.
             schools.Insert(0, new SchoolLookupModel() { SchoolID = -1, SchoolName = "Select School" });

@@ -328,7 +328,7 @@ namespace BrabeBex.Presentation.DashBoardPages
                 {
                     alertMessage = "Disabilities";
                 }
-                else if (_dataCollectionConfig.MCASStudentPersonalDateOfArrivalRequired && _userDetails.StudentAdditionalDetails.BirthCountryText.ToLower() != "united kingdom" && _userDetails.StudentAdditionalDetails.CountryArrivalDate == default(DateTime))
+                else if (_dataCollectionConfig.MCASStudentPersonalDateOfArrivalRequired && _userDetails.StudentAdditionalDetails.BirthCountryText?.ToLower() != "united kingdom" && _userDetails.StudentAdditionalDetails.CountryArrivalDate == default(DateTime))
                 {
                     alertMessage = "Date of Arrival in UK";
                 }

@@ -1,15 +1,5 @@
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
-using BrabeBex.BusinessObjects.Parent;
-using BrabeBex.BusinessObjects.Parent.DashBoardModels;
-using BrabeBex.Data;
-using BrabeBex.Data.DashBoardData;
-using BrabeBex.Data.SchoolDetailsData;
-using BrabeBex.Presentation.SchoolDetailsPages;
-using BrabeBex.Utils;
-using BrabeBex.Utils.CustomNavigation;
-using BrabeBex.Utils.EventTracking;
-using BrabeBex.ViewControls;
 using Serilog;
 using Xamarin.Essentials;
 using Xamarin.Forms;
