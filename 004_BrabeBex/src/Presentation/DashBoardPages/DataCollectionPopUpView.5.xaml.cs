@@ -1,7 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
