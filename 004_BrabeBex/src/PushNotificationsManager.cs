@@ -1,12 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Android.App;
-using Android.Content;
-using Android.OS;
-using Android.Runtime;
-using Android.Text;
-using Android.Util;
-using Firebase.Messaging;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

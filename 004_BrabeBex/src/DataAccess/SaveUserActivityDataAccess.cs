@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
-using BrabeBex.Droid;
 using BrabeBex.Helpers;
 using BrabeBex.Models;
 using Serilog;

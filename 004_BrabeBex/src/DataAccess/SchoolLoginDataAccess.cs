@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 
 // Project Imports
-using BrabeBex.Views;
 using BrabeBex.Models;
 
 using RestSharp;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 
 namespace BrabeBex.MenuItems
 {
-    public class MasterPageItem
+    public class MasterPageItem : INotifyPropertyChanged
     {
         /// <summary>
         /// Starts empty rather than null.

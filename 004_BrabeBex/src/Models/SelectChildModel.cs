@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Bson;
 using Newtonsoft.Json.Linq;
 using BrabeBex.ViewModels;
-using BrabeBex.Views.Tabs;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -7,6 +7,7 @@ using BrabeBex.Models;
 using System.Collections.Generic;
 using System.Net.Http;
 using AsyncAwaitBestPractices;
+using BottomBar.XamarinForms;
 using Newtonsoft.Json;
 using BrabeBex.Helpers;
 using System.Linq;

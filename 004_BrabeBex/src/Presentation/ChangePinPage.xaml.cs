@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -18,7 +19,7 @@ namespace BrabeBex.Presentation
         string _newPIN = "";
         bool IsNewPIN = false;
         bool ISConfirm = false;
-        ProfilePage profileObject = new ProfilePage();
+        ProfilePage profileObject;
         public ChangePinPage(ProfilePage ob)
         {
             InitializeComponent();
@@ -101,6 +102,13 @@ namespace BrabeBex.Presentation
             try
             {
                 string str = e.NewTextValue;
+                // Only digits are kept, as on the PIN entry page, so a saved PIN can always be
+                // typed there again. Setting Text raises this handler again with the digits.
+                if (!Regex.IsMatch(str, @"^[0-9]*$"))
+                {
+                    RealEntry.Text = Regex.Replace(str, @"[^0-9]", string.Empty);
+                    return;
+                }
                 // A length of 0 to 5 fills that many boxes from the left and blanks the rest. For
                 // example, "123" shows 1, 2, 3 in boxes one to three and leaves boxes four and
                 // five empty.

@@ -45,7 +45,7 @@ namespace BrabeBex.Presentation
                 var city = modelsc.AdministrativeArea;
                 var zipcode = modelsc.PostCode;
                 // The address is built with a newline before and after it and blank lines between
-                // parts. Town and administrative area are joined with no separator. Null parts are
+                // parts. Town and administrative area are joined by ", ". Null parts are
                 // appended as nothing, which still leaves their commas.
                 StringBuilder sb = new StringBuilder();
                 sb.Append(Environment.NewLine);
@@ -56,6 +56,7 @@ namespace BrabeBex.Presentation
                 sb.Append(Environment.NewLine);
                 sb.Append(Environment.NewLine);
                 sb.Append(area);
+                sb.Append(", ");
                 sb.Append(city);
                 sb.Append(",");
                 sb.Append(Environment.NewLine);

@@ -1,4 +1,3 @@
-using Autofac;
 using Serilog;
 using Framework.Business.Parent.Contracts.Environment;
 using Plugin.Fingerprint;

@@ -77,10 +77,10 @@ namespace BrabeBex.Presentation {
                     foreach (var account in accountStore.GetAccounts())
                     {
                         var accountProfile = accountStore.GetSelectedAccountProfile(account);
-                        var token = await svcTokenProvider.GetTokenAsync(account, accountProfile, forceReload: false);
+                        var token = await svcTokenProvider.GetTokenAsync(account, accountProfile, invalidateCache: false);
                         foreach (var linkedAccount in token.AuthenticationToken.LinkedAccounts)
                         {
-                            string linkedBaseAddress = await baseAddressStore.GetBaseAddressAsync(linkedAccount.SchoolID, Framework.WebServices.Enums.UserType.App, false);
+                            string linkedBaseAddress = await baseAddressStore.GetBaseAddressAsync(linkedAccount.SchoolID, Framework.WebServices.Enums.UserType.Parent, false);
                             // The linked token reuses the account's token but targets the linked
                             // school's base address; ContactID must parse as an int or the whole
                             // reset stops in the catch below.

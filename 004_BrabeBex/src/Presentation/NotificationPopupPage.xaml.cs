@@ -14,9 +14,8 @@ namespace BrabeBex.Presentation
         }
         private void SelectButtonClicked(object sender, EventArgs e)
         {
-            // Index 2 is the third tab, so reordering the bottom bar's children changes where this
-            // lands.
-            Global.bottomBarPage.CurrentPage = Global.bottomBarPage.Children[2];
+            // Messages live in the first tab, the dashboard.
+            (Global.bottomBarPage.Children[0] as DashboardMasterDetailPage)?.OpenMessagePage();
         }
     }
 }

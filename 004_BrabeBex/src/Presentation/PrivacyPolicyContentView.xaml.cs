@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -31,7 +32,14 @@ namespace BrabeBex.Presentation
         {
             if (DataAccess.DataAccess.CheckConnection())
             {
-                WebView();
+                // A failed download leaves the browser empty, as on the terms page.
+                try
+                {
+                    await WebView();
+                }
+                catch (Exception)
+                {
+                }
             }
             else
             {
@@ -41,7 +49,7 @@ namespace BrabeBex.Presentation
         /// <summary>
         /// Downloads the privacy statement content (webCite) and loads it into the WebView
         /// </summary>
-        private async void WebView()
+        private async Task WebView()
         {
             WebClient webClient = new WebClient();
 

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Autofac;
 
 namespace BrabeBex.Presentation
 {

@@ -1,8 +1,5 @@
-using BrabeBex.Business.Contracts;
 using BrabeBex.DataAccess;
 using BrabeBex.Helpers;
-using BrabeBex.Infrastructure;
-using BrabeBex.Presentation.Forms.Dashboard;
 using BrabeBex.Presentation.Paypoint;
 using Rg.Plugins.Popup.Extensions;
 using Serilog;
@@ -11,7 +8,6 @@ using Framework.Business.Parent.Contracts.Environment;
 using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using BrabeBex.Business.Contracts.Authentication;
 using System.Threading.Tasks;
 using BrabeBex.Presentation.Store;
 

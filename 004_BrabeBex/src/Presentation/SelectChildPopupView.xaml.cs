@@ -194,7 +194,7 @@ namespace BrabeBex.Presentation
 
             // Keeping the current contact avoids asking which user to switch to, whenever that
             // contact is also linked to the chosen child.
-            var oldGroupedStudentContact = _selectStudentModelSelected.GroupedStudent.Contacts.FirstOrDefault(c => c.ContactId == currentProfile.ContactId);
+            var oldGroupedStudentContact = _selectStudentModelSelected.GroupedStudent.Contacts.FirstOrDefault(c => c.ContactId == currentProfile.ContactId && c.SchoolId == currentProfile.SchoolId);
 
             if (oldGroupedStudentContact != null)
             {

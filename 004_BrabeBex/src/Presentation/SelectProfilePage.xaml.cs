@@ -3,15 +3,14 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using AsyncAwaitBestPractices;
+using BottomBar.XamarinForms;
 using Framework.Business.Contracts.Environment;
 using Framework.Business.Parent.Contracts.Environment;
 using Framework.Business.Parent.Entities.Environment;
 using Framework.WebServices.Models.Authentication;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
-using BrabeBex.Analytics;
 using BrabeBex.Helpers;
-using BrabeBex.Models.SubjectWiseAttendance.Response;
 using BrabeBex.Models.Store;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -96,7 +95,7 @@ namespace BrabeBex.Presentation
             _logger = _logger.ForContext("SelectedProfileSchoolId", selectedProfile.SchoolId);
             _logger = _logger.ForContext("SelectedProfileUserId", selectedProfile.UserId);
             _logger.Information("Profile selected with SchoolId: {SelectedProfileSchoolId} - UserId: {SelectedProfileUserId}",
-                string.Empty, selectedProfile.UserId);
+                selectedProfile.SchoolId, selectedProfile.UserId);
 
             try
             {
@@ -155,22 +154,11 @@ namespace BrabeBex.Presentation
         {
             try
             {
-                var baseAddressStore = AppContainer.ServiceProvider.GetRequiredService<IBaseAddressStore>();
+                // Global.RegisterDeviceAsync makes one registration per linked account of the
+                // token itself, each with that school's base address and its contact id.
+                await Global.RegisterDeviceAsync(_startSignInResult.ServiceToken);
 
-                // One registration is made per linked account, each using that school's base
-                // address and its contact id.
-                foreach (var linkedAccount in _startSignInResult.ServiceToken.AuthenticationToken.LinkedAccounts)
-                {
-                    string baseAddress = await baseAddressStore.GetBaseAddressAsync(linkedAccount.SchoolID, Framework.WebServices.Enums.UserType.Parent, false);
-
-                    // int.Parse throws on a non-numeric ContactID. The catch below then ends the
-                    // loop, and the remaining accounts are left unregistered.
-                    var serviceToken = new ServiceToken(_startSignInResult.ServiceToken, linkedAccount.SchoolID, baseAddress, int.Parse(linkedAccount.ContactID));
-
-                    await Global.RegisterDeviceAsync(serviceToken);
-
-                    _logger.Information("User device registered");
-                }
+                _logger.Information("User device registered");
             }
             catch (Exception ex)
             {

@@ -81,7 +81,7 @@ namespace BrabeBex.Presentation
             try
             {
                 var baseAddress =
-                    await baseAddressProvider.GetBaseAddressAsync(schoolId, Framework.WebServices.Enums.UserType.PARENT);
+                    await baseAddressProvider.GetBaseAddressAsync(schoolId, Framework.WebServices.Enums.UserType.Parent);
 
                 var token = new ServiceToken(serviceToken, schoolId, baseAddress, contactId);
 
@@ -133,6 +133,7 @@ namespace BrabeBex.Presentation
                 }
                 catch (SwitchAccountException ex)
                 {
+                    DependencyService.Get<IProgressInterface>().Hide();
                     EventSender.SendSwitchAccountEvent(false, true,
                         "Selected contact is not available, may be deleted or no linked student available");
                     Serilog.Log.Logger.Error(ex, "Switch Account failed!");
@@ -147,6 +148,7 @@ namespace BrabeBex.Presentation
                 }
                 catch (Exception ex)
                 {
+                    DependencyService.Get<IProgressInterface>().Hide();
                     EventSender.SendSwitchAccountEvent(false, true, "Unknown");
                     Serilog.Log.Logger.Error(ex, "Switch Account failed!");
                 }

@@ -80,7 +80,7 @@ namespace BrabeBex.Presentation
             try
             {
                 var baseAddress =
-                    await baseAddressProvider.GetBaseAddressAsync(schoolId, Framework.WebServices.Enums.UserType.PARENT);
+                    await baseAddressProvider.GetBaseAddressAsync(schoolId, Framework.WebServices.Enums.UserType.Parent);
 
                 var token = new ServiceToken(serviceToken, schoolId, baseAddress, contactId);
 
@@ -138,6 +138,7 @@ namespace BrabeBex.Presentation
                 }
                 catch (Framework.Business.Parent.Exceptions.Environment.SelectedUserNotAvailableException ex)
                 {
+                    DependencyService.Get<IProgressInterface>().Hide();
                     Serilog.Log.Logger.Error(ex, "Switch Student failed!");
 
                     if (PopupNavigation.Instance.PopupStack.Count > 0)
@@ -152,6 +153,7 @@ namespace BrabeBex.Presentation
                 }
                 catch (Framework.Business.Parent.Exceptions.Environment.SelectedStudentNotAvailableException ex)
                 {
+                    DependencyService.Get<IProgressInterface>().Hide();
                     Serilog.Log.Logger.Error(ex, "Switch Student failed!");
 
                     if (PopupNavigation.Instance.PopupStack.Count > 0)
@@ -166,6 +168,7 @@ namespace BrabeBex.Presentation
                 }
                 catch (Framework.Business.Parent.Exceptions.Environment.AccountProfileNotExistsException ex)
                 {
+                    DependencyService.Get<IProgressInterface>().Hide();
                     Serilog.Log.Logger.Error(ex, "Switch Student failed!");
 
                     if (PopupNavigation.Instance.PopupStack.Count > 0)

@@ -7,7 +7,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Framework.Business.Parent.Contracts.Environment;
 using Serilog;
 using Framework.Business.Contracts.Environment;
-using BrabeBex.Localization;
 using Syncfusion.SfChart.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -65,7 +64,7 @@ namespace BrabeBex.Presentation
                             accountStore.UpdateAccount(new Account(env.SelectedAccount.Username,
                                 pwd,
                                 true,
-                                Framework.WebServices.Enums.UserType.PARENT));
+                                Framework.WebServices.Enums.UserType.Parent));
                             await Navigation.PopModalAsync();
                             break;
 

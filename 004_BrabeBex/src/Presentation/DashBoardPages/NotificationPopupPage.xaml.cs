@@ -37,8 +37,8 @@ namespace BrabeBex.Presentation.DashBoardPages
 
             Settings.IsNotificationReceived = true;
 
-            // Index 2 is the messages tab, so the bottom bar needs at least three children.
-            Global.bottomBarPage.CurrentPage = Global.bottomBarPage.Children[2];
+            // Messages live in the first tab, the dashboard, which opens its messages page.
+            (Global.bottomBarPage.Children[0] as DashboardMasterDetailPage)?.OpenMessagePage();
         }
 
         private async void CloseButtonClicked(object sender, EventArgs e)
