@@ -309,7 +309,7 @@ namespace BrabeBex.Presentation
         }
         async void SignUpButton_OnClicked(System.Object sender, System.EventArgs e)
         {
-            await Navigation.PushModalAsync(new SignUpPage("https://www.parentportal.example/ParentSignUp.aspx"));
+            await Navigation.PushModalAsync(new SignUpPage(Constant.MCAS_BASE_URL + "/ParentSignUp.aspx"));
         }
     }
 }

@@ -179,7 +179,7 @@ namespace BrabeBex.Presentation
                     navigationPage.BarTextColor = Color.White;
                 }
                 Detail = navigationPage;
-                IsPresented = false;
+                HideMenu();
             }
             catch (Exception ex)
             {
@@ -195,9 +195,20 @@ namespace BrabeBex.Presentation
             }
         }
 
+        /// <summary>
+        /// The menu can't be closed while it is shown beside the detail (split view).
+        /// </summary>
+        void HideMenu()
+        {
+            if (CanChangeIsPresented)
+            {
+                IsPresented = false;
+            }
+        }
+
         async void SwitchChildClicked(object sender, EventArgs e)
         {
-            IsPresented = false;
+            HideMenu();
             await ShowSwitchChildPopupAsync();
         }
 
