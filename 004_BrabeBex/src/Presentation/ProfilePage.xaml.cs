@@ -1,7 +1,6 @@
 using BrabeBex.DataAccess;
 using BrabeBex.Helpers;
 using BrabeBex.Presentation.Paypoint;
-using Rg.Plugins.Popup.Extensions;
 using Serilog;
 using System;
 using Framework.Business.Parent.Contracts.Environment;
