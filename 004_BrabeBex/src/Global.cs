@@ -178,9 +178,8 @@ namespace BrabeBex
         public static ConfigurationModel ConfigurationData = new ConfigurationModel();
 
         /// <summary>
-        /// These flags are read from the stored menu settings once, when the class is first used.
-        /// So they reflect whatever DynamicTabInfo held at that moment, not the result of a later
-        /// FetchUserDataAsync.
+        /// These flags are read from the stored menu settings when the class is first used, and
+        /// again each time FetchUserDataAsync stores new menu settings.
         /// </summary>
         public static bool IsAnnouncementsTabEnabled = GetDynamicDashboardPageIsEnabled("Announcements");
 
@@ -700,6 +699,9 @@ namespace BrabeBex
 
                 List<CheckMenuItemsEnabledModel> tabInfo = await CheckWhichMenuItemsAreEnabled();
                 Settings.DynamicTabInfo = JsonConvert.SerializeObject(tabInfo);
+                IsAnnouncementsTabEnabled = GetDynamicDashboardPageIsEnabled("Announcements");
+                IsInboxTabEnabled = GetDynamicDashboardPageIsEnabled("Inbox");
+                IsProductsTabEnabled = GetDynamicDashboardPageIsEnabled("Products");
                 await GetAllModulesProperties();
                 await CheckOptionsForBehaviour();
                
@@ -797,7 +799,7 @@ namespace BrabeBex
                 if (DataAccess.DataAccess.CheckConnection())
                 {
                     var recievedMessages = await messageDataAccess.GetReceivedMessagesListing();
-                    recievedMessagesCollection = recievedMessages;
+                    recievedMessagesCollection = recievedMessages ?? new ObservableCollection<RecievedMessagesModel>();
                     if(recievedMessagesCollection.Count ==0 || recievedMessagesCollection == null)
                     {
                         numberOfUnreadMessages = 0;
@@ -949,7 +951,7 @@ namespace BrabeBex
                         var userDeviceModels = new PersistentCollection<RegisterUserDeviceModel>(persistanceService, "DeviceRequestCollection");
                         // A local record is added only once for each username, user and device
                         // identifier, so registering again adds no duplicates.
-                        var check = userDeviceModels.FirstOrDefault(d => d.Email.Equals(serviceToken.Username) && d.UserId == serviceToken.UserId && d.UniqueDeviceId.Equals(registerDeviceRequest.UniqueDeviceID));
+                        var check = userDeviceModels.FirstOrDefault(d => d.Email.Equals(serviceToken.Username) && d.UserId == registerDeviceRequest.UserID && d.UniqueDeviceId.Equals(registerDeviceRequest.UniqueDeviceID));
                         if (check == null)
                         {
                             userDeviceModels.Add(new RegisterUserDeviceModel(serviceToken.Username, registerDeviceRequest.UserID, registerDeviceRequest.UniqueDeviceID));

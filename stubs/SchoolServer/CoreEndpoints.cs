@@ -200,14 +200,14 @@ public static class CoreEndpoints
             c.FullName,
             UserEmail = c.Email,
             StudentID = pupils.FirstOrDefault()?.ID ?? 0,
-            Students = pupils.Select(p => StudentDto(school, p)).ToList(),
+            Students = pupils.Select(p => StudentDto(s, school, p)).ToList(),
             ErrorMessage = (string)null,
             c.FirstName,
             c.LastName
         };
     }
 
-    static object StudentDto(School school, Pupil p)
+    static object StudentDto(SchoolState s, School school, Pupil p)
     {
         var (w, h) = ImageSize(p.Photo);
         return new
@@ -227,7 +227,7 @@ public static class CoreEndpoints
             p.YearGroupID,
             p.StudentGroups,
             HasParentConsents = school.ConsentTypes.Count > 0,
-            HasInstalmentsOrOutstandingPayments = false,
+            HasInstalmentsOrOutstandingPayments = HasOutstanding(s, school.ID, p.ID),
             IsStudentInMCASAdmissionGroups = false,
             IsShowAdmissionForm = false,
             AdmissionFormSubmitStatuses = Array.Empty<int>(),
@@ -236,6 +236,11 @@ public static class CoreEndpoints
             p.DateOfBirth,
             p.Gender
         };
+    }
+
+    static bool HasOutstanding(SchoolState s, string school, int pupil)
+    {
+        lock (s.Sync) return Derived.HasOutstanding(s, school, pupil);
     }
 
     /// <summary>Width and height from a base64 PNG header; 0 when absent.</summary>

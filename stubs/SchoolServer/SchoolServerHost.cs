@@ -31,6 +31,10 @@ public static class SchoolServerHost
         AccountEndpoints.Map(app);
         PupilEndpoints.Map(app);
         MessageEndpoints.Map(app);
+        StoreEndpoints.Map(app);
+        PaymentEndpoints.Map(app);
+        DinnerEndpoints.Map(app);
+        ClubEndpoints.Map(app);
         return app;
     }
 
