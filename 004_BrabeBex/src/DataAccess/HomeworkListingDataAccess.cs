@@ -6,7 +6,6 @@ using Xamarin.Forms;
 using System.Threading.Tasks;
 using BrabeBex.Models;
 using BrabeBex.Helpers;
-using Plugin.pbXSettings.pbXNet;
 using Newtonsoft.Json.Linq;
 
 namespace BrabeBex.DataAccess
@@ -103,7 +102,7 @@ namespace BrabeBex.DataAccess
             try
             {
                 //Getting the complete URl endpoint to call the web service API
-                string encodedURl = Convert.ToBase64String(url.ToByteArray());
+                string encodedURl = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(url));
 
                 var schoolInfo = JsonConvert.DeserializeObject<SchoolInfoModel>(Settings.SelectedSchoolDetails);
 

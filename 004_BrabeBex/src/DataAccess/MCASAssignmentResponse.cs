@@ -9,7 +9,6 @@ using Serilog;
 using BrabeBex.Models;
 using Xamarin.Forms;
 using BrabeBex.DataAccess;
-using Microsoft.ApplicationInsights;
 
 namespace BrabeBex.DataAccess
 {
@@ -36,6 +35,8 @@ namespace BrabeBex.DataAccess
                 // A fresh collection on each call, so a failed or empty fetch returns an empty
                 // list rather than the previous page.
                 homeworkBehaviorCollection = new ObservableCollection<HomeworkBehaviorModel>();
+                if (string.IsNullOrEmpty(Helpers.Settings.SelectedYearRecord))
+                    await new StudentBehaviourDataAccess().GetStudentBehaviorByToken(Constant.STUDENT_BEHAVIOUR_LISTING + _selectedStudentInfo.studentID, await DataAccess.GetToken());
                 var SelectedYearInfo = JsonConvert.DeserializeObject<OverallStudentAttendanceModel>(Helpers.Settings.SelectedYearRecord);
 
                 var token = await DataAccess.GetToken();

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using BrabeBex.Droid;
 using BrabeBex.Helpers;
 using BrabeBex.Models;
 using RestSharp;
@@ -11,7 +10,7 @@ using Xamarin.Forms;
 
 namespace BrabeBex.DataAccess
 {
-    public class ParentalConsentsDataAccess : ContentPage
+    public class ParentalConsentsDataAccess
     {
         public ParentalConsentsDataAccess() { }
 

@@ -67,6 +67,8 @@ namespace BrabeBex.DataAccess
                 // empty JObject.
                 JObject json = JObject.Parse(response.Content);
                 var dates1 = new OverallStudentAttendanceModel(json);
+                if (dates1.YearID != null)
+                    Settings.SelectedYearRecord = JsonConvert.SerializeObject(dates1);
                 var test = json.GetValue("error");
                 if (test == null)
                 {

@@ -103,8 +103,7 @@ namespace BrabeBex.DataAccess
 
         /// <summary>
         /// Returns the document content with every double quote stripped, or "" on failure or an
-        /// empty body. The formatType and isEncrypted arguments are not forwarded. The body always
-        /// asks for "PDF", encrypted.
+        /// empty body.
         /// </summary>
         public async Task<string> LoadReportDetailsAsync(string Path, string formatType, bool isEncrypted)
         {
@@ -135,7 +134,7 @@ namespace BrabeBex.DataAccess
                 request.RequestFormat = DataFormat.Json;
                 // With DataFormat.Json, RestSharp serializes this model's public fields as the
                 // JSON body.
-                request.AddBody(new StudentReportDetailsRequestModel(Path, "PDF", true));
+                request.AddBody(new StudentReportDetailsRequestModel(Path, formatType, isEncrypted));
 
                 _restClient.ExecuteAsync(request, restResponse =>
                 {

@@ -8,12 +8,10 @@ using Newtonsoft.Json.Linq;
 using RestSharp;
 using Xamarin.Essentials;
 using Syncfusion.Licensing;
-using BrabeBex.Business;
 using BrabeBex.Helpers;
 using RestSharp.Extensions;
 using BrabeBex.Models;
 using Serilog;
-using BrabeBex.Views;
 using Xamarin.Forms;
 using Polly;
 using System.Net;
@@ -97,13 +95,12 @@ namespace BrabeBex.DataAccess
 					}
 				}
 
+				timeTableList = timeTableList.OrderBy(t => t.StartDate).ToList();
 				if (timeTableList.Count >= 1)
 				{
-					// The white line colour is set before sorting, so it goes on the last row in
-					// server order, which after the sort need not be the last row shown.
+					// The last lesson shown gets a white line, which hides its connector.
 					timeTableList[timeTableList.Count - 1].LineColor = "#FFFFFF";
 				}
-				timeTableList = timeTableList.OrderBy(t => t.StartDate).ToList();
 
 				return timeTableList;
             }

@@ -1,6 +1,5 @@
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
-using BrabeBex.Constants;
 using BrabeBex.Models;
 using System;
 using System.Globalization;

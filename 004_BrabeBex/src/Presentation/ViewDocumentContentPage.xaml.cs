@@ -240,8 +240,7 @@ namespace BrabeBex.Presentation
         private void DisplayWordDocument()
         {
             MemoryStream stream = new MemoryStream(this._documentData);
-            // The stream is always parsed as Docx, whether the file ended in .doc or .docx.
-            Syncfusion.DocIO.DLS.WordDocument document = new Syncfusion.DocIO.DLS.WordDocument(stream, Syncfusion.DocIO.FormatType.Docx);
+            Syncfusion.DocIO.DLS.WordDocument document = new Syncfusion.DocIO.DLS.WordDocument(stream, Syncfusion.DocIO.FormatType.Automatic);
 
 
             //Instantiate the Word to PDF converter.
@@ -264,6 +263,7 @@ namespace BrabeBex.Presentation
 
 
             pdfDocument.Save(outputStream);
+            outputStream.Position = 0;
 
             //Close the PDF document
             pdfDocument.Close();

@@ -33,7 +33,7 @@ namespace BrabeBex.Presentation.Calenders
             }
         }
 
-        DashboardAcademicCalenderPage page = new DashboardAcademicCalenderPage();
+        DashboardAcademicCalenderPage page;
         ObservableCollection<WholeAcademicYearCalendeModel> ob = new ObservableCollection<WholeAcademicYearCalendeModel>();
 
 
@@ -42,8 +42,7 @@ namespace BrabeBex.Presentation.Calenders
 
         WholeAcademicYearCalendeModel wholeAcademicYearCalendeModel = new WholeAcademicYearCalendeModel();
         /// <summary>
-        /// The dashboard passed in replaces the instance created by the field initializer, and
-        /// DateClicked refreshes it.
+        /// DateClicked refreshes the dashboard passed in.
         /// </summary>
         public CalenderForAcademicCalenderPage(DashboardAcademicCalenderPage ob)
         {

@@ -169,7 +169,6 @@ namespace BrabeBex.Presentation.DashBoardPages
                 _studentTimeTableList = new List<StudentTimeTableModel>();
                 DependencyService.Get<IProgressInterface>().Show("Loading...");
                 var ob = new StudentTimeTableDataAccess();
-                var selectedYear = JsonConvert.DeserializeObject<OverallStudentAttendanceModel>(Settings.SelectedYearRecord);
                 SelectedChildInfo = JsonConvert.DeserializeObject<SelectChildModel>(Settings.SelectedStudentInformation);
                 // Query values are not zero-padded: 5 March 2024 gives year=2024&month=3&date=5.
                 var endPoint = Constant.TIME_TABLE + "studentid=" + SelectedChildInfo.studentID + "&year=" + Global.SelectedDate.Year.ToString() + "&month=" + Global.SelectedDate.Month.ToString() + "&date=" + Global.SelectedDate.Day.ToString();

@@ -1,6 +1,5 @@
 using Microsoft.AppCenter.Crashes;
 using Rg.Plugins.Popup.Services;
-using BrabeBex.Controls;
 using BrabeBex.DataAccess;
 using BrabeBex.Models;
 using BrabeBex.Presentation.Calenders;

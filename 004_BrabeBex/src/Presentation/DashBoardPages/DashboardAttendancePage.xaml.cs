@@ -2,7 +2,6 @@ using CustomEntryPCL;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rg.Plugins.Popup.Services;
-using BrabeBex.Controls;
 using BrabeBex.DataAccess;
 using BrabeBex.Models;
 using System;

@@ -1,31 +1,54 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
-using Framework.Business.Parent.Behavior;
-using Framework.Business.Parent.Behavior.Service;
-using Framework.Business.Parent.DashboardService;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using BrabeBex.Helpers;
 using BrabeBex.Models;
-using BrabeBex.Models.ApiModels;
-using BrabeBex.Presentation.LocationUtils;
-using BrabeBex.Service;
-using BrabeBex.Utils;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BrabeBex.Presentation.DashBoardPages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DashboardBehaviorDetailPage : ContentPage
     {
-        public DashboardBehaviorDetailPage()
+        StudentBehaviourModel modal;
+        ObservableCollection<BehaviourConfigurationModel> behaviourConfigurationCollection;
+
+        public DashboardBehaviorDetailPage(StudentBehaviourModel data)
         {
             InitializeComponent();
+            modal = data;
+            behaviourConfigurationCollection = JsonConvert.DeserializeObject<ObservableCollection<BehaviourConfigurationModel>>(Settings.BehaviourConfiguration)
+                ?? new ObservableCollection<BehaviourConfigurationModel>();
 
             // GetBehaviourDetail is called without being awaited here, so the constructor returns
             // before the detail is loaded and rows must tolerate filling in later.
             GetBehaviourDetail();
+        }
+
+        /// <summary>
+        /// Row i shows the field the school put at position i, under the school's caption; a
+        /// position without a field hides its row.
+        /// </summary>
+        async void GetBehaviourDetail()
+        {
+            var rows = new[] { (gridFirst, lblFirst, lblFirstDef), (gridSecond, lblSecond, lblSecondDef), (gridThird, lblThird, lblThirdDef),
+                (gridFourth, lblFourth, lblFourthDef), (gridFifth, lblFifth, lblFifthDef), (gridSixth, lblSix, lblSixDef),
+                (gridSeventh, lblSeven, lblSevenDef), (gridEight, lblEight, lblEightDef), (gridNine, lblNine, lblNineDef),
+                (gridTen, lblTen, lblTenDef), (gridEleven, lblEleven, lblElevenDef), (gridTwelve, lblTwelve, lblTwelveDef) };
+            for (int i = 0; i < rows.Length; i++)
+            {
+                var value = await GetValue(i + 1);
+                rows[i].Item1.IsVisible = value != null;
+                if (value != null)
+                {
+                    rows[i].Item2.Text = (string)value[0];
+                    rows[i].Item3.Text = (string)value[1];
+                }
+            }
         }
 
         /// <summary>

@@ -7,10 +7,10 @@ namespace BrabeBex.Presentation.DashBoardPages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DashboardBehaviorDetailPage : ContentPage
     {
-        public DashboardBehaviorDetailPage()
-        {
-            InitializeComponent();
-        }
+        Grid gridFirst, gridSecond, gridThird, gridFourth, gridFifth, gridSixth, gridSeventh, gridEight, gridNine, gridTen, gridEleven, gridTwelve;
+        Label lblFirst, lblFirstDef, lblSecond, lblSecondDef, lblThird, lblThirdDef, lblFourth, lblFourthDef, lblFifth, lblFifthDef,
+            lblSix, lblSixDef, lblSeven, lblSevenDef, lblEight, lblEightDef, lblNine, lblNineDef, lblTen, lblTenDef,
+            lblEleven, lblElevenDef, lblTwelve, lblTwelveDef;
 
         /// <summary>
         /// Builds the whole page in code: twelve captioned rows stacked top to bottom inside a

@@ -1,5 +1,4 @@
 using System;
-using BrabeBex.Utilities.Configurations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -46,7 +45,6 @@ namespace BrabeBex.Presentation.DashBoardPages
             // Events starts selected, matching the XAML's initial dark events colours and silver
             // points colours.
             btnBhvEvents.IsEnabled = false;
-            contentViewBhv.Content = new DashboardBehaviourPage();
         }
 
         protected override void OnAppearing()

@@ -40,7 +40,7 @@ namespace BrabeBex.Presentation.DashBoardPages
             try
             {
                 var baseAddressStore = AppContainer.ServiceProvider.GetRequiredService<Framework.Business.Contracts.Environment.IBaseAddressStore>();
-                var studentDetailBaseAddress = await baseAddressStore.GetBaseAddressAsync(modal.SchoolID, Framework.WebServices.Enums.UserType.Student, false);
+                var studentDetailBaseAddress = await baseAddressStore.GetBaseAddressAsync(modal.SchoolID, Framework.WebServices.Enums.UserType.Parent, false);
 
                 var accountSore = AppContainer.ServiceProvider.GetRequiredService<Framework.Business.Parent.Contracts.Environment.IAccountStore>();
                 var serviceTokenProvider = AppContainer.ServiceProvider.GetRequiredService<Framework.Business.Parent.Contracts.Environment.IServiceTokenProvider>();

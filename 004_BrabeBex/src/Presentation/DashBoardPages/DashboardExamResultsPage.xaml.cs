@@ -87,7 +87,7 @@ namespace BrabeBex.Presentation.DashBoardPages
                     // than an error.
                     if (!string.IsNullOrEmpty(token))
                     {
-                        await SaveUserActivityDataAccess.SaveUserActivity(Constant.DATA_REQUEST, Constant.EXAM_TIMETABLE_TAPPED_MESSAGE, token, null, null);
+                        await SaveUserActivityDataAccess.SaveUserActivity(Constant.DATA_REQUEST, Constant.EXAM_RESULTS_MESSAGE, token, null, null);
                         examResultData = await new ExamResultDataAccess().GetExamResults(token);
                     }
                     if (examResultData.Count == 0)

@@ -4,13 +4,15 @@ using Xamarin.Forms.Xaml;
 
 namespace BrabeBex.Presentation.DashBoardPages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DashboardHomeworkDetailPage : ContentPage
     {
-        public DashboardHomeworkDetailPage()
-        {
-            InitializeComponent();
-        }
+        Grid gridhomeworkType, gridTitle, gridStatus, gridClass, gridDescription, gridAssignedDate, gridDueDate, gridRescource,
+            gridAssignedBy, gridScore, gridSubmittedWork, gridTeacherComment, gridStudentComment;
+        Label lblHomeworkTypeTitle, lblHomeworkTypeTitleDef, lblTitle, lblTitleDef, lblStatus, lblStatusDef, lblClass, lblClassDef,
+            lblDescription, lblDescriptionDef, lblAssignedDate, lblAssignedDateDef, lblDueDate, lblDueDateDef, lblResource,
+            lblAssignedBy, lblAssignedByDef, lblScore, lblScoreDef, lblSubmittedWork, lblSubmittedWorkDef,
+            lblTeacherComment, lblTeacherCommentDef, lblStudentComment, lblStudentCommentDef;
+        StackLayout stackLayoutResourceDef;
 
         /// <summary>
         /// Builds the page in code: each field is a three-row grid holding a caption (row 0), its

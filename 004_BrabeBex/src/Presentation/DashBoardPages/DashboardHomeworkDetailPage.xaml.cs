@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rg.Plugins.Popup.Extensions;
 using BrabeBex.DataAccess;
-using BrabeBex.Exceptions;
 using BrabeBex.Helpers;
 using BrabeBex.Interfaces;
 using BrabeBex.Models;

@@ -56,9 +56,8 @@ namespace BrabeBex.Presentation.DashBoardPages
 							groupList.Last().ShouldShowBlankLabel = true;
 						}
 						listviewOnReport.ItemsSource = groupList;
-						// Height uses the count of all non-live rows, not the grouped list, so
-						// several rows for one report make the list taller than its items.
-						listviewOnReport.HeightRequest = (previousReportCount * 90) + 10;
+						// One list row per past report.
+						listviewOnReport.HeightRequest = (groupList.Count() * 90) + 10;
 
 						gridPreviousReports.IsVisible = true;
 						listviewOnReport.IsVisible = true;

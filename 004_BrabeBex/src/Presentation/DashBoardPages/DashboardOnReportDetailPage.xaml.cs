@@ -1,6 +1,7 @@
-using Android.Views;
+using System;
+using System.Collections.ObjectModel;
 using Framework.Business;
-using BrabeBex.Persistence;
+using BrabeBex.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -11,6 +12,73 @@ namespace BrabeBex.Presentation.DashBoardPages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DashboardOnReportDetailPage : ContentPage
     {
+        ScrollView scrollView;
+        StackLayout stackMain;
+        Grid gridReason, gridClass, gridSubject, gridAdditionalComment, gridConclusiveComment, gridTeacher, gridTeacherComment,
+            gridBehaviourRating, gridSignedBy, gridBtn;
+        Label lblReason, lblReasonDef, lblClass, lblClassDef, lblSubject, lblSubjectDef, lblAdditionalComment, lblAdditionalCommentDef,
+            lblConclusiveComment, lblConclusiveCommentDef, lblTeacher, lblTeacherDef, lblTeacherComment, lblTeacherCommentDef,
+            lblBehaviourRating, lblSignedBy, lblSignedByDef, lblEmpty;
+        Image ratingStar1, ratingStar2, ratingStar3, ratingStar4, ratingStar5;
+        Button btnPrev, btnNext;
+
+        /// <summary>
+        /// The rows of one report, newest first; Previous/Next step through them.
+        /// </summary>
+        readonly ObservableCollection<OnReportModel> _reportRows;
+        int _index;
+
+        public DashboardOnReportDetailPage(ObservableCollection<OnReportModel> reportRows)
+        {
+            InitializeComponent();
+            _reportRows = reportRows ?? new ObservableCollection<OnReportModel>();
+            BindRow();
+        }
+
+        void ButtonClicked(object sender, EventArgs e)
+        {
+            if ((string)((Button)sender).CommandParameter == "Prev")
+                _index = Math.Max(0, _index - 1);
+            else
+                _index = Math.Min(_reportRows.Count - 1, _index + 1);
+            BindRow();
+        }
+
+        void BindRow()
+        {
+            bool hasRows = _reportRows.Count > 0;
+            foreach (var view in stackMain.Children)
+                view.IsVisible = hasRows;
+            lblEmpty.IsVisible = !hasRows;
+            if (!hasRows)
+                return;
+
+            var row = _reportRows[_index];
+            Title = row.Date.ToString("dd/MM/yyyy");
+            lblReason.Text = "Reason";
+            lblReasonDef.Text = row.Reason;
+            lblClass.Text = "Class";
+            lblClassDef.Text = row.Class;
+            lblSubject.Text = "Subject";
+            lblSubjectDef.Text = row.Subject;
+            lblAdditionalComment.Text = "Additional Comment";
+            lblAdditionalCommentDef.Text = row.AdditionalComment;
+            lblConclusiveComment.Text = "Conclusive Comment";
+            lblConclusiveCommentDef.Text = row.ConclusiveComment;
+            lblTeacher.Text = "Teacher";
+            lblTeacherDef.Text = row.Teacher;
+            lblTeacherComment.Text = "Teacher Comment";
+            lblTeacherCommentDef.Text = row.TeacherComment;
+            lblBehaviourRating.Text = "Behaviour Rating";
+            Image[] stars = { ratingStar1, ratingStar2, ratingStar3, ratingStar4, ratingStar5 };
+            for (int i = 0; i < stars.Length; i++)
+                stars[i].Source = i < row.BehaviourRating ? "StarFilled.png" : "StarEmpty.png";
+            lblSignedBy.Text = "Signed By";
+            lblSignedByDef.Text = row.SignedBy;
+            btnPrev.IsEnabled = _index > 0;
+            btnNext.IsEnabled = _index < _reportRows.Count - 1;
+        }
+
         /// <summary>
         /// Elements are registered in the name scope so lookups by name find them.
         /// </summary>

@@ -147,9 +147,9 @@ namespace BrabeBex.Presentation.DashBoardPages
                     //Student Report Access
                     ObservableCollection<StudentReportModel> observableCollection = await _studentReportDA.LoadReportListing();
 
-                    // With no reports, the empty label replaces the list and the method returns
-                    // before the list source is assigned.
-                    if (observableCollection.Count == 0)
+                    // With no reports (or a failed load), the empty label replaces the list and the
+                    // method returns before the list source is assigned.
+                    if (observableCollection == null || observableCollection.Count == 0)
                     {
                         lblEmpty.IsVisible = true;
                         reportListView.IsVisible = false;

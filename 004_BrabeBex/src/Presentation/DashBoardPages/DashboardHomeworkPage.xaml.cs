@@ -13,9 +13,6 @@ namespace BrabeBex.Presentation.DashBoardPages {
         
         public static bool shouldDisplayPage = true;
 
-        private OverallStudentAttendanceModel overallStudentAttendanceModel =
-            Newtonsoft.Json.JsonConvert.DeserializeObject<OverallStudentAttendanceModel>(Helpers.Settings.SelectedYearRecord);
-
         public DashboardHomeworkPage()
         {
             this.InitializeComponent();
@@ -98,24 +95,24 @@ namespace BrabeBex.Presentation.DashBoardPages {
                     var homeworkNotCompletedColor = await getHomeworkList.GetHomeworkColorCodes("MCASHomeworkModule_HomeworkStatusType_NotCompleted_BackgroundColour");
                     var homeworkMissedColor = await getHomeworkList.GetHomeworkColorCodes("MCASHomeworkModule_HomeworkStatusType_Missed_BackgroundColour");
 
+                    homeworkCompletedColor = homeworkCompletedColor.Replace("\"", "");
                     if (!homeworkCompletedColor.StartsWith("#"))
                     {
-                        homeworkCompletedColor = homeworkCompletedColor.Replace("\"", "");
                         homeworkCompletedColor = "#" + homeworkCompletedColor;
-                        Global.homeworkCompletedColor = homeworkCompletedColor;
                     }
+                    Global.homeworkCompletedColor = homeworkCompletedColor;
+                    homeworkNotCompletedColor = homeworkNotCompletedColor.Replace("\"", "");
                     if (!homeworkNotCompletedColor.StartsWith("#"))
                     {
-                        homeworkNotCompletedColor = homeworkNotCompletedColor.Replace("\"", "");
                         homeworkNotCompletedColor = "#" + homeworkNotCompletedColor;
-                        Global.homeworkNotCompletedColor = homeworkNotCompletedColor;
                     }
+                    Global.homeworkNotCompletedColor = homeworkNotCompletedColor;
+                    homeworkMissedColor = homeworkMissedColor.Replace("\"", "");
                     if (!homeworkMissedColor.StartsWith("#"))
                     {
-                        homeworkMissedColor = homeworkMissedColor.Replace("\"", "");
                         homeworkMissedColor = "#" + homeworkMissedColor;
-                        Global.homeworkMissedColor = homeworkMissedColor;
                     }
+                    Global.homeworkMissedColor = homeworkMissedColor;
                     var currentStudentInformation = JsonConvert.DeserializeObject<SelectChildModel>(Helpers.Settings.SelectedStudentInformation);
                     var homeworkData = await getHomeworkList.GetHomeworkList(persistentToken);
                     var quizList = await new DataAccess.HomeworkListingDataAccess().GetQuizList();
