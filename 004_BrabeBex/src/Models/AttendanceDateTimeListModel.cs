@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using GalraNo.ObsaNor;
 
 namespace BrabeBex.Models
 {

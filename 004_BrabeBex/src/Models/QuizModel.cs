@@ -1,4 +1,3 @@
-using GalraNo.ObsaNor;
 using System;
 
 namespace BrabeBex.Models

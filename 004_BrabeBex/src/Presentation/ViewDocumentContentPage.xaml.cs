@@ -240,7 +240,7 @@ namespace BrabeBex.Presentation
         private void DisplayWordDocument()
         {
             MemoryStream stream = new MemoryStream(this._documentData);
-            Syncfusion.DocIO.DLS.WordDocument document = new Syncfusion.DocIO.DLS.WordDocument(stream, Syncfusion.DocIO.FormatType.Automatic);
+            Syncfusion.DocIO.DLS.WordDocument document = new Syncfusion.DocIO.DLS.WordDocument(stream, _fileName.ToLower().EndsWith(".doc") ? Syncfusion.DocIO.FormatType.Doc : Syncfusion.DocIO.FormatType.Docx);
 
 
             //Instantiate the Word to PDF converter.

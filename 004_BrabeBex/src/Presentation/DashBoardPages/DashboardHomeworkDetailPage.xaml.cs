@@ -4,7 +4,6 @@ using Microsoft.AppCenter.Crashes;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Rg.Plugins.Popup.Extensions;
 using BrabeBex.DataAccess;
 using BrabeBex.Helpers;
 using BrabeBex.Interfaces;
