@@ -42,9 +42,9 @@ namespace BrabeBex
             {
                 return DateTimeOffset.FromUnixTimeMilliseconds(long.Parse(match.Groups[1].Value)).LocalDateTime;
             }
-            return DateTime.TryParse(date, CultureInfo.CurrentCulture, DateTimeStyles.None, out var value)
+            return DateTime.TryParse(date, CultureInfo.InvariantCulture, DateTimeStyles.None, out var value)
                 ? value
-                : DateTime.Parse(date, CultureInfo.InvariantCulture);
+                : DateTime.Parse(date, CultureInfo.CurrentCulture);
         }
 
         private static T Read<T>(JToken data, string key, T empty)
