@@ -410,6 +410,20 @@ public static class PupilEndpoints
         return pupil == null ? Results.NotFound() : Results.Json(body(pupil));
     }
 
+    /// <summary>Runs the body for the caller's pupil and an item found for them (404 otherwise), under the state lock; an IResult from the body is returned as is.</summary>
+    public static IResult WithItem<T>(HttpContext ctx, SchoolState s, int sid, Func<School, Pupil, T> find, Func<School, Pupil, T, object> body) where T : class
+    {
+        var school = ctx.Caller().School;
+        var pupil = OwnPupil(ctx.Caller(), s, sid);
+        var item = pupil == null ? null : find(school, pupil);
+        if (item == null) return Results.NotFound();
+        lock (s.Sync)
+        {
+            var result = body(school, pupil, item);
+            return result as IResult ?? Results.Json(result);
+        }
+    }
+
     /// <summary>
     /// Registered sessions of the school year up to now: present unless the pupil's record (dates of the current
     /// school year) says otherwise; sessions of today not yet registered are not taken.

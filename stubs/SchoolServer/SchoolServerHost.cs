@@ -35,6 +35,7 @@ public static class SchoolServerHost
         PaymentEndpoints.Map(app);
         DinnerEndpoints.Map(app);
         ClubEndpoints.Map(app);
+        ParentsEveningEndpoints.Map(app);
         return app;
     }
 
