@@ -30,6 +30,12 @@ public static class SchoolServerHost
         CoreEndpoints.Map(app);
         AccountEndpoints.Map(app);
         PupilEndpoints.Map(app);
+        MessageEndpoints.Map(app);
+        StoreEndpoints.Map(app);
+        PaymentEndpoints.Map(app);
+        DinnerEndpoints.Map(app);
+        ClubEndpoints.Map(app);
+        ParentsEveningEndpoints.Map(app);
         return app;
     }
 
