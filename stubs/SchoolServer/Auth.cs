@@ -70,6 +70,9 @@ public static class Auth
 
     public static Caller Caller(this HttpContext ctx) => (Caller)ctx.Items["Caller"];
 
+    /// <summary>401 when a path's contact id is not the caller's, else null (for "??" chains).</summary>
+    public static IResult DenyOther(HttpContext ctx, int uid) => uid == ctx.Caller().Contact.ID ? null : Unauthorized();
+
     public static RouteGroupBuilder RequireToken(this RouteGroupBuilder group) =>
         group.AddEndpointFilter(async (fc, next) =>
         {
