@@ -10,13 +10,10 @@ using BrabeBex.Models.ClubsAndTrips;
 using Xamarin.Forms;
 using Serilog;
 using System.Net;
-using BrabeBex.Models.Masters;
-using BrabeBex.Models.UploadModels;
 using System.Net.NetworkInformation;
 using BrabeBex.Models.Store;
 using System.Linq;
 using BrabeBex.Models.QuickTopup;
-using BrabeBex.Models.Document;
 
 namespace BrabeBex.DataAccess
 {
@@ -508,7 +505,7 @@ namespace BrabeBex.DataAccess
             try
             {
                 SelectChildModel selectChildModel = JsonConvert.DeserializeObject<SelectChildModel>(Settings.SelectedStudentInformation);
-                string endPoint = Constant.ENROLLED_GROUP_TYPE + "/" + selectChildModel.studentID + "/" + type.ToString();
+                string endPoint = Constant.ENROLLED_GROUP_TYPE + selectChildModel.studentID + "/" + type.ToString();
 
                 string JsonString = await DataAccess.GetToken(false);
 
@@ -544,8 +541,8 @@ namespace BrabeBex.DataAccess
         }
 
         /// <summary>
-        /// This endpoint constant has no "/" added before the student id, unlike the enrolled and
-        /// waiting-list ones, so the separator has to come from the constant itself.
+        /// The endpoint constant ends in "/", so the student id follows it directly, as for the
+        /// enrolled and waiting-list ones.
         /// </summary>
         public async Task<ObservableCollection<AvailableClubsAndTripsModel>> GetAvailableGroupType(int type)
         {
@@ -592,7 +589,7 @@ namespace BrabeBex.DataAccess
             {
 
                 SelectChildModel selectChildModel = JsonConvert.DeserializeObject<SelectChildModel>(Settings.SelectedStudentInformation);
-                string endPoint = Constant.WAITING_LIST_GROUP_TYPE + "/" + selectChildModel.studentID + "/" + type.ToString();
+                string endPoint = Constant.WAITING_LIST_GROUP_TYPE + selectChildModel.studentID + "/" + type.ToString();
 
                 string JsonString = await DataAccess.GetToken(false);
 

@@ -1,11 +1,11 @@
 using BrabeBex.DataAccess;
-using BrabeBex.Model;
 using BrabeBex.ViewModels;
 
 using System;
 using System.Threading.Tasks;
 using Serilog;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace BrabeBex.Presentation
 {

@@ -10,7 +10,7 @@ namespace BrabeBex.Presentation
 	{
 		public DinnerItemDetailPageViewModel ViewModel { get; set; }
 
-		public DinnerItemDetailPage(DinnerMenu.DinnerMealSelectionAvailableDay item)
+		public DinnerItemDetailPage(Models.DinnerMenu.DinnerMealSelectionAvailableDay item)
 		{
 			InitializeComponent();
 

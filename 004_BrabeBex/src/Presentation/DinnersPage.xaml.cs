@@ -37,6 +37,8 @@ namespace BrabeBex.Presentation
 
             EndDatePicker.Date = DateTime.Now;
 
+            StartDateLabel.Text = StartDatePicker.Date.ToShortDateString();
+
             EndDateLabel.Text = EndDatePicker.Date.ToShortDateString();
         }
 

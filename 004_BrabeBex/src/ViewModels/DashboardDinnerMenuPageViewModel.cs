@@ -146,9 +146,9 @@ namespace BrabeBex.ViewModels
         {
             try
             {
-                // Finds the Monday of today's week. On a Wednesday (DayOfWeek 3) this steps back 2
-                // days. On a Sunday (DayOfWeek 0) it steps forward 1 day to the following Monday.
-                var currentStartDate = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek + 1);
+                // Finds the Monday of today's week. On a Wednesday this steps back 2 days, on a
+                // Sunday 6 days.
+                var currentStartDate = DateTimeExtensions.StartOfWeek(DateTime.Today, DayOfWeek.Monday);
                 // The end of the week is the Sunday, six days after the Monday.
                 var endDate = currentStartDate.AddDays(6);
                 // This first fetch is needed to get SelectionWeeks, so the real current week can
@@ -606,7 +606,7 @@ namespace BrabeBex.ViewModels
         public async Task CheckHiddenMenusAsync()
         {
             var hiddenMenus = await _dinnerMenuDataAccess.FindStudentDinnerHiddenMenus();
-            if (hiddenMenus.Count > 0)
+            if (hiddenMenus != null && hiddenMenus.Count > 0)
             {
                 StringBuilder stringBuilder = new StringBuilder();
                 stringBuilder.Append("Your meal selections on the following dates are no longer available. Please re-select your meals for these days or contact the school to make a change.\n");

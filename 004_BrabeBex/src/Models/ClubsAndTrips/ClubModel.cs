@@ -1,6 +1,4 @@
 using Newtonsoft.Json.Linq;
-using BrabeBex.Models.ClubsAndTrips.StudentsClubs;
-using BrabeBex.Models.StudentAbsence;
 using System;
 using System.Collections.ObjectModel;
 using System.Net.Http.Headers;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using BrabeBex.Models.StudentAbsence;
 using System;
 using System.Net.Http.Headers;
 

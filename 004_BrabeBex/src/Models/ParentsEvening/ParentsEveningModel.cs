@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Android.Content.Res;
-using Android.Graphics;
-using Android.Widget;
 using Newtonsoft.Json.Linq;
-using BrabeBex.Helper;
 
 namespace BrabeBex.Models.ParentsEvening
 {

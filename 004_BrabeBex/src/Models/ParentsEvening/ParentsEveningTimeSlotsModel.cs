@@ -1,11 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Android.Content.Res;
-using Android.Graphics;
-using Android.Widget;
 using Newtonsoft.Json.Linq;
-using BrabeBex.Helper;
 
 namespace BrabeBex.Models.ParentsEvening
 {

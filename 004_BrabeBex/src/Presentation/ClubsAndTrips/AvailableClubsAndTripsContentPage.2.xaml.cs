@@ -5,7 +5,6 @@ using BrabeBex.DataAccess;
 using BrabeBex.Models.ClubsAndTrips;
 using BrabeBex.Interfaces;
 using BrabeBex.Models;
-using BrabeBex.Presentation.Common;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -22,7 +21,7 @@ namespace BrabeBex.Presentation.ClubsAndTrips
         List<ClubAttachment> _clubAttachments;
         public int ClubID { get; set; }
         int groupType;
-        ClubsAndTripsDataAccess _clubsAndTripsDataAccessObject;
+        ClubsAndTripsDataAccess _clubsAndTripsDataAccessObject = new ClubsAndTripsDataAccess();
 
         private async System.Threading.Tasks.Task<bool> CheckClubReservation(int clubID)
         {

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace BrabeBex.Presentation.ClubsAndTrips
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AvailableClubsAndTripsContentPage : ContentPage
     {
         public AvailableClubsAndTripsContentPage()

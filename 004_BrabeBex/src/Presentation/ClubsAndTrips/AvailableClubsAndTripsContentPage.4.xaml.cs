@@ -5,7 +5,9 @@ namespace BrabeBex.Presentation.ClubsAndTrips {
     
     public partial class AvailableClubsAndTripsContentPage {
         private sealed partial class xs {
-            
+
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one instalment row: a single auto-height row split 6:5:5, so the title gets
             /// 6/16 of the width and the date and amount 5/16 each.

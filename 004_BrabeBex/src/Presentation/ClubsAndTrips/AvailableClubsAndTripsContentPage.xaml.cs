@@ -8,6 +8,7 @@ using BrabeBex.Models.ClubsAndTrips;
 using BrabeBex.Models.Store;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -19,6 +20,117 @@ namespace BrabeBex.Presentation.ClubsAndTrips
 {
     public partial class AvailableClubsAndTripsContentPage : ContentPage
     {
+        AvailableClubsAndTripsDetailModel _detailedModel;
+        /// <summary>
+        /// The first instalment (the deposit) of an instalment club or trip.
+        /// </summary>
+        ClubInstalmentDetails _clubInstalmentDetails;
+        ObservableCollection<ClubCharges> clubCharges;
+        ObservableCollection<ClubsAndTripsRunningBalanceModel> clubSchedule;
+        List<ClubChargeSelected> clubChargeSelected = new List<ClubChargeSelected>();
+        ClubCharges selectedChargeType;
+        Calendar myCalender;
+        bool _isEnrolled;
+
+        /// <summary>
+        /// groupType: 1 clubs, 2 trips, 3 wraparound care; isEnrolled shows the details without
+        /// booking buttons. Callers set ClubID and await GetDetails before showing the page.
+        /// </summary>
+        public AvailableClubsAndTripsContentPage(int groupType, bool isEnrolled) : this()
+        {
+            this.groupType = groupType;
+            _isEnrolled = isEnrolled;
+            clubInstalmentsListView.ItemTemplate = new DataTemplate(() => new xs { parentValues = new object[] { this } }.LoadDataTemplate());
+            listviewRunningBalanceKey.ItemTemplate = new DataTemplate(() => new xt { root = this, parentValues = new object[] { this } }.LoadDataTemplate());
+        }
+
+        /// <summary>
+        /// Loads the club or trip (without attachment data) and fills the page; false when it
+        /// cannot be loaded.
+        /// </summary>
+        public async Task<bool> GetDetails(string clubId)
+        {
+            _detailedModel = await _clubsAndTripsDataAccessObject.GetAvailableClubsListingDetail(clubId, false);
+            var model = _detailedModel;
+            scrollViewParent.IsVisible = model != null;
+            lblNoDataFound.IsVisible = model == null;
+            if (model == null)
+                return false;
+
+            var isRunningBalance = model.Price == "RunningBalance";
+            var spaces = model.MembershipLimit - model.StudentCount - model.ReservedSpaces;
+            var isFull = !isRunningBalance && !model.IsUnlimited && spaces <= 0;
+            var student = JsonConvert.DeserializeObject<SelectChildModel>(Settings.SelectedStudentInformation);
+
+            headingLabel.Text = model.CollectionName;
+            lblClubName.Text = model.CollectionName;
+            lblCost.Text = model.Cost == 0 ? "Free" : model.Price == "Variable" ? "£" + model.VariablePriceMin.ToString("0.00") + " to £" + model.Cost.ToString("0.00") : "£" + model.Cost.ToString("0.00") + (isRunningBalance ? " per session" : "");
+            lblTypeValue.Text = model.CollectionTypeName;
+            lblMainTeacherValue.Text = model.StaffName;
+            lblDayValue.Text = model.DayOfWeek;
+            gridDay.IsVisible = !string.IsNullOrEmpty(model.DayOfWeek);
+            lblStartTimeValue.Text = model.StartTime.ToString("HH:mm");
+            gridStartTime.IsVisible = model.StartTime != default(DateTime);
+            lblSessionTimeValue.Text = model.SessionLength + " minutes";
+            gridSessionTime.IsVisible = model.SessionLength > 0;
+            lblPlacesValue.Text = model.IsUnlimited ? "Unlimited" : model.MembershipLimit.ToString();
+            lblSpacesAvailableValue.Text = model.IsUnlimited ? "Unlimited" : spaces > 0 ? spaces.ToString() : "Full";
+            gridPlaces.IsVisible = gridSpacesAvailable.IsVisible = !isRunningBalance;
+            lblPupilValue.Text = student.studentName;
+            lblDescriptionValue.Text = model.CollectionDescription;
+
+            _clubInstalmentDetails = model.ClubInstalmentList.OrderBy(i => i.InstalmentNumber).FirstOrDefault();
+            instalmentHeaderGrid.IsVisible = clubInstalmentsListView.IsVisible = model.Price == "Instalment" && _clubInstalmentDetails != null;
+            clubInstalmentsListView.ItemsSource = model.ClubInstalmentList;
+            clubInstalmentsListView.HeightRequest = model.ClubInstalmentList.Count * 45;
+
+            clubCharges = model.clubCharges;
+            clubSchedule = model.ClubSchedule ?? new ObservableCollection<ClubsAndTripsRunningBalanceModel>();
+            selectedChargeType = clubCharges.FirstOrDefault(c => c.IsDefault);
+            stackRunningBalanceKey.IsVisible = isRunningBalance && clubCharges.Count > 1;
+            listviewRunningBalanceKey.ItemsSource = clubCharges;
+            listviewRunningBalanceKey.HeightRequest = clubCharges.Count * 45;
+            stackCalendarSelect.IsVisible = isRunningBalance && clubSchedule.Count > 0;
+            lblErol.IsVisible = model.MCASBuyingOption == 2;
+            lblPref.IsVisible = model.MCASBuyingOption == 1;
+            if (stackCalendarSelect.IsVisible)
+                GenerateRunningBalanceCalendar();
+
+            var canBook = !_isEnrolled && !isFull;
+            btnAddToWaitingList.IsVisible = !_isEnrolled && isFull && model.IsWaitingListEnabled;
+            btnRunningClub.IsVisible = canBook && isRunningBalance;
+            gridInstalmentBtn.IsVisible = canBook && model.Price == "Instalment" && _clubInstalmentDetails != null;
+            btnEnrollNow.IsVisible = canBook && !isRunningBalance && model.IsPartPay;
+            btnAddToBasket.IsVisible = canBook && !isRunningBalance && !gridInstalmentBtn.IsVisible;
+
+            _clubAttachments = null;
+            AttachmentsListView.ItemsSource = model.ClubAttachmentList;
+            AttachmentsListView.HeightRequest = model.ClubAttachmentList.Count * 45;
+            AttachmentsStackLayout.IsVisible = model.ClubAttachmentList.Count > 0;
+            return true;
+        }
+
+        async void BtnBack_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PopModalAsync();
+        }
+
+        /// <summary>
+        /// Picks the charge that the next tapped sessions are booked under.
+        /// </summary>
+        void ListviewRunningBalanceKey_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            if (!(e.SelectedItem is ClubCharges charge))
+                return;
+            foreach (var item in clubCharges)
+            {
+                item.SelectedColour = "#ffffff";
+            }
+            charge.SelectedColour = "#7ee060";
+            selectedChargeType = charge;
+            listviewRunningBalanceKey.SelectedItem = null;
+        }
+
         /// <summary>
         /// Adds the shown club or trip to the shared basket for the selected child. Variable-price
         /// items go to the enrolment popup instead, and nothing is added here. A fixed-price item
@@ -116,11 +228,11 @@ namespace BrabeBex.Presentation.ClubsAndTrips
                         newClubOrTripInCart.TypeId = 3;
                         newClubOrTripInCart.StudentId = selectedStudentData.studentID;
                         //For increasing the expiry time in basket 
-                        if (groupType == 1)
+                        if (groupType != 2)
                         {
                             // The expiry is local time plus the configured minutes. For example,
-                            // 15 minutes added at 10:00 gives 10:15. If groupType is neither 1 nor
-                            // 2, ExpiryDateTime is left at its default.
+                            // 15 minutes added at 10:00 gives 10:15. Wraparound care (3) takes the
+                            // club duration too.
                             newClubOrTripInCart.ExpiryDateTime = DateTime.Now.AddMinutes(Global.ConfigurationData.MCASClubBasketReservationDuration);
                         }
                         //For increasing the expiry time in basket 

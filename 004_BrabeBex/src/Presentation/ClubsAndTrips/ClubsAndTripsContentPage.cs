@@ -92,7 +92,12 @@ namespace BrabeBex.Presentation.ClubsAndTrips
             // Clearing this flag means a later switch to the available tab always rebuilds that
             // view.
             _isAvailableClubsAndTripsViewAppeared = false;
-            if (btnEnrolledClubsAndTrips.IsEnabled)
+            // The disabled button is the selected tab.
+            if (!btnWaitingClubsAndTrips.IsEnabled)
+            {
+                contentViewClubsAndTrips.Content = new WaitingListClubsAndTripsContentView(groupType);
+            }
+            else if (btnEnrolledClubsAndTrips.IsEnabled)
             {
                 contentViewClubsAndTrips.Content = new AvailableClubsAndTripsContentView(groupType);
 
@@ -100,10 +105,6 @@ namespace BrabeBex.Presentation.ClubsAndTrips
             else if (btnAvailableClubsAndTrips.IsEnabled)
             {
                 contentViewClubsAndTrips.Content = new EnrolledClubsAndTripsContentView(groupType);
-            }
-            else if (btnWaitingClubsAndTrips.IsEnabled)
-            {
-                contentViewClubsAndTrips.Content = new WaitingListClubsAndTripsContentView(groupType);
             }
         }
 

@@ -375,7 +375,9 @@ namespace BrabeBex.Presentation.DashBoardPages
                 }
 
                 DependencyService.Get<IProgressInterface>().Show("Loading...");
-                ObservableCollection<TeacherListingModel> oTeacherListingCollection = await new MessageDataAccess().GetStaffListing();
+                // GetStaffListing gives null while the cached people list is current.
+                ObservableCollection<TeacherListingModel> oTeacherListingCollection = await new MessageDataAccess().GetStaffListing()
+                    ?? new ObservableCollection<TeacherListingModel>(Global.CachedListOfPeople.SelectMany(p => p));
                 DependencyService.Get<IProgressInterface>().Hide();
                 // If no teacher matches the row's employee id, this returns null. The next line
                 // then throws, and the catch below only logs it.

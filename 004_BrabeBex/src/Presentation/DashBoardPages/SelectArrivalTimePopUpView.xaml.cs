@@ -85,8 +85,7 @@ namespace BrabeBex.Presentation.DashBoardPages
             if (selectedPE != null)
             {
                 // The colon in the formatted time is replaced with an underscore before it is
-                // sent. The text follows the device's short-time pattern, so it may also carry an
-                // AM/PM suffix.
+                // sent, so 18:15 goes as "18_15".
                 var time=selectedPE.ArrivalTimeStr.Replace(":", "_");
                 MessagingCenter.Send(this, "Arrival_Time_Selected", time);
             }
@@ -113,9 +112,9 @@ namespace BrabeBex.Presentation.DashBoardPages
         }
 
         /// <summary>
-        /// "t" is the culture's short-time pattern, for example "18:15" or "6:15 PM".
+        /// 24-hour clock whatever the culture, for example "18:15"; it also forms a path segment.
         /// </summary>
-        public string ArrivalTimeStr => ArrivalTime.ToString("t");
+        public string ArrivalTimeStr => ArrivalTime.ToString("HH:mm");
 
         public ArrivalTimeModel(DateTime arrivalTime)
         {
