@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using BottomBar.XamarinForms;
 using BrabeBex.DataAccess;
 using BrabeBex.Interfaces;
@@ -18,7 +19,7 @@ namespace BrabeBex.Presentation
     public partial class AnnouncementsPage : ContentPage
     {
         /// <summary>
-        /// Set by Global.RefreshTabs when the tab is selected; the list is shown again then,
+        /// Set by Global.RefreshTabs when the tab is selected; the list is loaded again then,
         /// except on the return from an attachment.
         /// </summary>
         public static bool shouldDisplayPage = true;
@@ -26,16 +27,7 @@ namespace BrabeBex.Presentation
         public AnnouncementsPage()
         {
             InitializeComponent();
-            listViewAnnouncements.RefreshCommand = new Command(async () =>
-            {
-                var token = await DataAccess.DataAccess.GetToken();
-                if (token != null)
-                {
-                    Global.announcementLists = await new AnnouncementListingDataAccess().GetAnnouncementList(token);
-                }
-                ShowAnnouncements();
-                listViewAnnouncements.IsRefreshing = false;
-            });
+            listViewAnnouncements.RefreshCommand = new Command(async () => await LoadAnnouncements());
         }
 
         protected override async void OnAppearing()
@@ -50,6 +42,7 @@ namespace BrabeBex.Presentation
                 return;
             shouldDisplayPage = false;
             ShowAnnouncements();
+            await LoadAnnouncements();
             var token = await DataAccess.DataAccess.GetToken();
             if (!string.IsNullOrEmpty(token))
             {
@@ -57,8 +50,24 @@ namespace BrabeBex.Presentation
             }
         }
 
+        async Task LoadAnnouncements()
+        {
+            listViewAnnouncements.IsRefreshing = true;
+            var token = await DataAccess.DataAccess.GetToken();
+            if (token != null)
+            {
+                Global.announcementLists = await new AnnouncementListingDataAccess().GetAnnouncementList(token);
+            }
+            ShowAnnouncements();
+            listViewAnnouncements.IsRefreshing = false;
+        }
+
+        /// <summary>
+        /// Shows Global.announcementLists and puts the number of unread ones on the tab.
+        /// </summary>
         void ShowAnnouncements()
         {
+            listViewAnnouncements.ItemsSource = null;
             listViewAnnouncements.ItemsSource = Global.announcementLists;
             lblEmpty.IsVisible = Global.announcementLists.Count == 0;
             listViewAnnouncements.IsVisible = Global.announcementLists.Count > 0;
@@ -82,6 +91,13 @@ namespace BrabeBex.Presentation
                 {
                     await DisplayAlert(" ", "The attachment could not be opened.", Constant.OK_Message);
                     return;
+                }
+                // The server counts an announcement read once an attachment of it is fetched.
+                var announcement = Global.announcementLists.FirstOrDefault(x => x.AnnouncementID == attachment.AnnouncementID);
+                if (announcement != null && !announcement.IsRead)
+                {
+                    announcement.IsRead = true;
+                    ShowAnnouncements();
                 }
                 Global.isAnnouncementAttachmentOpened = true;
                 try
