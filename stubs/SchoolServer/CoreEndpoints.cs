@@ -228,14 +228,20 @@ public static class CoreEndpoints
             p.StudentGroups,
             HasParentConsents = school.ConsentTypes.Count > 0,
             HasInstalmentsOrOutstandingPayments = HasOutstanding(s, school.ID, p.ID),
-            IsStudentInMCASAdmissionGroups = false,
-            IsShowAdmissionForm = false,
-            AdmissionFormSubmitStatuses = Array.Empty<int>(),
+            IsStudentInMCASAdmissionGroups = p.Admission,
+            IsShowAdmissionForm = p.Admission,
+            AdmissionFormSubmitStatuses = AdmissionStatuses(s, school.ID, p.ID),
             p.ShowDinnerMoney,
             p.PreferredFullName,
             p.DateOfBirth,
             p.Gender
         };
+    }
+
+    /// <summary>Admission-form sections (0 documents, 1 pupil, 2 contact): 1 once submitted.</summary>
+    static int[] AdmissionStatuses(SchoolState s, string school, int pupil)
+    {
+        lock (s.Sync) return new[] { 0, 1, 2 }.Select(i => s.AdmissionSubmitted.Contains((school, pupil, i)) ? 1 : 0).ToArray();
     }
 
     static bool HasOutstanding(SchoolState s, string school, int pupil)

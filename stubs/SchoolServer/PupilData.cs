@@ -220,3 +220,32 @@ public static class Dates
         if (line.Length > 0) yield return line.ToString();
     }
 }
+
+/// <summary>A custom ("user defined") data-collection field: FieldType 1 yes/no, 2 date, 8 one option, 9 several options, else text.</summary>
+public class CustomField
+{
+    public int ID { get; set; }
+    public string Title { get; set; }
+    public int FieldType { get; set; }
+    public bool Required { get; set; }
+    /// <summary>Asked about the pupil (else about the contact).</summary>
+    public bool Student { get; set; }
+    /// <summary>Only on the admissions form.</summary>
+    public bool Admission { get; set; }
+    public string Default { get; set; }
+    public List<FieldOption> Options { get; set; } = new();
+}
+
+public class FieldOption { public int ID { get; set; } public string Text { get; set; } }
+
+/// <summary>A special-needs provision (Provision set) or need (TypeOfNeed set).</summary>
+public class SenEntry
+{
+    public string Provision { get; set; }
+    public string TypeOfNeed { get; set; }
+    public int Priority { get; set; }
+    public string NeedNote { get; set; }
+    public string StartDate { get; set; }
+    public string EndDate { get; set; }
+    public string ReviewDate { get; set; }
+}

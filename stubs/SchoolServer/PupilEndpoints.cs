@@ -1,9 +1,7 @@
 // Stands in for the school services behind the app's pupil-information screens: years, attendance, behaviour,
-// homework, exams, reports, on report, timetable, calendar, documents, consents and pupil details.
+// homework, exams, reports, on report, timetable, calendar, documents and consents.
 using System.Globalization;
-using System.Text;
 using System.Text.Json;
-using System.Text.Json.Nodes;
 
 namespace SchoolServer;
 
@@ -379,29 +377,6 @@ public static class PupilEndpoints
             }
             return Results.Ok();
         });
-
-        api.MapGet("/mcas/personDetails/{sid:int}/{uid:int}", (int sid, int uid, HttpContext ctx, SchoolState s) =>
-            uid != ctx.Caller().Contact.ID ? Auth.Unauthorized() : WithPupil(ctx, s, sid, p => PersonDetails(s, ctx.Caller(), p, null)));
-
-        api.MapGet("/mcas/personDetails/contact/{sid:int}", (int sid, HttpContext ctx, SchoolState s) =>
-            WithPupil(ctx, s, sid, p => PersonDetails(s, ctx.Caller(), p, ctx.Caller().Contact)));
-
-        api.MapPost("/mcas/personDetails/save", async (HttpContext ctx, SchoolState s) =>
-        {
-            var caller = ctx.Caller();
-            var b = await ctx.Body();
-            var wrapped = b.Get("base64EncodedString");
-            JsonNode data;
-            try { data = JsonNode.Parse(wrapped != null ? Encoding.UTF8.GetString(Convert.FromBase64String(wrapped)) : b.GetRawText()); }
-            catch (Exception) { return Results.BadRequest(); }
-            var personId = (int?)data?["PersonalDetails"]?["PersonID"] ?? 0;
-            if (personId != caller.Contact.ID && OwnPupil(caller, s, personId) == null) return Results.BadRequest(new { Message = "Unknown person." });
-            lock (s.Sync) s.SavedPersonalDetails[personId] = JsonSerializer.SerializeToElement(data);
-            return Results.Ok();
-        });
-
-        api.MapGet("/lookup/{name}", (string name, SchoolState s) =>
-            s.Seed.Lookups.TryGetValue(name.ToLowerInvariant(), out var rows) ? Results.Json(new { Table = rows }) : Results.NotFound());
     }
 
     public static IResult WithPupil(HttpContext ctx, SchoolState s, int sid, Func<Pupil, object> body)
@@ -463,38 +438,6 @@ public static class PupilEndpoints
             ["Positive"] = config.GetValueOrDefault("MCASBehaviourModuleEventTypesPositiveText"),
             ["Negative"] = config.GetValueOrDefault("MCASBehaviourModuleEventTypesNegativeText"),
             ["Neutral"] = config.GetValueOrDefault("MCASBehaviourModuleEventTypesNaturalText")
-        };
-    }
-
-    /// <summary>Data-collection view of the pupil (contact == null) or of the contact, with any saved changes applied.</summary>
-    static object PersonDetails(SchoolState s, Caller caller, Pupil p, Contact contact)
-    {
-        var id = contact?.ID ?? p.ID;
-        JsonElement saved;
-        lock (s.Sync) s.SavedPersonalDetails.TryGetValue(id, out saved);
-        string Saved(string field) => saved.ValueKind == JsonValueKind.Object && saved.TryGetProperty("PersonalDetails", out var pd) ? pd.Get(field) : null;
-        object List(string name, object fallback) =>
-            saved.ValueKind == JsonValueKind.Object && saved.TryGetProperty(name, out var v) && v.ValueKind == JsonValueKind.Array ? v : fallback;
-        return new
-        {
-            Person = new
-            {
-                PersonID = id, PrefixID = contact == null ? 0 : 1, Title = contact?.Title,
-                FirstName = Saved("FirstName") ?? contact?.FirstName ?? p.FirstName, MiddleName = Saved("MiddleName") ?? (contact == null ? p.MiddleName : null),
-                LastName = Saved("LastName") ?? contact?.LastName ?? p.LastName, PreferredFirstName = Saved("PreferredFirstName") ?? (contact == null ? p.PreferredFirstName ?? p.FirstName : contact.FirstName),
-                PreferredLastName = Saved("PreferredLastName") ?? contact?.LastName ?? p.LastName, FormerLastName = Saved("FormerLastName"),
-                DateOfBirth = Saved("DateOfBirth") ?? (contact == null ? p.DateOfBirth : null), Honours = Saved("Honours"), Salutation = Saved("Salutation"),
-                FormsOfWrittenContactID = int.TryParse(Saved("FormsOfWrittenContactID"), out var f) ? f : 1
-            },
-            Title = contact?.Title, MemberOfArmedForces = false,
-            StudentAdditionalDetails = contact != null ? null : new { GenderVal = p.Gender == "Male" ? "M" : "F", GenderText = p.Gender, NHSNumber = (string)null, p.Upn },
-            TelephonesVisible = true, EmailsVisible = true, AddressesVisible = true, LanguagesVisible = contact == null, IsSourceAdmissionForm = false, IsOtherContact = false,
-            Telephones = List("Telephones", contact?.Telephone == null ? Array.Empty<object>() : new object[] { new { ID = 1, TelephoneID = 1, Number = contact.Telephone, TelephoneTypeCategory = "Mobile", TelephoneTypeID = 2, TelephoneTypeDescription = "Mobile", PersonID = id, SortOrder = 1 } }),
-            Emails = List("Emails", contact == null ? Array.Empty<object>() : new object[] { new { ID = 1, EmailID = 1, Address = contact.Email, EmailType = "Personal", EmailTypeID = 1, EmailTypeDescription = "Personal", PersonID = id, SortOrder = 1 } }),
-            Addresses = List("Addresses", Array.Empty<object>()),
-            Languages = List("Languages", contact == null ? new object[] { new { ID = 1, LanguageID = 1, LanguageName = "English", LanguageDescription = "English", LanguageTypeID = 1, LanguageType = "First Language", LanguageTypeDescription = "First Language", SortOrder = 1 } } : Array.Empty<object>()),
-            StudentRelationTypeId = contact == null ? (int?)null : 1, ContactPriority = contact == null ? (int?)null : 1,
-            StudentId = p.ID, StudentContactID = contact?.ID
         };
     }
 }

@@ -15,6 +15,8 @@ public class Seed
     public List<SchoolMessage> Messages { get; set; } = new();
     public List<BehaviourField> BehaviourFields { get; set; } = new();
     public Dictionary<string, List<Dictionary<string, object>>> Lookups { get; set; } = new();
+    /// <summary>The postcode address finder's table.</summary>
+    public List<AddressInfo> Postcodes { get; set; } = new();
     public Dictionary<string, string> Content { get; set; } = new();
     public List<Card> Cards { get; set; } = new();
     public List<LedgerEntry> Ledger { get; set; } = new();
@@ -42,12 +44,16 @@ public class BehaviourField { public string FieldName { get; set; } public strin
 
 public class AddressInfo
 {
+    public string UPRN { get; set; }
+    public string FlatNameNumber { get; set; }
     public string BuildingNameNumber { get; set; }
     public string Street { get; set; }
+    public string Locality { get; set; }
     public string Town { get; set; }
     public string AdministrativeArea { get; set; }
     public string PostCode { get; set; }
-    public string Formatted => string.Join(", ", new[] { BuildingNameNumber, Street, Town, AdministrativeArea, PostCode }.Where(s => !string.IsNullOrEmpty(s)));
+    public int NationalityID { get; set; } = 1;
+    public string Formatted => string.Join(", ", new[] { FlatNameNumber, BuildingNameNumber, Street, Locality, Town, AdministrativeArea, PostCode }.Where(s => !string.IsNullOrEmpty(s)));
 }
 
 public class School
@@ -72,6 +78,7 @@ public class School
     public List<Club> Clubs { get; set; } = new();
     public DinnerSetup Dinner { get; set; } = new();
     public List<ParentsEvening> ParentsEvenings { get; set; } = new();
+    public List<CustomField> CustomFields { get; set; } = new();
 }
 
 public class Contact
@@ -85,6 +92,8 @@ public class Contact
     public string PasswordHash { get; set; }
     public string Telephone { get; set; }
     public string Photo { get; set; }
+    /// <summary>UPRN of the home address in the postcode table.</summary>
+    public string Home { get; set; }
     public List<int> Pupils { get; set; } = new();
     public string FullName => $"{Title} {FirstName} {LastName}".Trim();
 }
@@ -105,6 +114,9 @@ public class Pupil
     public bool ShowDinnerMoney { get; set; }
     public string Photo { get; set; }
     public string Upn { get; set; }
+    /// <summary>In the school's admission groups: the app shows the admissions form.</summary>
+    public bool Admission { get; set; }
+    public List<SenEntry> Sen { get; set; } = new();
     public PupilRecords Records { get; set; } = new();
     public string PreferredFullName => $"{PreferredFirstName ?? FirstName} {LastName}";
     public int Age(DateTime today)
@@ -139,7 +151,14 @@ public class SchoolState
     public ConcurrentDictionary<string, OptionSession> OptionSessions { get; } = new();
     public Dictionary<(int pupil, int consentType), bool> ConsentAnswers { get; } = new();
     public Dictionary<int, HashSet<int>> AcknowledgedDocuments { get; } = new();
-    public Dictionary<int, JsonElement> SavedPersonalDetails { get; } = new();
+    /// <summary>Data-collection records (personal-details GET shape) saved per person.</summary>
+    public Dictionary<(string School, int Person), System.Text.Json.Nodes.JsonObject> PersonRecords { get; } = new();
+    public Dictionary<(string School, int Pupil, int Contact), (int Relation, int Priority)> ContactLinks { get; } = new();
+    /// <summary>Contacts added on the admissions form: (school, pupil, person id).</summary>
+    public List<(string School, int Pupil, int Person)> OtherContacts { get; } = new();
+    public Dictionary<(string School, int Person, int Field), string> CustomValues { get; } = new();
+    /// <summary>Admission-form sections submitted: 1 pupil details, 2 contact details.</summary>
+    public HashSet<(string School, int Pupil, int Section)> AdmissionSubmitted { get; } = new();
     public object Sync { get; } = new();
     public int NextId = 1000;
     /// <summary>The card payment provider's answer: declined unless a test's own code sets this.</summary>

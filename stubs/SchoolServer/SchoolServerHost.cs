@@ -30,6 +30,7 @@ public static class SchoolServerHost
         CoreEndpoints.Map(app);
         AccountEndpoints.Map(app);
         PupilEndpoints.Map(app);
+        DataCollectionEndpoints.Map(app);
         MessageEndpoints.Map(app);
         StoreEndpoints.Map(app);
         PaymentEndpoints.Map(app);
