@@ -13,6 +13,7 @@ using Newtonsoft.Json;
 using Serilog;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
+using BrabeBex.Presentation;
 
 namespace BrabeBex.DataAccess
 {
@@ -669,8 +670,7 @@ namespace BrabeBex.DataAccess
                 {
                     // The unread count (messages entry, tab badge) is taken again from the server.
                     await GetReceivedMessagesListing();
-                    if (Global.bottomBarPage != null && Global.bottomBarPage.Children.Count == 5)
-                        Global.bottomBarPage.Children[0].SetBadgeCount(Global.numberOfUnreadMessages);
+                    ShowUnreadMessageCount();
                 }
                 return response.IsSuccessful;
             }
@@ -679,6 +679,19 @@ namespace BrabeBex.DataAccess
                 Log.Logger.Error(exception, $"{nameof(ReadAllMessages)} failed!");
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Puts Global.numberOfUnreadMessages on the My Child tab and the menu's messages entry.
+        /// </summary>
+        public static void ShowUnreadMessageCount()
+        {
+            if (Global.bottomBarPage == null || Global.bottomBarPage.Children.Count != 5)
+                return;
+            Global.bottomBarPage.Children[0].SetBadgeCount(Global.numberOfUnreadMessages);
+            var messagesEntry = (Global.bottomBarPage.Children[0] as DashboardMasterDetailPage)?.page11;
+            if (messagesEntry != null)
+                messagesEntry.RightText = Global.numberOfUnreadMessages > 0 ? Global.numberOfUnreadMessages.ToString() : "";
         }
 
         /// <summary>

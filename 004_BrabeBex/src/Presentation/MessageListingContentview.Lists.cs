@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using BrabeBex.DataAccess;
-using BottomBar.XamarinForms;
 using BrabeBex.Models;
 using Serilog;
 using Xamarin.Forms;
@@ -29,10 +28,7 @@ namespace BrabeBex.Presentation
                 var messages = await new MessageDataAccess().GetReceivedMessagesListing();
                 _receivedMessageCollection = messages ?? new ObservableCollection<RecievedMessagesModel>();
                 Global.recievedMessagesCollection = _receivedMessageCollection;
-                if (Global.bottomBarPage != null && Global.bottomBarPage.Children.Count == 5)
-                {
-                    Global.bottomBarPage.Children[0].SetBadgeCount(Global.numberOfUnreadMessages);
-                }
+                MessageDataAccess.ShowUnreadMessageCount();
                 if (Global.isSentEnable)
                     return;
                 isEmptyMessage = _receivedMessageCollection.Count == 0;

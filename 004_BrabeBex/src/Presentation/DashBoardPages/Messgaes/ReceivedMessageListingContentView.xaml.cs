@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using BrabeBex.DataAccess;
 using BrabeBex.Helpers;
-using BottomBar.XamarinForms;
 using BrabeBex.Models;
 using Serilog;
 using Xamarin.Forms;
@@ -75,8 +74,7 @@ namespace BrabeBex.Presentation.DashBoardPages.Messgaes
                     item.IsRead = true;
                     if (Global.numberOfUnreadMessages > 0)
                         Global.numberOfUnreadMessages--;
-                    if (Global.bottomBarPage != null && Global.bottomBarPage.Children.Count == 5)
-                        Global.bottomBarPage.Children[0].SetBadgeCount(Global.numberOfUnreadMessages);
+                    MessageDataAccess.ShowUnreadMessageCount();
                 }
                 await Navigation.PushAsync(new ViewDetailContentPage(item, RECEIVED));
             }
@@ -109,8 +107,7 @@ namespace BrabeBex.Presentation.DashBoardPages.Messgaes
                 _isEditMode = false;
                 Global.recievedMessagesCollection = messages;
                 Settings.senderMessageCount = messages.Count;
-                if (Global.bottomBarPage != null && Global.bottomBarPage.Children.Count == 5)
-                    Global.bottomBarPage.Children[0].SetBadgeCount(Global.numberOfUnreadMessages);
+                MessageDataAccess.ShowUnreadMessageCount();
                 lblEmpty.IsVisible = messages.Count == 0;
                 listViewReceivedMessage.IsVisible = messages.Count > 0;
                 listViewReceivedMessage.ItemsSource = messages;
