@@ -369,10 +369,10 @@ namespace BrabeBex.DataAccess
 
                     if (response.Content != null)
                     {
-                        // The body is a JSON string holding base64 image data. An empty string
-                        // falls back to the bundled default image, and invalid base64 throws and
-                        // gives null.
-                        string data = JsonConvert.DeserializeObject<string>(response.Content);
+                        // The body is a JSON string holding a base64 jpg data URI (prefix dropped
+                        // here, as the framework's photo and logo calls do). An empty string falls
+                        // back to the bundled default image.
+                        string data = JsonConvert.DeserializeObject<string>(response.Content)?.Replace("data:image/jpg;base64,", "");
                         if (!string.IsNullOrEmpty(data))
                         {
                             // The factory decodes the data again each time the image source opens
