@@ -20,18 +20,9 @@ namespace BrabeBex.Tests
     /// The framework's jobs through AddParentBusinessServices, as the app wires them, against the
     /// stand-in school server.
     /// </summary>
-    [Collection("server")]
-    public class FrameworkTests
+    public class FrameworkTests : TestBase
     {
-        private const string Sarah = "sarah.collins@example.com";
-        private const string Mark = "mark.collins@example.com";
-
-        public FrameworkTests()
-        {
-            ServerFixture.NewDevice();
-        }
-
-        private static string PasswordOf(string email) => email == Sarah ? ServerFixture.SarahPassword : ServerFixture.MarkPassword;
+        private static string PasswordOf(string email) => email == Sarah ? SarahPassword : MarkPassword;
 
         private static async Task<IAppEnvironment> SignInAsync(IServiceProvider services, string email)
         {
@@ -49,7 +40,7 @@ namespace BrabeBex.Tests
         public async Task SignInWithOneLinkedContactSelectsItsPupil()
         {
             var environment = services().GetRequiredService<IAppEnvironment>();
-            var result = await environment.StartSignInAsync(Mark, ServerFixture.MarkPassword);
+            var result = await environment.StartSignInAsync(Mark, MarkPassword);
 
             Assert.Single(result.AvailableContacts);
             Assert.True(environment.HasValidSelectedAccount());
@@ -62,7 +53,7 @@ namespace BrabeBex.Tests
         public async Task SignInWithSeveralContactsCompletesWithTheChosenProfile()
         {
             var environment = services().GetRequiredService<IAppEnvironment>();
-            var result = await environment.StartSignInAsync(Sarah, ServerFixture.SarahPassword);
+            var result = await environment.StartSignInAsync(Sarah, SarahPassword);
 
             // The contact at the inactive school is not offered.
             Assert.Equal(new[] { 5001, 6101 }, result.AvailableContacts.Select(c => c.UserID).OrderBy(id => id));
@@ -78,7 +69,7 @@ namespace BrabeBex.Tests
         {
             var environment = services().GetRequiredService<IAppEnvironment>();
             await Assert.ThrowsAsync<InvalidCredentialException>(() => environment.StartSignInAsync(Mark, "wrong-password"));
-            await Assert.ThrowsAsync<InvalidCredentialException>(() => environment.StartSignInAsync("nobody@example.com", ServerFixture.MarkPassword));
+            await Assert.ThrowsAsync<InvalidCredentialException>(() => environment.StartSignInAsync("nobody@example.com", MarkPassword));
             Assert.False(environment.HasValidSelectedAccount());
         }
 
@@ -172,6 +163,6 @@ namespace BrabeBex.Tests
             Assert.Throws<AccountNotSelectedException>(() => provider.GetRequiredService<IAccountStore>().GetSelectedAccount());
         }
 
-        private static IServiceProvider services() => ServerFixture.Services();
+        private static IServiceProvider services() => Services();
     }
 }
