@@ -466,6 +466,8 @@ namespace PhoneHost
                 return;
             hooked.Add(element, null);
             element.IsPlatformEnabled = true;
+            if (element is WebView web)
+                WebBrowser.Attach(web);
             element.FocusChangeRequested += (sender, e) =>
             {
                 var view = (VisualElement)sender;
