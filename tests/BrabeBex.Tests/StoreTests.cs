@@ -26,7 +26,7 @@ namespace BrabeBex.Tests
         {
             Phone.MainLoop.Invoke(() =>
             {
-                var pages = PopupNavigation.Instance.PopupStack.Cast<Element>().Reverse().Append(Phone.App.MainPage);
+                var pages = PopupNavigation.Instance.PopupStack.Cast<Element>().Reverse().Append(Shown(Phone.App.MainPage));
                 var label = pages.SelectMany(All).OfType<Label>().First(l => l.IsVisible && l.Text?.StartsWith(text) == true);
                 for (Element e = label; e != null; e = e.Parent)
                     if (All(e).OfType<Button>().FirstOrDefault(b => string.IsNullOrEmpty(b.Text)) is { } button)
@@ -38,6 +38,14 @@ namespace BrabeBex.Tests
             Phone.WaitIdle();
             return Phone.Screen();
         }
+
+        static Page Shown(Page page) => page switch
+        {
+            TabbedPage tabs => Shown(tabs.CurrentPage),
+            FlyoutPage flyout => Shown(flyout.Detail),
+            NavigationPage nav => Shown(nav.CurrentPage),
+            _ => page
+        };
 
         /// <summary>The element and what it shows, list rows included.</summary>
         static IEnumerable<Element> All(Element e) => e.LogicalChildren.SelectMany(All).Prepend(e)
@@ -62,11 +70,81 @@ namespace BrabeBex.Tests
             screen = Phone.Tap("Add to Basket");
             Assert.Contains("Age 9-10", screen);
             Assert.DoesNotContain("Age 7-8", screen);
-            TapOver("Age 9-10");
-            Phone.Tap("Add");
+            Console.WriteLine(TapOver("Age 9-10"));
+            Console.WriteLine(Phone.Tap("Add"));
+            Console.WriteLine("cart " + Global.cartListing.Count + " " + Global.cartListing.GetHashCode());
             screen = Phone.Tap("Basket");
+            Console.WriteLine(screen);
+            Console.WriteLine("cart " + Global.cartListing.Count + " " + Global.cartListing.GetHashCode());
             Assert.Contains("PE Kit (Age 9-10)", screen);
             Assert.Contains("£13.50", screen);
+        }
+
+        [Fact]
+        public void BasketChangesQuantityRemovesAndClears()
+        {
+            SignInAsSarah();
+            OpenMenu("School Shop");
+            TapOver("Book Bag");
+            Phone.Tap("Add to Basket");
+            TapOver("School Fund Donation");
+            Phone.Tap("Add to Basket");
+            Phone.Type("#entryPriceAmount", "5");
+            Phone.Tap("Add to Basket");
+            Phone.Tap("Basket");
+            var screen = Phone.Tap("+");
+            Assert.Contains("£18.00", screen);
+            screen = Phone.Tap("+");
+            Assert.Contains("You've reached the maximum amount you can purchase.", screen);
+            Phone.Answer("OK");
+
+            TapOver("Book Bag");
+            screen = Phone.Answer("Yes");
+            Assert.DoesNotContain("Book Bag", screen);
+            Assert.Contains("£5.00", screen);
+            screen = Phone.Tap("Clear Basket");
+            Assert.Contains("No Item Available", screen);
+            Assert.Contains("£0.00", screen);
+        }
+
+        [Fact]
+        public void SavedCardIsDeclinedUntilTheProviderPays()
+        {
+            SignInAsSarah();
+            OpenMenu("School Shop");
+            TapOver("Book Bag");
+            Phone.Tap("Add to Basket");
+            PayBasketWithSavedCard();
+            var screen = Phone.WaitUntil(s => s.Contains("Payment Status"), PaymentPage);
+            Assert.Contains("There has been a problem whilst paying for your order", screen);
+            screen = Phone.Answer("OK");
+            Assert.Contains("No Item Available", screen);
+            Assert.Equal(25, BookBags);
+
+            State.CardPaymentsSucceed = true;
+            Phone.Tap("My Child");
+            OpenMenu("School Shop");
+            TapOver("Book Bag");
+            Phone.Tap("Add to Basket");
+            PayBasketWithSavedCard();
+            screen = Phone.WaitUntil(s => s.Contains("Order Placed Successfully"), PaymentPage);
+            Assert.Contains("6.50", screen);
+            Assert.Equal(24, BookBags);
+        }
+
+        int BookBags => State.School("100234").Products.First(p => p.ID == 301).Stock;
+
+        void PayBasketWithSavedCard()
+        {
+            Phone.Tap("Basket");
+            Phone.Tap("Checkout");
+            Phone.Tap("Use PayPoint Balance");
+            Phone.Tap("VISA ending in 4242");
+            Phone.Type("CVC/CVC2", "123");
+            Phone.Type("Address", "1 Mill Lane");
+            Phone.Type("City", "Leeds");
+            Phone.Type("Post Code", "LS1 4AB");
+            Phone.Tap("Confirm & Pay");
         }
     }
 }

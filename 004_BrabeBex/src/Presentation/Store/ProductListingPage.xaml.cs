@@ -15,6 +15,7 @@ namespace BrabeBex.Presentation.Store
         {
             InitializeComponent();
             shouldDisplayPage = true;
+            Global.ProductsPageLoad = true;
             Title = Global.GetDynamicDashboardPageTitle("Products");
         }
         protected override void OnAppearing()
