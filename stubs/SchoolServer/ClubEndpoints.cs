@@ -121,7 +121,7 @@ public static class ClubEndpoints
             static List<XElement> Xml(string text) { try { return string.IsNullOrWhiteSpace(text) ? new() : XElement.Parse(text).Elements().ToList(); } catch (System.Xml.XmlException) { return null; } }
             List<XElement> add = Xml(b.Get("Preferences")), remove = Xml(b.Get("RemovedPreferences"));
             var club = c.School.Clubs.FirstOrDefault(k => k.ID == b.GetInt("ClubID"));
-            if (club == null || add == null || remove == null || add.Count + remove.Count == 0) return Results.BadRequest(new { Message = "Nothing to save." });
+            if (club == null || add == null || remove == null) return Results.BadRequest(new { Message = "Nothing to save." });
             lock (s.Sync)
             {
                 var changes = new List<(ClubBooking Booking, bool Add)>();
@@ -158,7 +158,8 @@ public static class ClubEndpoints
             {
                 var place = Derived.Place(s, school.ID, k.ID, sid);
                 if (place?.Status == "Enrolled") return true;
-                if (!Derived.Bookings(s, school.ID, k.ID, sid).Any(x => !x.Held)) return false;
+                // Without sessions only where the balance may not go below zero (the app then enrols before any booking).
+                if (!Derived.Bookings(s, school.ID, k.ID, sid).Any(x => !x.Held) && s.Settings(school).GetValueOrDefault("MCASOnlinePaymentConfiguration_PreventNegativeBalance") != "True") return false;
                 s.Seed.ClubPlaces.RemoveAll(x => x.SchoolID == school.ID && x.ClubID == k.ID && x.PupilID == sid);
                 s.Seed.ClubPlaces.Add(new ClubPlace { ID = ++s.NextId, SchoolID = school.ID, ClubID = k.ID, PupilID = sid, ContactID = uid, Status = "Enrolled", Since = Dates.Iso(DateTime.Now) });
                 return true;
@@ -222,7 +223,7 @@ public static class ClubEndpoints
             return new
             {
                 ClubID = k.ID, ClubName = k.Name, k.Teacher, NextSession = Dates.Iso(next), SessionDate = Dates.Iso(next), StartTime = Dates.Iso(next), SessionLength = k.Minutes,
-                k.Room, k.Cost, ContactTeacher = school.Staff.FirstOrDefault(x => x.Name == k.Teacher)?.ID ?? 0, DayOfTheWeek = DaysText(k),
+                k.Room, Cost = k.Price == "RunningBalance" ? Balance(s, school, k, p.ID) : k.Cost, ContactTeacher = school.Staff.FirstOrDefault(x => x.Name == k.Teacher)?.ID ?? 0, DayOfTheWeek = DaysText(k),
                 StartDate = Dates.Iso(Dates.Resolve(k.StartDate)), EndDate = Dates.Iso(Dates.Resolve(k.EndDate)), k.Price, IsTrip = k.Type == 2,
                 IsOutstandingDeposit = s.Seed.Orders.Any(o => o.SchoolID == school.ID && o.State == "Awaiting Payment" && o.Lines.Any(l => l.Kind == "Club" && l.ItemID == k.ID && l.PupilID == p.ID))
             };
@@ -254,7 +255,7 @@ public static class ClubEndpoints
         return new
         {
             WeekBeginning = Dates.Iso(Dates.Monday(d)), WeekBeginningString = $"w/c {Dates.Uk(Dates.Monday(d))}", DayOfTheWeek = d.DayOfWeek.ToString(), ClubScheduleID = Derived.SessionId(k, d),
-            SessionDate = Dates.Iso(Dates.At(d, k.Start)), IsDayUnavailable = d <= DateTime.Today || !free && booking == null, IsClubAvailable = free, IsScheduled = booking != null,
+            SessionDate = Dates.Iso(d), IsDayUnavailable = d <= DateTime.Today || !free && booking == null, IsClubAvailable = free, IsScheduled = booking != null,
             ChargeCode = charge?.Code, ChargeName = charge?.Name, ChargeCost = charge?.Cost ?? k.Cost, IsDayRemovable = booking != null && d > DateTime.Today
         };
     }).ToList();
@@ -266,6 +267,13 @@ public static class ClubEndpoints
         Thursday = place.Preferences.GetValueOrDefault("Thursday"), Friday = place.Preferences.GetValueOrDefault("Friday"),
         Saturday = place.Preferences.GetValueOrDefault("Saturday"), Sunday = place.Preferences.GetValueOrDefault("Sunday")
     };
+
+    /// <summary>A running-balance club's balance for the pupil (the enrolled list shows it in Cost).</summary>
+    static decimal Balance(SchoolState s, School school, Club k, int pupil)
+    {
+        var f = Derived.ClubAccountFigures(s, school.ID, k, pupil);
+        return f.Paid - f.Cost;
+    }
 
     static int HoldMinutes(SchoolState s, School school, Club k) =>
         int.TryParse(s.Settings(school).GetValueOrDefault(k.Type == 2 ? "MCASTripsBasketReservationDuration" : "MCASClubBasketReservationDuration"), out var m) ? m : 15;

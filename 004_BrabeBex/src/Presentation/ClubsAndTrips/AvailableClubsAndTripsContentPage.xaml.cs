@@ -736,6 +736,7 @@ namespace BrabeBex.Presentation.ClubsAndTrips
 
                             myCalender.SpecialDates.Add(new SpecialDate(e.DateTime)
                             {
+                                Selectable = true,
                                 BackgroundPattern = new BackgroundPattern(TemplateType.Background1)
                                 {
                                     Pattern = new List<Pattern>
