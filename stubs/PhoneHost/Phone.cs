@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.Metrics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -29,6 +30,9 @@ namespace PhoneHost
     {
         /// <summary>Device storage (XDG_DATA_HOME, the app's LocalApplicationData); kept between runs.</summary>
         public string DataFolder { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".brabebex-phone");
+
+        /// <summary>The phone's language and region.</summary>
+        public string Culture { get; set; } = "en-GB";
 
         /// <summary>Show trace lines of every category, not only "Device".</summary>
         public bool Verbose { get; set; }
@@ -114,6 +118,7 @@ namespace PhoneHost
             MainLoop = new MainLoop { AfterWork = Reconcile, Crashed = Crash };
             MainLoop.Invoke(() =>
             {
+                CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo(Options.Culture);
                 var storage = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BrabeBex", ".forms");
                 Device.PlatformServices = new PlatformServices(MainLoop, storage, () => MainLoop.Enqueue(ToBackground));
                 DependencyService.RegisterSingleton<IDeserializer>(new PropertyStore(Path.Combine(storage, "PropertyStore.forms")));
@@ -257,7 +262,12 @@ namespace PhoneHost
                 return;
             }
             var root = modals.Top ?? App.MainPage;
-            if (root == null || !root.SendBackButtonPressed())
+            var chain = new List<Page>();
+            Chain(root, chain);
+            // An open flyout menu (drawer) is closed by the platform first.
+            if (chain.OfType<FlyoutPage>().LastOrDefault(f => f.IsPresented) is FlyoutPage drawer)
+                drawer.IsPresented = false;
+            else if (root == null || !root.SendBackButtonPressed())
                 ToBackground();
         }, foreground: true);
 
@@ -513,7 +523,8 @@ namespace PhoneHost
 
         bool IsIdle()
         {
-            if (MainLoop.HasWork || Volatile.Read(ref activeRequests) > 0)
+            // A shown busy indicator means the app is still loading.
+            if (MainLoop.HasWork || Volatile.Read(ref activeRequests) > 0 || (Busy != null && dialogs.Count == 0))
                 return false;
             var settle = MainLoop.Operations > 0 && dialogs.Count == 0 ? Options.BusySettle : Options.Settle;
             return MainLoop.QuietFor >= settle.TotalMilliseconds;
