@@ -129,12 +129,12 @@ namespace PhoneHost
                     ReadLabel(l);
                     break;
                 case Button b:
-                    var caption = !string.IsNullOrEmpty(b.Text) ? b.Text : !string.IsNullOrEmpty(b.StyleId) ? "#" + b.StyleId : Source(b.ImageSource);
-                    var button = Add(NodeKind.Button, $"[{caption}]" + (b.IsEnabled ? "" : " (disabled)"), b, b.Text);
+                    var caption = !string.IsNullOrEmpty(b.Text) ? b.Text : !string.IsNullOrEmpty(b.StyleId) ? "#" + b.StyleId : b.ImageSource != null ? Source(b.ImageSource) : "button";
+                    var button = Add(NodeKind.Button, $"[{caption}]" + (b.IsEnabled ? "" : " (disabled)"), b, string.IsNullOrEmpty(b.Text) ? TakeLabel() : b.Text);
                     button.Tap = () => Enabled(b.IsEnabled, caption, () => { b.SendPressed(); b.SendReleased(); b.SendClicked(); });
                     break;
                 case ImageButton ib:
-                    var image = Add(NodeKind.Button, $"[image {Source(ib.Source)}]" + (ib.IsEnabled ? "" : " (disabled)"), ib, Source(ib.Source));
+                    var image = Add(NodeKind.Button, $"[image {Source(ib.Source)}]" + (ib.IsEnabled ? "" : " (disabled)"), ib, Source(ib.Source), TakeLabel());
                     image.Tap = () => Enabled(ib.IsEnabled, image.Line, () => { ib.SendPressed(); ib.SendReleased(); ib.SendClicked(); });
                     break;
                 case Entry e:
@@ -214,8 +214,8 @@ namespace PhoneHost
 
         void ReadLabel(Label l)
         {
-            var text = l.FormattedText != null ? l.FormattedText.ToString() : l.Text;
-            if (string.IsNullOrWhiteSpace(text))
+            var text = (l.FormattedText != null ? l.FormattedText.ToString() : l.Text)?.Trim();
+            if (string.IsNullOrEmpty(text))
                 return;
             Add(NodeKind.Text, text, l, text);
             label = text;
