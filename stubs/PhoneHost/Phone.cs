@@ -8,6 +8,7 @@ using System.Diagnostics.Metrics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json;
@@ -257,7 +258,9 @@ namespace PhoneHost
             var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
             if (popup != null)
             {
-                if (!popup.SendBackButtonPressed())
+                // A popup closes unless it handles back itself (Page's own handling would pop a modal page).
+                var own = popup.GetType().GetMethod("OnBackButtonPressed", BindingFlags.Instance | BindingFlags.NonPublic).DeclaringType != typeof(Page);
+                if (!own || !popup.SendBackButtonPressed())
                     _ = PopupNavigation.Instance.PopAsync();
                 return;
             }
