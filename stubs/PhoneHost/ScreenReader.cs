@@ -132,7 +132,7 @@ namespace PhoneHost
                     var caption = !string.IsNullOrEmpty(b.Text) ? b.Text : !string.IsNullOrEmpty(b.StyleId) ? "#" + b.StyleId : b.ImageSource != null ? Source(b.ImageSource) : "button";
                     var button = Add(NodeKind.Button, $"[{caption}]" + (b.IsEnabled ? "" : " (disabled)"), b, string.IsNullOrEmpty(b.Text) ? TakeLabel() : b.Text);
                     button.Tap = () => Enabled(b.IsEnabled, caption, () => { b.SendPressed(); b.SendReleased(); b.SendClicked(); });
-                    if (string.IsNullOrEmpty(caption)) // a bare button laid over its siblings takes the taps on their texts
+                    if (caption == "button" && string.IsNullOrEmpty(b.Text)) // a bare button laid over its siblings takes the taps on their texts
                         button.Names.AddRange(Nodes.Where(n => n != button && n.Element?.Parent == b.Parent).SelectMany(n => n.Names).ToList());
                     break;
                 case ImageButton ib:
