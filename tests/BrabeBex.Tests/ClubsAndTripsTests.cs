@@ -91,9 +91,7 @@ namespace BrabeBex.Tests
             Assert.Contains("Short session to 16:30", screen);
 
             Phone.Tap("Short session to 16:30");
-            var day = NextSessionDay();
-            if (!screen.Contains(day.ToString("MMMM yyyy")))
-                Phone.Tap(">");
+            var day = FirstBookableSession();
             Phone.Tap(day.Day.ToString());
             screen = Phone.Tap("Enrol");
             Assert.Contains("You're about to enrol your child into 1 session.", screen);
@@ -185,9 +183,7 @@ namespace BrabeBex.Tests
             OpenAsSarah("Wraparound Care");
             Phone.Tap("Available Wraparound Care");
             var screen = Phone.Tap("After School Club");
-            var day = NextSessionDay();
-            if (!screen.Contains(day.ToString("MMMM yyyy")))
-                Phone.Tap(">");
+            var day = FirstBookableSession();
             Phone.Tap(day.Day.ToString());
             screen = Phone.Tap("Enrol");
             Assert.Contains("Failed to enroll in club", screen);
@@ -202,13 +198,7 @@ namespace BrabeBex.Tests
             Assert.DoesNotContain(State.Seed.ClubBookings, b => b.ClubID == 522 && b.PupilID == Oliver);
         }
 
-        /// <summary>The first weekday after today: the first session the calendar lets a parent pick.</summary>
-        static DateTime NextSessionDay()
-        {
-            var day = DateTime.Today.AddDays(1);
-            while (day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday)
-                day = day.AddDays(1);
-            return day;
-        }
+        /// <summary>The After School Club's first session after today: the calendar opens on its month.</summary>
+        DateTime FirstBookableSession() => SchoolServer.Derived.Sessions(State.School(Brookfield), Club(522)).First(d => d > DateTime.Today);
     }
 }
