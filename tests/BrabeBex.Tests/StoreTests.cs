@@ -18,6 +18,8 @@ namespace BrabeBex.Tests
         {
             SignIn(Sarah, SarahPassword);
             Phone.Tap("Brookfield Primary School");
+            // The Basket tab is a static page: a new app process would have a new one.
+            Phone.MainLoop.Invoke(() => Global.ProductPage = new BrabeBex.Presentation.Store.CartListingPageView());
             return Phone.Tap("Add");
         }
 
@@ -58,7 +60,7 @@ namespace BrabeBex.Tests
             var screen = OpenMenu("School Shop");
             Assert.Contains("Book Bag", screen);
             Phone.Tap("Filter2.png");
-            Phone.Tap("Donations");
+            Phone.Tap("Donations (1)");
             screen = Phone.Tap("Apply");
             Assert.Contains("School Fund Donation", screen);
             Assert.DoesNotContain("Book Bag", screen);
@@ -70,12 +72,9 @@ namespace BrabeBex.Tests
             screen = Phone.Tap("Add to Basket");
             Assert.Contains("Age 9-10", screen);
             Assert.DoesNotContain("Age 7-8", screen);
-            Console.WriteLine(TapOver("Age 9-10"));
-            Console.WriteLine(Phone.Tap("Add"));
-            Console.WriteLine("cart " + Global.cartListing.Count + " " + Global.cartListing.GetHashCode());
+            TapOver("Age 9-10");
+            Phone.Tap("Add");
             screen = Phone.Tap("Basket");
-            Console.WriteLine(screen);
-            Console.WriteLine("cart " + Global.cartListing.Count + " " + Global.cartListing.GetHashCode());
             Assert.Contains("PE Kit (Age 9-10)", screen);
             Assert.Contains("£13.50", screen);
         }
