@@ -131,6 +131,78 @@ namespace BrabeBex.Tests
             Assert.Equal(24, BookBags);
         }
 
+        [Fact]
+        public void DinnerMoneyTopUpIsPaidFromPayPoint()
+        {
+            SignInAsSarah();
+            var screen = OpenMenu("Dinner Money");
+            Assert.Contains("£47.20", screen);
+            Phone.Type("Deposit Amount", "10");
+            screen = Phone.Tap("Add To Basket");
+            Assert.Contains("Dinner Money Deposit for", screen);
+            PayBasketFromPayPoint();
+
+            Phone.Tap("My Child");
+            Assert.Contains("£57.20", OpenMenu("Dinner Money"));
+            Assert.Contains("(£35.00)", Phone.Tap("Profile"));
+        }
+
+        [Fact]
+        public void OutstandingOrderAndInstalmentArePaid()
+        {
+            SignInAsSarah();
+            var screen = OpenMenu("Outstanding Payments");
+            Assert.Contains("ORD-885 | Oliver Collins | £ 5.00", screen);
+            Assert.Contains("Yearbook and Class Photo Pack | Next Payment Amount: £ 10.00", screen);
+            Assert.Contains("Breakfast Club", screen);
+            Phone.Tap("ORD-885");
+            screen = Phone.Tap("Pay By Card");
+            Assert.Contains("£5.00", screen);
+            Phone.Tap("Confirm & Pay");
+            Assert.Contains("Order Placed Successfully", Phone.Answer("OK"));
+
+            Phone.Tap("My Child");
+            screen = OpenMenu("Outstanding Payments");
+            Assert.DoesNotContain("ORD-885", screen);
+            Phone.Tap("Yearbook and Class Photo Pack");
+            screen = Phone.Tap("Add To Basket");
+            Assert.Contains("Basket (1)", screen);
+            PayBasketFromPayPoint();
+
+            Phone.Tap("My Child");
+            OpenMenu("Outstanding Payments");
+            screen = Phone.Tap("Yearbook and Class Photo Pack");
+            Assert.Contains("Instalment 2 | Paid", screen);
+            Assert.Equal(30m, State.Seed.Ledger.Where(l => l.Account == "paypoint:5001").Sum(l => l.Amount));
+        }
+
+        [Fact]
+        public void OrderHistoryAndPayPointBarcodeOnTheProfile()
+        {
+            SignInAsSarah();
+            var screen = Phone.Tap("Profile");
+            Assert.Contains("(£45.00)", screen);
+            screen = Phone.Tap("#btnPaypointBalance");
+            Assert.Contains("982631002340005001", screen);
+            Phone.Tap("Close");
+
+            screen = Phone.Tap("#btnOrderHistory");
+            Assert.Contains("Order No: ORD-885 | Awaiting Payment", screen);
+            Assert.Contains("Order No: ORD-882 | Completed", screen);
+            screen = Phone.Tap("View Order Detail");
+            Assert.Contains("Christmas Raffle Ticket | £1.00 | Qty : 5", screen);
+        }
+
+        void PayBasketFromPayPoint()
+        {
+            Phone.Tap("Basket");
+            var screen = Phone.Tap("Checkout");
+            Assert.Contains("Use PayPoint Balance", screen);
+            screen = Phone.Tap("Confirm & Pay");
+            Assert.Contains("Thank you, your order has been paid.", screen);
+            Assert.Contains("Order Placed Successfully", Phone.Answer("OK"));
+        }
+
         int BookBags => State.School("100234").Products.First(p => p.ID == 301).Stock;
 
         void PayBasketWithSavedCard()

@@ -65,11 +65,8 @@ namespace BrabeBex.Presentation.Store
                 // The pop must finish before the tab switch, so the detail screen is gone when
                 // checkout appears.
                 await Navigation.PopAsync();
-                // For ios direct checkout on tab 3 click
-                if (Device.RuntimePlatform == Device.iOS)
-                {
-                    Global.IsDirectCheckout = _oustandingPayment;
-                }
+                // Read by the Basket tab when it appears (it sets its own content then, on every platform)
+                Global.IsDirectCheckout = _oustandingPayment;
 
                 // Children[2] is the store tab; changing the tab order breaks this index.
                 Global.bottomBarPage.CurrentPage = Global.bottomBarPage.Children[2];
