@@ -23,15 +23,16 @@ namespace BrabeBex.Tests
             return Phone.Tap("Add");
         }
 
-        /// <summary>Taps the area a text-less button lays over the text (a product's picture, a popup's row).</summary>
-        string TapOver(string text)
+        /// <summary>Taps the area a text-less button lays over the text (a product's picture, a popup's row), or the
+        /// named button nearest the text (a list row's own button).</summary>
+        string TapOver(string text, string buttonText = "")
         {
             Phone.MainLoop.Invoke(() =>
             {
                 var pages = PopupNavigation.Instance.PopupStack.Cast<Element>().Reverse().Append(Shown(Phone.App.MainPage));
                 var label = pages.SelectMany(All).OfType<Label>().First(l => l.IsVisible && l.Text?.StartsWith(text) == true);
                 for (Element e = label; e != null; e = e.Parent)
-                    if (All(e).OfType<Button>().FirstOrDefault(b => string.IsNullOrEmpty(b.Text)) is { } button)
+                    if (All(e).OfType<Button>().FirstOrDefault(b => (b.Text ?? "") == buttonText && b.IsVisible) is { } button)
                     {
                         button.SendClicked();
                         return;
@@ -191,6 +192,20 @@ namespace BrabeBex.Tests
             Assert.Contains("Order No: ORD-882 | Completed", screen);
             screen = Phone.Tap("View Order Detail");
             Assert.Contains("Christmas Raffle Ticket | £1.00 | Qty : 5", screen);
+        }
+
+        [Fact]
+        public void InstalmentPaidOutOfTurnLeavesTheNextPaymentShown()
+        {
+            SignInAsSarah();
+            OpenMenu("Outstanding Payments");
+            Phone.Tap("Yearbook and Class Photo Pack");
+            TapOver("Instalment 3", "Add To Basket");
+            PayBasketFromPayPoint();
+
+            Phone.Tap("My Child");
+            var screen = OpenMenu("Outstanding Payments");
+            Assert.Contains("Yearbook and Class Photo Pack | Next Payment Amount: £ 10.00", screen);
         }
 
         void PayBasketFromPayPoint()

@@ -65,17 +65,8 @@ namespace BrabeBex.DataAccess
                                 {
                                     instalmentPaymentModel.InstalmentDetails.Add(instalmentDetailModel);
 
-                                    // Whichever matching detail comes last decides the plan's
-                                    // IsPaid, and it is set to the inverse of that detail's
-                                    // IsPaid.
-                                    if (instalmentDetailModel.IsPaid)
-                                    {
-                                        instalmentPaymentModel.IsPaid = false;
-                                    }
-                                    else
-                                    {
-                                        instalmentPaymentModel.IsPaid = true;
-                                    }
+                                    // The plan's IsPaid means "has an unpaid instalment" (it shows the next payment).
+                                    instalmentPaymentModel.IsPaid |= !instalmentDetailModel.IsPaid;
 
                                 }
                             }
