@@ -42,6 +42,14 @@ namespace BrabeBex.Tests
             return Phone.Screen();
         }
 
+        /// <summary>Chooses the item in the shown picker that lists it.</summary>
+        string Choose(string item)
+        {
+            Phone.MainLoop.Invoke(() => All(Shown(Phone.App.MainPage)).OfType<Picker>().First(p => p.IsVisible && p.Items.Contains(item)).SelectedItem = item);
+            Phone.WaitIdle();
+            return Phone.Screen();
+        }
+
         static Page Shown(Page page) => page switch
         {
             TabbedPage tabs => Shown(tabs.CurrentPage),
@@ -206,6 +214,83 @@ namespace BrabeBex.Tests
             Phone.Tap("My Child");
             var screen = OpenMenu("Outstanding Payments");
             Assert.Contains("Yearbook and Class Photo Pack | Next Payment Amount: £ 10.00", screen);
+        }
+
+        [Fact]
+        public void BasketPaidOfflineOrFromADinnerBalance()
+        {
+            SignInAsSarah();
+            OpenMenu("School Shop");
+            TapOver("Book Bag");
+            Phone.Tap("Add to Basket");
+            Phone.Tap("Basket");
+            Phone.Tap("Checkout");
+            Phone.Tap("Use PayPoint Balance");
+            Phone.Tap("Offline Payment (cash, cheque, ect.)");
+            var screen = Phone.Tap("Confirm & Pay");
+            Assert.Contains("Your order has been placed. Please pay the school office.", screen);
+            Assert.Contains("Order Placed Successfully", Phone.Answer("OK"));
+            Assert.Equal(24, BookBags);
+
+            Phone.Tap("My Child");
+            OpenMenu("School Shop");
+            TapOver("School Fund Donation");
+            Phone.Tap("Add to Basket");
+            Phone.Type("#entryPriceAmount", "5");
+            Phone.Tap("Add to Basket");
+            Phone.Tap("Basket");
+            Phone.Tap("Checkout");
+            screen = Phone.Tap("Use PayPoint Balance");
+            Assert.DoesNotContain("Offline Payment", screen);
+            Phone.Tap("Use existing dinner balance (£47.20)");
+            screen = Phone.Tap("Confirm & Pay");
+            Assert.Contains("Thank you, your order has been paid.", screen);
+            Phone.Answer("OK");
+
+            Phone.Tap("My Child");
+            Assert.Contains("£42.20", OpenMenu("Dinner Money"));
+            screen = OpenMenu("Outstanding Payments");
+            Assert.Contains("Book Bag", Phone.Tap("ORD-1001"));
+        }
+
+        [Fact]
+        public void NewCardIsSavedAndASavedCardDeleted()
+        {
+            State.CardPaymentsSucceed = true;
+            SignInAsSarah();
+            OpenMenu("School Shop");
+            TapOver("Book Bag");
+            Phone.Tap("Add to Basket");
+            Phone.Tap("Basket");
+            Phone.Tap("Checkout");
+            Phone.Tap("Use PayPoint Balance");
+            Phone.Tap("Use New Card");
+            Phone.Type("Card Number", "4000056655665556");
+            Choose("Sep");
+            Choose("2030");
+            Phone.Type("Card Holder Name", "Mrs S Collins");
+            Phone.Type("CVC/CVC2", "321");
+            TapOver("Save Card");
+            Phone.Type("Address", "1 Mill Lane");
+            Phone.Type("City", "Leeds");
+            Phone.Type("Post Code", "LS1 4AB");
+            Phone.Tap("Confirm & Pay");
+            Phone.WaitUntil(s => s.Contains("Order Placed Successfully"), PaymentPage);
+            Assert.Contains("5556", string.Join(",", State.Seed.Cards.Select(c => c.Last4)));
+
+            Phone.Tap("My Child");
+            OpenMenu("School Shop");
+            TapOver("Book Bag");
+            Phone.Tap("Add to Basket");
+            Phone.Tap("Basket");
+            Phone.Tap("Checkout");
+            var screen = Phone.Tap("Use PayPoint Balance");
+            Assert.Contains("VISA ending in 5556", screen);
+            screen = Phone.Tap("cancel.png");
+            Assert.Contains("Are you sure you want to delete this card?", screen);
+            Assert.Contains("Card has been removed successfully", Phone.Answer("Yes"));
+            Phone.Answer("OK");
+            Assert.Equal(new[] { "4444", "5556" }, State.Seed.Cards.Where(c => c.ContactID == 5001).Select(c => c.Last4));
         }
 
         void PayBasketFromPayPoint()
