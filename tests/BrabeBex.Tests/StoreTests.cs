@@ -293,6 +293,73 @@ namespace BrabeBex.Tests
             Assert.Equal(new[] { "4444", "5556" }, State.Seed.Cards.Where(c => c.ContactID == 5001).Select(c => c.Last4));
         }
 
+        [Fact]
+        public void AnAppBelowTheMinimumVersionCannotBuy()
+        {
+            const string Outdated = "You are not currently using the latest version of the MyChildAtSchool App.";
+            SignInAsSarah();
+            OpenMenu("School Shop");
+            TapOver("Book Bag");
+            Phone.Tap("Add to Basket");
+            var current = State.MinimumAppVersion;
+            State.MinimumAppVersion = "99.0";
+
+            TapOver("School Fund Donation");
+            Phone.Tap("Add to Basket");
+            Phone.Type("#entryPriceAmount", "5");
+            Assert.Contains(Outdated, Phone.Tap("Add to Basket"));
+            Phone.Answer("OK");
+            Phone.Tap("My Child");
+            OpenMenu("Dinner Money");
+            Phone.Type("Deposit Amount", "10");
+            Assert.Contains(Outdated, Phone.Tap("Add To Basket"));
+            Phone.Answer("OK");
+            var screen = Phone.Tap("Basket");
+            Assert.Contains(Outdated, screen);
+            Assert.Contains("Basket (1)", screen);
+            Phone.Answer("OK");
+
+            State.MinimumAppVersion = current;
+            Phone.Tap("Basket");
+            Phone.Tap("Checkout");
+            State.MinimumAppVersion = "99.0";
+            Assert.Contains(Outdated, Phone.Tap("Confirm & Pay"));
+            Assert.Contains("No Item Available", Phone.Answer("OK"));
+            Assert.Equal(25, BookBags);
+        }
+
+        [Fact]
+        public void DepositAndPartPaymentStartPlansThatArePaidOff()
+        {
+            SignInAsSarah();
+            OpenMenu("School Shop");
+            TapOver("Yearbook and Class Photo Pack");
+            Assert.Contains("Consent Required", Phone.Tap("Add to Basket"));
+            Phone.Answer("Yes I give Consent");
+            Phone.Tap("Add Deposit");
+            Phone.Back();
+            TapOver("Guitar Lessons (Spring Term)");
+            Phone.Tap("Add to Basket");
+            Phone.Tap("Part-Pay");
+            Phone.Type("#entryPriceAmount", "20");
+            Phone.Tap("Add to Basket");
+            var screen = Phone.Tap("Basket");
+            Assert.Contains("Yearbook and Class Photo Pack (Deposit)", screen);
+            Assert.Contains("Guitar Lessons (Spring Term) (Part Payment)", screen);
+            Assert.Contains("£30.00", screen);
+            PayBasketFromPayPoint();
+
+            Phone.Tap("My Child");
+            Assert.Contains("Guitar Lessons (Spring Term) | Next Payment Amount: £ 70.00", OpenMenu("Outstanding Payments"));
+            Phone.Tap("Guitar Lessons (Spring Term)");
+            screen = Phone.Tap("Add To Basket");
+            Phone.Type("£0.00", "15");
+            Phone.Tap("OK");
+            PayBasketFromPayPoint();
+            Phone.Tap("My Child");
+            Assert.Contains("Guitar Lessons (Spring Term) | Next Payment Amount: £ 55.00", OpenMenu("Outstanding Payments"));
+        }
+
         void PayBasketFromPayPoint()
         {
             Phone.Tap("Basket");
