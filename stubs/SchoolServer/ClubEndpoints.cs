@@ -62,7 +62,9 @@ public static class ClubEndpoints
                         ClubAttachmentID = f.ID, ClubID = k.ID, f.FileName, FileData = shouldDownloadAttachmentData == false ? null : Convert.ToBase64String(Dates.Pdf(f.FileName, f.Text))
                     }),
                     StudentClubPreferences = place?.Preferences == null ? Array.Empty<object>() : new object[] { Preferences(k, sid, place) },
-                    StudentClubSchedule = Schedule(s, school, k, sid, booked.Where(x => !x.Held).Select(x => Dates.Resolve(x.Date)).Where(d => d >= DateTime.Today.AddDays(-28)).OrderBy(d => d))
+                    // The pupil's bookings, and for an enrolled running-balance club the coming sessions that can be booked.
+                    StudentClubSchedule = Schedule(s, school, k, sid, booked.Where(x => !x.Held).Select(x => Dates.Resolve(x.Date)).Where(d => d >= DateTime.Today.AddDays(-28))
+                        .Union(place?.Status == "Enrolled" && k.Price == "RunningBalance" ? Derived.Sessions(school, k).Where(d => d > DateTime.Today && d < Dates.Monday(DateTime.Today).AddDays(42)) : Enumerable.Empty<DateTime>()).OrderBy(d => d))
                 };
             }));
 

@@ -360,6 +360,40 @@ namespace BrabeBex.Tests
             Assert.Contains("Guitar Lessons (Spring Term) | Next Payment Amount: £ 55.00", OpenMenu("Outstanding Payments"));
         }
 
+        [Fact]
+        public void RunningBalanceSessionsBookedAfterAQuickCheckoutTopUp()
+        {
+            State.CardPaymentsSucceed = true;
+            var club = State.School("100234").Clubs.First(k => k.ID == 521);
+            var days = SchoolServer.Derived.Sessions(State.School("100234"), club)
+                .Where(d => d > DateTime.Today && !Booked(d)).Take(2).ToList();
+            SignInAsSarah();
+            OpenMenu("Outstanding Payments");
+            Phone.Tap("Breakfast Club");
+            Phone.Tap("Breakfast session (A)");
+            Phone.Tap(days[0].Day.ToString());
+            if (days[1].Month != days[0].Month)
+                Phone.Tap(">");
+            Phone.Tap(days[1].Day.ToString());
+            var screen = Phone.Tap("#SessionButton");
+            Assert.Contains("Please top up at least £10", screen);
+            screen = Phone.Answer("Top up");
+            Assert.Contains("Top Up Breakfast Club", screen);
+            Assert.Contains("Current balance: £4.00", screen);
+            Phone.Type("CVC/CVC2", "123");
+            Phone.Type("Address", "1 Mill Lane");
+            Phone.Type("City", "Leeds");
+            Phone.Type("Postal Code", "LS1 4AB");
+            Phone.Tap("Confirm & Pay");
+
+            Phone.WaitUntil(s => s.Contains("Order Placed Successfully"), PaymentPage);
+            Assert.True(Booked(days[0]) && Booked(days[1]));
+            Assert.Contains("Breakfast Club (OutstandingBalanceDetailPage)", Phone.Tap("Done"));
+            Assert.Contains("Breakfast Club | Number of Sessions: 8 | £6.00", OpenMenu("Outstanding Payments"));
+        }
+
+        bool Booked(DateTime day) => SchoolServer.Derived.Bookings(State, "100234", 521, 7001).Any(b => !b.Held && SchoolServer.Dates.Resolve(b.Date) == day);
+
         void PayBasketFromPayPoint()
         {
             Phone.Tap("Basket");
