@@ -101,7 +101,7 @@ namespace PhoneHost
                 case Editor e: text = e.Text ?? " "; font = e.FontSize; break;
                 case SearchBar s: text = s.Text ?? s.Placeholder ?? " "; font = s.FontSize; break;
                 case Picker p: text = p.SelectedItem?.ToString() ?? p.Title ?? " "; font = p.FontSize; break;
-                case DatePicker d: text = d.Date.ToString(d.Format); font = d.FontSize; break;
+                case DatePicker d: text = d.Date.ToString(string.IsNullOrWhiteSpace(d.Format) ? "d" : d.Format); font = d.FontSize; break;
                 case TimePicker t: text = t.Time.ToString(); font = t.FontSize; break;
                 case ListView lv: return new SizeRequest(new Size(Fit(widthConstraint, 360), Fit(heightConstraint, 640)));
                 case WebView _: return new SizeRequest(new Size(Fit(widthConstraint, 360), Fit(heightConstraint, 640)));

@@ -159,7 +159,7 @@ namespace PhoneHost
                     Add(NodeKind.Picker, $"picker \"{p.Title}\" = {selected}{items}", p, p.Title, TakeLabel());
                     break;
                 case DatePicker d:
-                    Add(NodeKind.Picker, $"date = {d.Date.ToString(string.IsNullOrEmpty(d.Format) ? "d" : d.Format)}", d, TakeLabel());
+                    Add(NodeKind.Picker, $"date = {d.Date.ToString(string.IsNullOrWhiteSpace(d.Format) ? "d" : d.Format)}", d, TakeLabel());
                     break;
                 case TimePicker t:
                     Add(NodeKind.Picker, $"time = {DateTime.Today.Add(t.Time).ToString(string.IsNullOrEmpty(t.Format) ? "t" : t.Format)}", t, TakeLabel());
