@@ -10,6 +10,7 @@ public class PupilRecords
     public List<Lesson> Timetable { get; set; } = new();
     public List<BehaviourEvent> Behaviour { get; set; } = new();
     public List<Homework> Homework { get; set; } = new();
+    public List<Quiz> Quizzes { get; set; } = new();
     public List<Exam> Exams { get; set; } = new();
     public List<ExamResult> ExamResults { get; set; } = new();
     public List<Report> Reports { get; set; } = new();
@@ -65,6 +66,22 @@ public class Homework
     public string StudentComment { get; set; }
     public string TeacherComment { get; set; }
     public string SubmissionFileName { get; set; }
+    public List<string> Resources { get; set; } = new();
+}
+
+public class Quiz
+{
+    public int ID { get; set; }
+    public string Subject { get; set; }
+    public string Title { get; set; }
+    public string Description { get; set; }
+    public string Available { get; set; }
+    public string Due { get; set; }
+    public string AssignedBy { get; set; }
+    public double MaximumScore { get; set; }
+    public double Score { get; set; }
+    public bool Submitted { get; set; }
+    public bool Reviewed { get; set; }
     public List<string> Resources { get; set; } = new();
 }
 

@@ -115,6 +115,7 @@ public static class PupilEndpoints
         {
             var texts = EventTexts(s, ctx.Caller().School);
             var year = Events(p, yid).ToList();
+            var shownActions = (CoreEndpoints.Configuration(s, ctx.Caller().School).GetValueOrDefault("MCASBehaviourShowSelectedActionIDs") ?? "").Split(',', StringSplitOptions.TrimEntries);
             var all = p.Records.Behaviour.Where(e => Dates.Resolve(e.Date) <= DateTime.Today).Select(e => (Event: e, Date: Dates.Resolve(e.Date))).ToList();
             return new
             {
@@ -125,7 +126,8 @@ public static class PupilEndpoints
                     PositivePointsAllTime = all.Where(x => x.Event.Points > 0).Sum(x => x.Event.Points),
                     NegativePointsAllTime = all.Where(x => x.Event.Points < 0).Sum(x => x.Event.Points)
                 } },
-                Table5 = year.Where(x => x.Event.ActionID > 0).Select(x => new
+                // Action totals cover the actions the school's setting selects.
+                Table5 = year.Where(x => x.Event.ActionID > 0 && shownActions.Contains(x.Event.ActionID.ToString())).Select(x => new
                 {
                     x.Event.ActionID, ActionName = x.Event.Action, x.Event.ActionDescription, SortingOrder = x.Event.ActionID, Points = (int?)x.Event.Points,
                     SubjectID = (int?)null
@@ -173,8 +175,29 @@ public static class PupilEndpoints
             };
         }));
 
-        api.MapGet("/mcas/quiz/extendeddetails/{sid:int}/{d:int}/{m:int}/{y:int}", (int sid, HttpContext ctx, SchoolState s) =>
-            WithPupil(ctx, s, sid, p => new { Table = Array.Empty<object>(), Table2 = Array.Empty<object>() }));
+        api.MapGet("/mcas/quiz/extendeddetails/{sid:int}/{d:int}/{m:int}/{y:int}", (int sid, int d, int m, int y, HttpContext ctx, SchoolState s) => WithPupil(ctx, s, sid, p =>
+        {
+            var school = ctx.Caller().School;
+            var list = p.Records.Quizzes.Where(q => Dates.AcademicYear(Dates.Resolve(q.Available)) == Dates.AcademicYear(new DateTime(y, m, d))).ToList();
+            return new
+            {
+                Table = list.Select(q => new
+                {
+                    QuizID = q.ID, QuizTitle = q.Title, QuizDescription = q.Description, AvailableFrom = Dates.Iso(Dates.Resolve(q.Available)),
+                    DueDate = Dates.Iso(Dates.Resolve(q.Due)), CollectionID = p.Records.Timetable.Select(l => l.Subject).Distinct().ToList().IndexOf(q.Subject) + 1,
+                    CollectionDescription = q.Subject, q.MaximumScore, Score = q.Submitted ? q.Score : 0, IsQuizSubmitted = q.Submitted ? 1 : 0,
+                    ShowTeacherReviewedIndicator = q.Reviewed, q.AssignedBy, school.SchoolName
+                }),
+                Table2 = list.SelectMany(q => q.Resources.Select((r, i) => new { QuizID = q.ID, QuizResourceID = i + 1, ResourceFileName = r, school.SchoolName }))
+            };
+        }));
+
+        api.MapGet("/students/{sid:int}/quizzes/resources/{quizId:int}/{resourceId:int}/{question:int}", (int sid, int quizId, int resourceId, HttpContext ctx, SchoolState s) =>
+        {
+            var quiz = OwnPupil(ctx.Caller(), s, sid)?.Records.Quizzes.FirstOrDefault(q => q.ID == quizId);
+            var name = quiz?.Resources.ElementAtOrDefault(resourceId - 1);
+            return name == null ? Results.NotFound() : SchoolServerHost.JsonString(Convert.ToBase64String(Dates.Pdf(name, $"{quiz.Subject} - {quiz.Title}. {quiz.Description}")));
+        });
 
         api.MapGet("/mcas/homework/resourceFile/{fileId:int}", (int fileId, HttpContext ctx, SchoolState s) =>
         {
