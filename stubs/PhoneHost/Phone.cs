@@ -63,6 +63,7 @@ namespace PhoneHost
         readonly List<object> dialogs = new List<object>();
         readonly ModalNavigation modals = new ModalNavigation();
         readonly ConditionalWeakTable<VisualElement, object> hooked = new ConditionalWeakTable<VisualElement, object>();
+        readonly ConditionalWeakTable<Cell, object> appeared = new ConditionalWeakTable<Cell, object>();
         readonly PhoneTraceListener traceListener;
         List<Page> shown = new List<Page>();
         VisualElement focused;
@@ -209,8 +210,8 @@ namespace PhoneHost
             NoDialog();
             switch (Find(Read(), target, n => n.Element is Switch || n.Element is CheckBox).Element)
             {
-                case Switch s when s.IsEnabled: s.IsToggled = !s.IsToggled; break;
-                case CheckBox c when c.IsEnabled: c.IsChecked = !c.IsChecked; break;
+                case Switch s when Usable(s): s.IsToggled = !s.IsToggled; break;
+                case CheckBox c when Usable(c): c.IsChecked = !c.IsChecked; break;
                 default: throw new PhoneException($"'{target}' is disabled");
             }
         });
@@ -444,6 +445,8 @@ namespace PhoneHost
             shown = now;
             foreach (var page in now)
                 page.SendAppearing();
+            foreach (var page in now.Append(popup).OfType<ContentPage>())
+                RowsAppear(page);
             var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
             foreach (var page in new[] { now.FirstOrDefault(), popup })
                 if (page != null && page.Bounds != screen)
@@ -451,6 +454,23 @@ namespace PhoneHost
                     try { page.Layout(screen); }
                     catch (Exception ex) { Trace.WriteLine("layout failed: " + ex.Message, "Forms"); }
                 }
+        }
+
+        // The screen has room for every row of a shown list (the screen text lists them all), so each row
+        // appears once, as the list's renderer reports rows scrolled into view (ItemAppearing).
+        void RowsAppear(ContentPage page)
+        {
+            foreach (var list in page.Descendants().OfType<ListView>().Where(l => !l.IsGroupingEnabled && Shown(l)).ToList())
+            {
+                var cells = (ITemplatedItemsList<Cell>)list.TemplatedItems;
+                foreach (var cell in Enumerable.Range(0, cells.Count).Select(i => cells[i]).ToList())
+                {
+                    if (appeared.TryGetValue(cell, out _))
+                        continue;
+                    appeared.Add(cell, null);
+                    list.SendCellAppearing(cell);
+                }
+            }
         }
 
         static void Chain(Page page, List<Page> pages)
@@ -494,6 +514,15 @@ namespace PhoneHost
         {
             if (focused != null)
                 MainLoop.Invoke(() => { if (focused != null) Focus(focused, false); });
+        }
+
+        // A disabled layout takes the touches meant for the views in it (as the platform's renderers do).
+        static bool Usable(Element element)
+        {
+            for (; element != null; element = element.Parent)
+                if (element is VisualElement v && !v.IsEnabled)
+                    return false;
+            return true;
         }
 
         static bool Shown(Element element)
