@@ -118,7 +118,7 @@ namespace BrabeBex.Tests
             var screen = OpenMenu("Homework");
 
             Assert.Contains("Homework (HomeworkBehaviorPage)", screen);
-            Assert.Contains("  - History | Mrs Price | " + DateTime.Today.AddDays(2).ToString("dd/MM/yyyy") + " | Source analysis: Answer questions 1-4 on the source sheet.", screen);
+            Assert.Contains("  - History | Mrs Price | " + DateTime.Today.AddDays(2).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) + " | Source analysis: Answer questions 1-4 on the source sheet.", screen);
             Assert.Equal(3, screen.Split('\n').Count(l => l.StartsWith("  - ")));
         }
 
@@ -167,14 +167,18 @@ namespace BrabeBex.Tests
         public void TimetableShowsAChosenDayAndTheCalendarADaysEvents()
         {
             SignInAsSarahAtBrookfield();
-            var monday = Dates.Monday(DateTime.Today).AddDays(-7);
+            var wednesday = SchoolDate("Y-09-09");
+            while (wednesday.DayOfWeek != DayOfWeek.Wednesday)
+                wednesday = wednesday.AddDays(1);
+            var nativity = SchoolDate("Y-12-11");
+            nativity = nativity.AddDays(nativity.DayOfWeek == DayOfWeek.Saturday ? 2 : nativity.DayOfWeek == DayOfWeek.Sunday ? 1 : 0);
 
             OpenMenu("Timetable");
-            var screen = PickDay(monday.AddDays(2));
+            var screen = PickDay(wednesday);
             Assert.Contains("P3 13:30 - 14:30 | Brookfield Primary School | 5 Oak | PE | Miss Lowe", screen);
 
             OpenMenu("School Calendar");
-            screen = PickDay(SchoolDate("Y-12-11"));
+            screen = PickDay(nativity);
             Assert.Contains("| Nativity | Key Stage 1 nativity performance. | School Hall |", screen);
         }
 
