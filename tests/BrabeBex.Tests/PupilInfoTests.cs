@@ -14,8 +14,6 @@ namespace BrabeBex.Tests
     {
         Pupil Jack => State.Pupil("200517", 8101);
 
-        Pupil Oliver => State.Pupil("100234", 7001);
-
         static DateTime SchoolDate(string seedDate) => Dates.Resolve(seedDate);
 
         string SignInAsSarahAtBrookfield()
