@@ -86,12 +86,12 @@ namespace PhoneHost
             var items = toolbar;
             if (items.Count > 0)
             {
-                Nodes.Insert(1, new Node { Kind = NodeKind.Toolbar, Line = "toolbar: " + string.Join(" ", items.Select(t => $"[{t.Text}]")), Element = page });
+                Nodes.Insert(1, new Node { Kind = NodeKind.Toolbar, Line = "toolbar: " + string.Join(" ", items.Select(t => $"[{Caption(t)}]")), Element = page });
                 foreach (var item in items)
                 {
-                    var node = Add(NodeKind.Toolbar, null, item, item.Text);
+                    var node = Add(NodeKind.Toolbar, null, item, Caption(item));
                     node.Hidden = node.Chrome = true;
-                    node.Tap = () => Enabled(item.IsEnabled, item.Text, ((IMenuItemController)item).Activate);
+                    node.Tap = () => Enabled(item.IsEnabled, Caption(item), ((IMenuItemController)item).Activate);
                 }
             }
             if (NavigationPage.GetTitleView(page) is View titleView)
@@ -369,6 +369,8 @@ namespace PhoneHost
                 throw new PhoneException($"'{what}' is disabled");
             action();
         }
+
+        static string Caption(ToolbarItem item) => string.IsNullOrEmpty(item.Text) ? Source(item.IconImageSource) : item.Text;
 
         static string Source(ImageSource source) => source switch
         {

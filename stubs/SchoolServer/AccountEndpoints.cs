@@ -53,7 +53,8 @@ public static class AccountEndpoints
                         .Select(m => new
                         {
                             MessageID = m.ID, m.Date, IsSchoolMessage = m.SenderID == 0 || m.RecipientID == 0,
-                            Sender = MessageEndpoints.PartyName(s, caller.School, m.SenderID),
+                            // The Sent folder names the recipient here: the app shows Sender as "To:".
+                            Sender = MessageEndpoints.PartyName(s, caller.School, sent ? m.RecipientID : m.SenderID),
                             Recipient = MessageEndpoints.PartyName(s, caller.School, m.RecipientID),
                             m.RecipientID, m.SenderID, m.Message, m.Subject, m.IsRead
                         }).ToList()

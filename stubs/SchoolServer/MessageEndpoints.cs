@@ -112,7 +112,7 @@ public static class MessageEndpoints
                     Table = list.Select(a => new
                     {
                         AnnouncementID = a.ID, a.Title, Date = Dates.Iso(Dates.When(a.Date)), From = c.School.SchoolName, a.Message, IsRead = a.ReadBy.Contains(uid),
-                        EventDate = a.EventDate == null ? null : Dates.Iso(Dates.When(a.EventDate)), AnnouncementType = a.Type
+                        EventDate = a.EventDate == null ? null : Dates.Iso(Dates.When(a.EventDate)), AnnouncementType = a.Type ?? "News"
                     }).ToList(),
                     Table1 = list.SelectMany(a => a.Attachments.Select(f => new
                     {

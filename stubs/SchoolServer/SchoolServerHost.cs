@@ -75,6 +75,6 @@ public static class SchoolServerHost
 
     public static string OwnAddress(this HttpContext ctx) => $"{ctx.Request.Scheme}://{ctx.Request.Host}";
 
-    /// <summary>Raw JSON string body, as the services answer plain values ("\"...\"").</summary>
-    public static IResult JsonString(string value) => Results.Content(JsonSerializer.Serialize(value), "application/json");
+    /// <summary>Raw JSON string body, as the services answer plain values ("\"...\""); "+" unescaped, as the app strips the quotes only.</summary>
+    public static IResult JsonString(string value) => Results.Content(JsonSerializer.Serialize(value, new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }), "application/json");
 }

@@ -58,7 +58,7 @@ namespace BrabeBex.Models
         /// <summary>
         /// Starts empty, never null, so callers can add or loop without a null check.
         /// </summary>
-        public List<AnnouncementAttachmentModel> AttachmentList = new List<AnnouncementAttachmentModel>();
+        public List<AnnouncementAttachmentModel> AttachmentList { get; set; } = new List<AnnouncementAttachmentModel>();
         public bool IsRead {get; set;}
         #endregion
         public AnnouncementListModel () {}
