@@ -135,7 +135,7 @@ namespace BrabeBex.Tests
             Assert.Contains("[*News (1)]", screen);
             Assert.Contains(SarahAtBrookfield, Announcement(41).ReadBy);
 
-            Assert.StartsWith("- Bad weather closures | [Remove]", screen.Split('\n').First(l => l.Contains("[Remove]")).Trim());
+            Assert.Contains("list:\n  - Bad weather closures | [Remove]", screen);
             Phone.Tap("Remove");
             screen = Phone.Answer("Yes");
             Assert.DoesNotContain("Bad weather closures", screen);
