@@ -86,12 +86,12 @@ namespace PhoneHost
             var items = toolbar;
             if (items.Count > 0)
             {
-                Nodes.Insert(1, new Node { Kind = NodeKind.Toolbar, Line = "toolbar: " + string.Join(" ", items.Select(t => $"[{t.Text}]")), Element = page });
+                Nodes.Insert(1, new Node { Kind = NodeKind.Toolbar, Line = "toolbar: " + string.Join(" ", items.Select(t => $"[{Caption(t)}]")), Element = page });
                 foreach (var item in items)
                 {
-                    var node = Add(NodeKind.Toolbar, null, item, item.Text);
+                    var node = Add(NodeKind.Toolbar, null, item, Caption(item));
                     node.Hidden = node.Chrome = true;
-                    node.Tap = () => Enabled(item.IsEnabled, item.Text, ((IMenuItemController)item).Activate);
+                    node.Tap = () => Enabled(item.IsEnabled, Caption(item), ((IMenuItemController)item).Activate);
                 }
             }
             if (NavigationPage.GetTitleView(page) is View titleView)
@@ -129,12 +129,14 @@ namespace PhoneHost
                     ReadLabel(l);
                     break;
                 case Button b:
-                    var caption = !string.IsNullOrEmpty(b.Text) ? b.Text : !string.IsNullOrEmpty(b.StyleId) ? "#" + b.StyleId : Source(b.ImageSource);
-                    var button = Add(NodeKind.Button, $"[{caption}]" + (b.IsEnabled ? "" : " (disabled)"), b, b.Text);
+                    var caption = !string.IsNullOrEmpty(b.Text) ? b.Text : !string.IsNullOrEmpty(b.StyleId) ? "#" + b.StyleId : b.ImageSource != null ? Source(b.ImageSource) : "button";
+                    var button = Add(NodeKind.Button, $"[{caption}]" + (b.IsEnabled ? "" : " (disabled)"), b, string.IsNullOrEmpty(b.Text) ? TakeLabel() : b.Text);
                     button.Tap = () => Enabled(b.IsEnabled, caption, () => { b.SendPressed(); b.SendReleased(); b.SendClicked(); });
+                    if (caption == "button" && string.IsNullOrEmpty(b.Text)) // a bare button laid over its siblings takes the taps on their texts
+                        button.Names.AddRange(Nodes.Where(n => n != button && n.Element?.Parent == b.Parent).SelectMany(n => n.Names).ToList());
                     break;
                 case ImageButton ib:
-                    var image = Add(NodeKind.Button, $"[image {Source(ib.Source)}]" + (ib.IsEnabled ? "" : " (disabled)"), ib, Source(ib.Source));
+                    var image = Add(NodeKind.Button, $"[image {Source(ib.Source)}]" + (ib.IsEnabled ? "" : " (disabled)"), ib, Source(ib.Source), TakeLabel());
                     image.Tap = () => Enabled(ib.IsEnabled, image.Line, () => { ib.SendPressed(); ib.SendReleased(); ib.SendClicked(); });
                     break;
                 case Entry e:
@@ -214,8 +216,8 @@ namespace PhoneHost
 
         void ReadLabel(Label l)
         {
-            var text = l.FormattedText != null ? l.FormattedText.ToString() : l.Text;
-            if (string.IsNullOrWhiteSpace(text))
+            var text = (l.FormattedText != null ? l.FormattedText.ToString() : l.Text)?.Trim();
+            if (string.IsNullOrEmpty(text))
                 return;
             Add(NodeKind.Text, text, l, text);
             label = text;
@@ -369,6 +371,8 @@ namespace PhoneHost
                 throw new PhoneException($"'{what}' is disabled");
             action();
         }
+
+        static string Caption(ToolbarItem item) => string.IsNullOrEmpty(item.Text) ? Source(item.IconImageSource) : item.Text;
 
         static string Source(ImageSource source) => source switch
         {
