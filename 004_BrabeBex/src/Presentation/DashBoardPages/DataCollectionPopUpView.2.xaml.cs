@@ -358,8 +358,10 @@ namespace BrabeBex.Presentation.DashBoardPages
                         // property reference.
                         BrabeBex.Models.Address data = new BrabeBex.Models.Address()
                         {
+                            FlatNameNumber = selectedAddress.FlatNameNumber,
                             BuildingNameNumber = selectedAddress.BuildingNameNumber,
                             Street = selectedAddress.Street,
+                            Locality = selectedAddress.Locality,
                             Town = selectedAddress.Town,
                             PostCode = selectedAddress.PostCode,
                             NationalityID = selectedCountry.NationalityID,
