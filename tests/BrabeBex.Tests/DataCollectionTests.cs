@@ -224,10 +224,11 @@ namespace BrabeBex.Tests
         [Fact]
         public void RequiredCustomFieldIsReportedOnlyOnceThePupilsOwnFieldsAreComplete()
         {
-            var screen = OpenAdmissionForm("Student");
-            Assert.Contains("NHS", Phone.Tap("Medical Details"));
-            Phone.Back();
-            screen = Phone.Tap("Other Details");
+            State.School(Hillcrest).Settings["MCASStudentPersonalTravellerRequired"] = "True";
+            OpenAdmissionForm("Student");
+            Assert.Contains("Traveller/Gypsy is required", Save());
+            Phone.Pick("#pickerGypsy", "Not a traveller");
+            var screen = Phone.Tap("Other Details");
             Assert.Contains("Sibling at the school", screen);
             Phone.Toggle("Photo consent for the yearbook");
             Phone.Back();

@@ -290,7 +290,7 @@ namespace BrabeBex.Presentation.DashBoardPages
                 }
                 else if (_dataCollectionConfig.MCASStudentPersonalTravellerRequired && (string.IsNullOrEmpty(_userDetails.StudentAdditionalDetails.GypsyCodeText) || _userDetails.StudentAdditionalDetails.GypsyCodeText == "Select"))
                 {
-                    alertMessage = "Travller/Gypsy";
+                    alertMessage = "Traveller/Gypsy";
                 }
                 else if (_dataCollectionConfig.MCASStudentPersonalNationalityRequired && (string.IsNullOrEmpty(_userDetails.StudentAdditionalDetails.NationalityText) || _userDetails.StudentAdditionalDetails.NationalityText == "Select"))
                 {
