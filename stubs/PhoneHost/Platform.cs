@@ -20,6 +20,15 @@ namespace PhoneHost
         /// <summary>What the push service's message callback calls.</summary>
         public static void DeliverPush(IDictionary<string, string> data) => PushNotificationsManager.HandleIncomingPush(data);
 
+        /// <summary>What the launcher activity does when the user opens a notification: hands its data to the app.</summary>
+        public static async void OpenNotification(IDictionary<string, string> data)
+        {
+            BrabeBex.Helpers.Settings.NotificationPage = data.TryGetValue("page", out var page) ? page : "";
+            BrabeBex.Helpers.Settings.NotificationSchoolId = data.TryGetValue("schoolId", out var schoolId) ? schoolId : "";
+            BrabeBex.Helpers.Settings.NotificationRecordId = data.TryGetValue("recordId", out var recordId) ? recordId : "";
+            await ((BrabeBex.App)Application.Current).HandleNotificationOpened();
+        }
+
         /// <summary>The installed app's version (the app assembly's version).</summary>
         public static string AppVersion
         {
@@ -42,6 +51,8 @@ namespace PhoneHost
             DependencyService.RegisterSingleton<IInAppReview>(new InAppReview());
             DependencyService.RegisterSingleton<IDocumentOpener>(new DocumentOpener());
             DependencyService.RegisterSingleton<IBrightnessService>(new Brightness());
+            // The launcher activity hands the app this device's push token from the push service.
+            BrabeBex.Helpers.Settings.DeviceToken = "push-" + new DeviceIdentity().GetIdentifier();
         }
 
         /// <summary>The device's storage folder (XDG_DATA_HOME, set by the phone).</summary>

@@ -132,6 +132,8 @@ namespace PhoneHost
                     var caption = !string.IsNullOrEmpty(b.Text) ? b.Text : !string.IsNullOrEmpty(b.StyleId) ? "#" + b.StyleId : Source(b.ImageSource);
                     var button = Add(NodeKind.Button, $"[{caption}]" + (b.IsEnabled ? "" : " (disabled)"), b, b.Text);
                     button.Tap = () => Enabled(b.IsEnabled, caption, () => { b.SendPressed(); b.SendReleased(); b.SendClicked(); });
+                    if (string.IsNullOrEmpty(caption)) // a bare button laid over its siblings takes the taps on their texts
+                        button.Names.AddRange(Nodes.Where(n => n != button && n.Element?.Parent == b.Parent).SelectMany(n => n.Names).ToList());
                     break;
                 case ImageButton ib:
                     var image = Add(NodeKind.Button, $"[image {Source(ib.Source)}]" + (ib.IsEnabled ? "" : " (disabled)"), ib, Source(ib.Source));

@@ -59,12 +59,29 @@ namespace BrabeBex.Tests
             Phone = new Phone(new PhoneOptions { DataFolder = DeviceFolder });
         }
 
-        protected Phone Phone { get; }
+        protected Phone Phone { get; private set; }
+
+        /// <summary>Starts the app and waits out the splash's version check (a cold start can outlast the idle wait).</summary>
+        protected string Start()
+        {
+            Phone.Start();
+            return Phone.WaitUntil(s => !s.Contains("AppUpdatePage") || s.Contains("[alert]"), TimeSpan.FromSeconds(30));
+        }
+
+        /// <summary>The user closes the app and opens it again: a new process on the same device storage.</summary>
+        protected string Restart()
+        {
+            Phone.Dispose();
+            Global.Reset();
+            Plugin.Settings.CrossSettings.Current = null;
+            Phone = new Phone(new PhoneOptions { DataFolder = DeviceFolder });
+            return Start();
+        }
 
         /// <summary>First start: chooses the PIN, then signs in on the add-account page.</summary>
         protected string SignIn(string email, string password)
         {
-            Phone.Start();
+            Start();
             Phone.Keys(Pin);
             Phone.Keys(Pin);
             Phone.Type("#userNameEntry", email);

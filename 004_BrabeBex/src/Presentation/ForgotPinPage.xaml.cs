@@ -93,12 +93,8 @@ namespace BrabeBex.Presentation {
                     await appEnvironment.ResetAsync();
                     Helpers.Settings.ClearSettings();
                     Global.Reset();
-                    // The page is popped only when a modal stack exists, so pushing it non-modally
-                    // leaves it open.
-                    if (Navigation != null && Navigation.ModalStack != null && Navigation.ModalStack.Count > 0)
-                    {
-                        await Navigation.PopModalAsync();
-                    }
+                    // Back to the first start: a new PIN page asks to choose a PIN.
+                    Application.Current.MainPage = new NavigationPage(new FirstPinPage());
                 }
                 else
                 {
