@@ -482,7 +482,7 @@ namespace PhoneHost
             element.FocusChangeRequested += (sender, e) =>
             {
                 var view = (VisualElement)sender;
-                if (!(view is InputView || view is SearchBar || view is Picker || view is DatePicker || view is TimePicker) || !view.IsEnabled || !Shown(view))
+                if (!(view is InputView || view is SearchBar || view is Picker || view is DatePicker || view is TimePicker) || !view.IsEnabled || !Shown(view) || !OnScreen(view))
                     return;
                 Focus(view, e.Focus);
                 e.Result = true;
@@ -494,6 +494,15 @@ namespace PhoneHost
         {
             if (focused != null)
                 MainLoop.Invoke(() => { if (focused != null) Focus(focused, false); });
+        }
+
+        // A page that left the screen has no platform views left to take the focus.
+        bool OnScreen(Element element)
+        {
+            for (; element != null; element = element.Parent)
+                if (element is Page page && (shown.Contains(page) || PopupNavigation.Instance.PopupStack.Contains(page)))
+                    return true;
+            return false;
         }
 
         static bool Shown(Element element)

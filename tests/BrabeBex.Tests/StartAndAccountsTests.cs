@@ -35,7 +35,7 @@ namespace BrabeBex.Tests
         [Fact]
         public void FirstStartChoosesAPinAndRefusesAMismatchedConfirmation()
         {
-            var screen = Start();
+            var screen = Phone.Start();
             Assert.Contains("Generate PIN", screen);
             Assert.Contains("Please choose your 5 digit PIN", screen);
 
@@ -50,7 +50,7 @@ namespace BrabeBex.Tests
         [Fact]
         public void SignInRefusesAnEmptyFieldAndAWrongPasswordThenOpensTheDashboard()
         {
-            Start();
+            Phone.Start();
             Phone.Keys(Pin);
             Phone.Keys(Pin);
             Phone.Type("#userNameEntry", Mark);
@@ -104,7 +104,7 @@ namespace BrabeBex.Tests
             Plugin.Fingerprint.CrossFingerprint.SensorAvailable = true;
             try
             {
-                Start();
+                Phone.Start();
                 Phone.Keys(Pin);
                 Assert.Contains("Do you want to turn ON your biometric authentication?", Phone.Keys(Pin));
                 Phone.Answer("Yes");
@@ -138,7 +138,11 @@ namespace BrabeBex.Tests
             Assert.Contains("Generate PIN", screen);
             Assert.Contains("Please choose your 5 digit PIN", screen);
             Phone.Keys("24680");
-            Assert.Contains("AddAccountPage", Phone.Keys("24680"));
+            Phone.Keys("24680");
+            Phone.Type("#userNameEntry", Mark);
+            Phone.Type("#passwordEntry", MarkPassword);
+            Dashboard(Phone.Tap("Add"));
+            Phone.WaitUntil(s => Devices().Count == 1, TimeSpan.FromSeconds(10));
         }
 
         [Fact]
@@ -256,6 +260,112 @@ namespace BrabeBex.Tests
 
             Assert.Contains("DashboardConversationListPage", screen);
             Assert.Contains("[*My Child (1)]", screen);
+        }
+
+        [Fact]
+        public void VersionCheckStaysInForceOnResumeAndOnAddAccount()
+        {
+            SignInAsMark();
+            State.MinimumAppVersion = "99.0";
+            Phone.Sleep();
+
+            Assert.Contains(Constant.MINIMUM_APP_VERSION_MESSAGE, Phone.Resume());
+            Assert.Contains("device: open store", Phone.Answer("OK"));
+            Phone.Tap("Accounts");
+            Assert.Contains(Constant.MINIMUM_APP_VERSION_MESSAGE, Phone.Tap("#btnAddAccount"));
+        }
+
+        [Fact]
+        public void UnlockWithRevokedCredentialsAsksToSignInAgain()
+        {
+            SignInAsMark();
+            State.Contact("200517", 6102).PasswordHash = SchoolState.HashPassword("Other!2025");
+            State.Tokens.Clear();
+
+            Restart();
+            Assert.Contains(Constant.INVALID_CREDENTIALS, Phone.Keys(Pin));
+            Phone.Answer("OK");
+            Phone.Type("#userNameEntry", Mark);
+            Phone.Type("#passwordEntry", "Other!2025");
+
+            Assert.Contains(Tabs, Dashboard(Phone.Tap("Add")));
+        }
+
+        [Fact]
+        public void SignInWithoutPupilsIsRefused()
+        {
+            var screen = SignIn("emma.wright@example.com", "Wright$99");
+
+            Assert.Contains(Constant.NO_STUDENTS_ASSIGNED, screen);
+        }
+
+        [Fact]
+        public void BiometricFailureFallsBackToThePin()
+        {
+            SignInAsMark();
+            Phone.Tap("Profile");
+            Phone.Toggle("Biometric Authentication");
+            Plugin.Fingerprint.CrossFingerprint.SensorAvailable = true;
+            Plugin.Fingerprint.CrossFingerprint.NextResult = false;
+            try
+            {
+                var screen = Restart();
+                Assert.Contains("fingerprint prompt", string.Join("\n", Phone.DeviceLog));
+                Assert.Contains("FirstPinPage", screen);
+                Assert.Contains(Tabs, Dashboard(Phone.Keys(Pin)));
+            }
+            finally
+            {
+                Plugin.Fingerprint.CrossFingerprint.SensorAvailable = false;
+                Plugin.Fingerprint.CrossFingerprint.NextResult = true;
+            }
+        }
+
+        [Fact]
+        public void NewPinAndPasswordRules()
+        {
+            SignInAsMark();
+            Phone.Tap("Profile");
+            Phone.Tap("#btnChangePin");
+            Phone.Keys(Pin);
+            Assert.Contains("Current PIN and New PIN should not be same", Phone.Keys(Pin));
+            Phone.Answer("OK");
+            Assert.Contains("entry #RealEntry = 12 (focused)", Phone.Keys("1.2-"));
+            Phone.Keys("468");
+            Assert.Contains("Entered PIN is not matched", Phone.Keys("12467"));
+            Phone.Answer("OK");
+            Phone.Keys("12468");
+            Phone.Answer("ok");
+
+            Phone.Tap("#btnAccountSettings");
+            Phone.Type("Old Password", MarkPassword);
+            Phone.Type("New Password", "valley!2025");
+            Assert.Contains("Password must have 8 or more characters", Phone.Tap("Update"));
+            Phone.Answer("OK");
+            Phone.Type("New Password", "Valley!2025");
+            Phone.Type("Confirm Password", "Valley!2026");
+            Assert.Contains("Passwords do not match", Phone.Tap("Update"));
+            Phone.Answer("OK");
+            Assert.Equal(SchoolState.HashPassword(MarkPassword), State.Contact("200517", 6102).PasswordHash);
+
+            Restart();
+            Assert.Contains("Please enter correct PIN", Phone.Keys(Pin));
+            Phone.Answer("OK");
+            Assert.Contains(Tabs, Dashboard(Phone.Keys("12468")));
+        }
+
+        [Fact]
+        public void PushAlertsDependOnThePage()
+        {
+            SignInAsMark();
+
+            Assert.Contains("There is a new announcement", Phone.Push("{\"page\":\"ANNOUNCEMENT\"}"));
+            Phone.Answer("OK");
+            Assert.DoesNotContain("[alert]", Phone.Push("{\"page\":\"HOMEWORK\"}"));
+            Phone.MainLoop.Invoke(() => Platform.OpenNotification(new Dictionary<string, string> { ["page"] = "ANNOUNCEMENT" }));
+            Phone.WaitIdle();
+
+            Assert.Contains("DashboardAttendancePage", Phone.Screen());
         }
     }
 }

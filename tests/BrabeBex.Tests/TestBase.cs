@@ -61,13 +61,6 @@ namespace BrabeBex.Tests
 
         protected Phone Phone { get; private set; }
 
-        /// <summary>Starts the app and waits out the splash's version check (a cold start can outlast the idle wait).</summary>
-        protected string Start()
-        {
-            Phone.Start();
-            return Phone.WaitUntil(s => !s.Contains("AppUpdatePage") || s.Contains("[alert]"), TimeSpan.FromSeconds(30));
-        }
-
         /// <summary>The user closes the app and opens it again: a new process on the same device storage.</summary>
         protected string Restart()
         {
@@ -75,13 +68,13 @@ namespace BrabeBex.Tests
             Global.Reset();
             Plugin.Settings.CrossSettings.Current = null;
             Phone = new Phone(new PhoneOptions { DataFolder = DeviceFolder });
-            return Start();
+            return Phone.Start();
         }
 
         /// <summary>First start: chooses the PIN, then signs in on the add-account page.</summary>
         protected string SignIn(string email, string password)
         {
-            Start();
+            Phone.Start();
             Phone.Keys(Pin);
             Phone.Keys(Pin);
             Phone.Type("#userNameEntry", email);

@@ -41,9 +41,14 @@ namespace BrabeBex.Helpers
         public static string SaveOptionStrings { get => AppSettings.GetValueOrDefault(nameof(SaveOptionStrings), ""); set => AppSettings.AddOrUpdateValue(nameof(SaveOptionStrings), value); }
         public static string BehaviourConfiguration { get => AppSettings.GetValueOrDefault(nameof(BehaviourConfiguration), ""); set => AppSettings.AddOrUpdateValue(nameof(BehaviourConfiguration), value); }
 
+        /// <summary>
+        /// The push token is the device's (written by the platform's push service), so it is kept.
+        /// </summary>
         public static void ClearSettings()
         {
+            var deviceToken = DeviceToken;
             AppSettings.Clear();
+            DeviceToken = deviceToken;
         }
 
         /// <summary>
