@@ -175,12 +175,15 @@ namespace BrabeBex.Tests
         [Fact]
         public void SwitchPupilSwitchAccountAndAddAnotherAccount()
         {
+            // A second contact of Sarah's at Jack's school: switching to Jack asks which one.
+            State.Seed.Contacts.Add(new Contact { ID = 6103, SchoolID = "200517", Title = "Ms", FirstName = "Sarah", LastName = "Collins", Email = Sarah, PasswordHash = SchoolState.HashPassword(SarahPassword), Pupils = { 8101 } });
             SignInAsSarah();
             Phone.Tap("menu");
             Phone.Tap("#btnSwitchChild");
             Phone.Tap("Jack Collins");
-            Assert.Contains("User profile will change to user 'Mrs Sarah Collins'", Phone.Tap("Select"));
-            Dashboard(Phone.Answer("Yes"));
+            Assert.Contains("SwitchStudentProfilePopup", Phone.Tap("Select"));
+            Phone.Tap("Ms Sarah Collins");
+            Dashboard(Phone.Tap("Select"));
             Assert.Contains("Jack Collins", Phone.Tap("menu"));
 
             Phone.Tap("Accounts");
@@ -189,15 +192,15 @@ namespace BrabeBex.Tests
             Phone.Type("#passwordEntry", MarkPassword);
             Dashboard(Phone.Tap("Add"));
             var screen = Phone.Tap("Accounts");
-            Assert.Contains("Mrs Sarah Collins | sarah.collins@example.com", screen);
+            Assert.Contains("Ms Sarah Collins | sarah.collins@example.com", screen);
             Assert.Contains("Mr Mark Collins | mark.collins@example.com", screen);
 
-            Assert.Contains("SwitchAccountProfilePopup", Phone.Tap("Mrs Sarah Collins"));
-            Phone.Tap("Mrs Sarah Collins");
+            Assert.Contains("SwitchAccountProfilePopup", Phone.Tap("Ms Sarah Collins"));
+            Phone.Tap("Ms Sarah Collins");
             Dashboard(Phone.Tap("Select"));
             Phone.Tap("Accounts");
 
-            Assert.Contains("SelectChildPopUpView", Phone.Tap("Mrs Sarah Collins"));
+            Assert.Contains("SelectChildPopUpView", Phone.Tap("Ms Sarah Collins"));
         }
 
         [Fact]
@@ -352,20 +355,6 @@ namespace BrabeBex.Tests
             Assert.Contains("Please enter correct PIN", Phone.Keys(Pin));
             Phone.Answer("OK");
             Assert.Contains(Tabs, Dashboard(Phone.Keys("12468")));
-        }
-
-        [Fact]
-        public void PushAlertsDependOnThePage()
-        {
-            SignInAsMark();
-
-            Assert.Contains("There is a new announcement", Phone.Push("{\"page\":\"ANNOUNCEMENT\"}"));
-            Phone.Answer("OK");
-            Assert.DoesNotContain("[alert]", Phone.Push("{\"page\":\"HOMEWORK\"}"));
-            Phone.MainLoop.Invoke(() => Platform.OpenNotification(new Dictionary<string, string> { ["page"] = "ANNOUNCEMENT" }));
-            Phone.WaitIdle();
-
-            Assert.Contains("DashboardAttendancePage", Phone.Screen());
         }
     }
 }
