@@ -86,12 +86,12 @@ namespace PhoneHost
             var items = toolbar;
             if (items.Count > 0)
             {
-                Nodes.Insert(1, new Node { Kind = NodeKind.Toolbar, Line = "toolbar: " + string.Join(" ", items.Select(t => $"[{t.Text}]")), Element = page });
+                Nodes.Insert(1, new Node { Kind = NodeKind.Toolbar, Line = "toolbar: " + string.Join(" ", items.Select(t => $"[{Caption(t)}]")), Element = page });
                 foreach (var item in items)
                 {
-                    var node = Add(NodeKind.Toolbar, null, item, item.Text);
+                    var node = Add(NodeKind.Toolbar, null, item, Caption(item));
                     node.Hidden = node.Chrome = true;
-                    node.Tap = () => Enabled(item.IsEnabled, item.Text, ((IMenuItemController)item).Activate);
+                    node.Tap = () => Enabled(item.IsEnabled, Caption(item), ((IMenuItemController)item).Activate);
                 }
             }
             if (NavigationPage.GetTitleView(page) is View titleView)
@@ -132,7 +132,7 @@ namespace PhoneHost
                     var caption = !string.IsNullOrEmpty(b.Text) ? b.Text : !string.IsNullOrEmpty(b.StyleId) ? "#" + b.StyleId : b.ImageSource != null ? Source(b.ImageSource) : "button";
                     var button = Add(NodeKind.Button, $"[{caption}]" + (b.IsEnabled ? "" : " (disabled)"), b, string.IsNullOrEmpty(b.Text) ? TakeLabel() : b.Text);
                     button.Tap = () => Enabled(b.IsEnabled, caption, () => { b.SendPressed(); b.SendReleased(); b.SendClicked(); });
-                    if (string.IsNullOrEmpty(caption)) // a bare button laid over its siblings takes the taps on their texts
+                    if (caption == "button" && string.IsNullOrEmpty(b.Text)) // a bare button laid over its siblings takes the taps on their texts
                         button.Names.AddRange(Nodes.Where(n => n != button && n.Element?.Parent == b.Parent).SelectMany(n => n.Names).ToList());
                     break;
                 case ImageButton ib:
@@ -371,6 +371,8 @@ namespace PhoneHost
                 throw new PhoneException($"'{what}' is disabled");
             action();
         }
+
+        static string Caption(ToolbarItem item) => string.IsNullOrEmpty(item.Text) ? Source(item.IconImageSource) : item.Text;
 
         static string Source(ImageSource source) => source switch
         {
