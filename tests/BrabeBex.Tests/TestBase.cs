@@ -59,7 +59,17 @@ namespace BrabeBex.Tests
             Phone = new Phone(new PhoneOptions { DataFolder = DeviceFolder });
         }
 
-        protected Phone Phone { get; }
+        protected Phone Phone { get; private set; }
+
+        /// <summary>The user closes the app and opens it again: a new process on the same device storage.</summary>
+        protected string Restart()
+        {
+            Phone.Dispose();
+            Global.Reset();
+            Plugin.Settings.CrossSettings.Current = null;
+            Phone = new Phone(new PhoneOptions { DataFolder = DeviceFolder });
+            return Phone.Start();
+        }
 
         /// <summary>First start: chooses the PIN, then signs in on the add-account page.</summary>
         protected string SignIn(string email, string password)
