@@ -392,6 +392,31 @@ namespace BrabeBex.Tests
             Assert.Contains("Breakfast Club | Number of Sessions: 8 | £6.00", OpenMenu("Outstanding Payments"));
         }
 
+        [Fact]
+        public void WorldPayPageDeclinesUntilTheProviderPays()
+        {
+            State.School("100234").Settings["IsWorldPayEnabled"] = "True";
+            SignInAsSarah();
+            OpenMenu("School Shop");
+            TapOver("Book Bag");
+            Phone.Tap("Add to Basket");
+            PayBasketWithSavedCard();
+            var screen = Phone.WaitUntil(s => s.Contains("Payment Status"), PaymentPage);
+            Assert.Contains("Your payment was declined by the card provider.", screen);
+            Assert.Contains("Book Bag", Phone.Answer("OK"));
+
+            State.CardPaymentsSucceed = true;
+            Phone.Tap("Checkout");
+            Phone.Tap("Use PayPoint Balance");
+            Phone.Tap("VISA ending in 4242");
+            Phone.Type("Address", "1 Mill Lane");
+            Phone.Type("City", "Leeds");
+            Phone.Type("Post Code", "LS1 4AB");
+            Phone.Tap("Confirm & Pay");
+            Phone.WaitUntil(s => s.Contains("Order Placed Successfully"), PaymentPage);
+            Assert.Equal(24, BookBags);
+        }
+
         bool Booked(DateTime day) => SchoolServer.Derived.Bookings(State, "100234", 521, 7001).Any(b => !b.Held && SchoolServer.Dates.Resolve(b.Date) == day);
 
         void PayBasketFromPayPoint()
