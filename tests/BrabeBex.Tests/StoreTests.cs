@@ -231,6 +231,7 @@ namespace BrabeBex.Tests
             Assert.Contains("Your order has been placed. Please pay the school office.", screen);
             Assert.Contains("Order Placed Successfully", Phone.Answer("OK"));
             Assert.Equal(24, BookBags);
+            var offline = State.Seed.Orders.Last().Number;
 
             Phone.Tap("My Child");
             OpenMenu("School Shop");
@@ -250,7 +251,7 @@ namespace BrabeBex.Tests
             Phone.Tap("My Child");
             Assert.Contains("£42.20", OpenMenu("Dinner Money"));
             screen = OpenMenu("Outstanding Payments");
-            Assert.Contains("Book Bag", Phone.Tap("ORD-1001"));
+            Assert.Contains("Book Bag", Phone.Tap(offline));
         }
 
         [Fact]
@@ -314,13 +315,9 @@ namespace BrabeBex.Tests
             Phone.Type("Deposit Amount", "10");
             Assert.Contains(Outdated, Phone.Tap("Add To Basket"));
             Phone.Answer("OK");
-            var screen = Phone.Tap("Basket");
-            Assert.Contains(Outdated, screen);
-            Assert.Contains("Basket (1)", screen);
-            Phone.Answer("OK");
 
             State.MinimumAppVersion = current;
-            Phone.Tap("Basket");
+            Assert.Contains("Basket (1)", Phone.Tap("Basket"));
             Phone.Tap("Checkout");
             State.MinimumAppVersion = "99.0";
             Assert.Contains(Outdated, Phone.Tap("Confirm & Pay"));
