@@ -86,10 +86,10 @@ namespace PhoneHost
             var items = toolbar;
             if (items.Count > 0)
             {
-                Nodes.Insert(1, new Node { Kind = NodeKind.Toolbar, Line = "toolbar: " + string.Join(" ", items.Select(t => $"[{t.Text}]")), Element = page });
+                Nodes.Insert(1, new Node { Kind = NodeKind.Toolbar, Line = "toolbar: " + string.Join(" ", items.Select(t => $"[{(string.IsNullOrEmpty(t.Text) ? Source(t.IconImageSource) : t.Text)}]")), Element = page });
                 foreach (var item in items)
                 {
-                    var node = Add(NodeKind.Toolbar, null, item, item.Text);
+                    var node = Add(NodeKind.Toolbar, null, item, item.Text, Source(item.IconImageSource));
                     node.Hidden = node.Chrome = true;
                     node.Tap = () => Enabled(item.IsEnabled, item.Text, ((IMenuItemController)item).Activate);
                 }
@@ -130,7 +130,9 @@ namespace PhoneHost
                     break;
                 case Button b:
                     var caption = !string.IsNullOrEmpty(b.Text) ? b.Text : !string.IsNullOrEmpty(b.StyleId) ? "#" + b.StyleId : Source(b.ImageSource);
-                    var button = Add(NodeKind.Button, $"[{caption}]" + (b.IsEnabled ? "" : " (disabled)"), b, b.Text);
+                    // A button with nothing on it lies over other views (a row's texts): a tap on those texts hits it.
+                    var under = string.IsNullOrEmpty(b.Text) && b.ImageSource == null && b.Parent is Layout<View> layout ? layout.Children.OfType<Label>().Where(x => x.IsVisible).Select(x => x.Text) : Enumerable.Empty<string>();
+                    var button = Add(NodeKind.Button, $"[{caption}]" + (b.IsEnabled ? "" : " (disabled)"), b, under.Prepend(Source(b.ImageSource)).Prepend(b.Text).ToArray());
                     button.Tap = () => Enabled(b.IsEnabled, caption, () => { b.SendPressed(); b.SendReleased(); b.SendClicked(); });
                     break;
                 case ImageButton ib:
@@ -311,6 +313,8 @@ namespace PhoneHost
             row.Names.AddRange(texts.Where(t => !string.IsNullOrWhiteSpace(t)));
             if (tap != null)
                 row.Tap = () => Enabled(list.IsEnabled && cell.IsEnabled, text, tap);
+            // A blank button over the row takes the row's taps.
+            row.Tap = Nodes.Skip(start).FirstOrDefault(n => n.Element is Button b && string.IsNullOrEmpty(b.Text) && b.ImageSource == null)?.Tap ?? row.Tap;
             Nodes.Insert(start, row);
         }
 

@@ -42,8 +42,9 @@ public static class DinnerEndpoints
                             CutOffEnabled = school.Dinner.CutOffDaysCount > 0, CutOffDaysCountEnabled = school.Dinner.CutOffDaysCount > 0, school.Dinner.CutOffDaysCount,
                             CutOffWeekDayNumberEnabled = false, CutOffWeekDayNumber = 0
                         },
-                        DinnerBalance = Derived.DinnerBalance(s, school, p.ID, DateTime.Today),
-                        CurrentDinnerBalance = Derived.DinnerBalance(s, school, p.ID, DateTime.MaxValue)
+                        // DinnerBalance: what is left once every chosen meal is charged; CurrentDinnerBalance: the account now.
+                        DinnerBalance = Derived.DinnerBalance(s, school, p.ID, DateTime.MaxValue),
+                        CurrentDinnerBalance = Derived.DinnerBalance(s, school, p.ID, DateTime.Today)
                     };
                 }
             });
@@ -58,14 +59,15 @@ public static class DinnerEndpoints
                     .Select(x => new { DinnerRegisterID = x.r.ID, DinnerDate = Dates.Iso(x.Date), DinnerMenuID = x.r.MenuID, MenuName = Menu(school, x.r.MenuID)?.Name }).ToList();
         }));
 
-        // Body {StudentID, <any array>: [{DinnerMenuID, DinnerMealChoiceItemID, DinnerDate | CalendarDate | Date}]}: each day sent replaces that day's choice.
+        // Body {StudentID, UserID, DinnerMenuID, DinnerDate "yyyy-MM-dd", DinnerMealChoiceItemIDs: [id]}: the day's meal replaces that day's choice.
         api.MapPost("/SaveStudentMenuSelections", async (HttpContext ctx, SchoolState s) =>
         {
             var c = ctx.Caller();
             var b = await ctx.Body();
             var pupil = PupilEndpoints.OwnPupil(c, s, b.GetInt("StudentID") ?? 0);
-            var picks = b.ValueKind != JsonValueKind.Object ? new() : b.EnumerateObject().Where(x => x.Value.ValueKind == JsonValueKind.Array).SelectMany(x => x.Value.EnumerateArray())
-                .Select(e => (Item: e.GetInt("DinnerMealChoiceItemID") ?? 0, Menu: e.GetInt("DinnerMenuID") ?? 0, Date: Day(e.Get("DinnerDate") ?? e.Get("CalendarDate") ?? e.Get("Date")))).ToList();
+            var ids = b.Child("DinnerMealChoiceItemIDs");
+            var picks = ids.ValueKind != JsonValueKind.Array ? new()
+                : ids.EnumerateArray().Select(e => (Item: e.TryGetInt32(out var i) ? i : 0, Menu: b.GetInt("DinnerMenuID") ?? 0, Date: Day(b.Get("DinnerDate")))).ToList();
             if (pupil == null || picks.Count == 0 || picks.Any(x => x.Date == null)) return Results.BadRequest(new { Message = "No meals were chosen." });
             lock (s.Sync)
             {

@@ -169,14 +169,15 @@ namespace BrabeBex.ViewModels
                     DinnerMealChoiceItemIDs = items.Select(i => i.DinnerMealChoiceItemID).ToList()
                 };
 
-                // The day's earlier choice is given back when it is replaced.
+                // The day's earlier choice is given back when it is replaced. Every item carries
+                // its menu's price: a meal costs that once, whatever its dishes.
                 var savedItemIds = DinnerMenuDayGroupModel.SelectMany(m => m.DinnerMenuRegisters).Select(r => r.DinnerMealChoiceItemID).ToList();
                 var previousCost = DinnerMenuDayGroupModel.SelectMany(m => m.OptionalMenuItems.SelectMany(s => s).Concat(m.SetMenuItems))
-                    .Where(i => savedItemIds.Contains(i.DinnerMealChoiceItemID)).Sum(i => i.Price);
-                var cost = items.Sum(i => i.Price);
+                    .Where(i => savedItemIds.Contains(i.DinnerMealChoiceItemID)).GroupBy(i => i.DinnerMenuID).Sum(g => g.First().Price);
+                var cost = items[0].Price;
                 var available = _dinnerBalance + previousCost;
 
-                if (cost > available && Global.ConfigurationData.MCASOnlinePaymentConfiguration_PreventNegativeBalance)
+                if (cost > available && Global.IsDinnerNegativeBalanceIsNotAllowed)
                 {
                     await TopUpAsync(selections, cost - available);
                     return;
