@@ -5,8 +5,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.Metrics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.Json;
@@ -29,6 +31,9 @@ namespace PhoneHost
     {
         /// <summary>Device storage (XDG_DATA_HOME, the app's LocalApplicationData); kept between runs.</summary>
         public string DataFolder { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".brabebex-phone");
+
+        /// <summary>The phone's language and region.</summary>
+        public string Culture { get; set; } = "en-GB";
 
         /// <summary>Show trace lines of every category, not only "Device".</summary>
         public bool Verbose { get; set; }
@@ -58,6 +63,7 @@ namespace PhoneHost
         readonly List<object> dialogs = new List<object>();
         readonly ModalNavigation modals = new ModalNavigation();
         readonly ConditionalWeakTable<VisualElement, object> hooked = new ConditionalWeakTable<VisualElement, object>();
+        readonly ConditionalWeakTable<Cell, object> appeared = new ConditionalWeakTable<Cell, object>();
         readonly PhoneTraceListener traceListener;
         List<Page> shown = new List<Page>();
         VisualElement focused;
@@ -114,6 +120,7 @@ namespace PhoneHost
             MainLoop = new MainLoop { AfterWork = Reconcile, Crashed = Crash };
             MainLoop.Invoke(() =>
             {
+                CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo(Options.Culture);
                 var storage = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BrabeBex", ".forms");
                 Device.PlatformServices = new PlatformServices(MainLoop, storage, () => MainLoop.Enqueue(ToBackground));
                 DependencyService.RegisterSingleton<IDeserializer>(new PropertyStore(Path.Combine(storage, "PropertyStore.forms")));
@@ -203,8 +210,8 @@ namespace PhoneHost
             NoDialog();
             switch (Find(Read(), target, n => n.Element is Switch || n.Element is CheckBox).Element)
             {
-                case Switch s when s.IsEnabled: s.IsToggled = !s.IsToggled; break;
-                case CheckBox c when c.IsEnabled: c.IsChecked = !c.IsChecked; break;
+                case Switch s when Usable(s): s.IsToggled = !s.IsToggled; break;
+                case CheckBox c when Usable(c): c.IsChecked = !c.IsChecked; break;
                 default: throw new PhoneException($"'{target}' is disabled");
             }
         });
@@ -252,12 +259,19 @@ namespace PhoneHost
             var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
             if (popup != null)
             {
-                if (!popup.SendBackButtonPressed())
+                // A popup closes unless it handles back itself (Page's own handling would pop a modal page).
+                var own = popup.GetType().GetMethod("OnBackButtonPressed", BindingFlags.Instance | BindingFlags.NonPublic).DeclaringType != typeof(Page);
+                if (!own || !popup.SendBackButtonPressed())
                     _ = PopupNavigation.Instance.PopAsync();
                 return;
             }
             var root = modals.Top ?? App.MainPage;
-            if (root == null || !root.SendBackButtonPressed())
+            var chain = new List<Page>();
+            Chain(root, chain);
+            // An open flyout menu (drawer) is closed by the platform first.
+            if (chain.OfType<FlyoutPage>().LastOrDefault(f => f.IsPresented) is FlyoutPage drawer)
+                drawer.IsPresented = false;
+            else if (root == null || !root.SendBackButtonPressed())
                 ToBackground();
         }, foreground: true);
 
@@ -431,6 +445,8 @@ namespace PhoneHost
             shown = now;
             foreach (var page in now)
                 page.SendAppearing();
+            foreach (var page in now.Append(popup).OfType<ContentPage>())
+                RowsAppear(page);
             var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
             foreach (var page in new[] { now.FirstOrDefault(), popup })
                 if (page != null && page.Bounds != screen)
@@ -438,6 +454,23 @@ namespace PhoneHost
                     try { page.Layout(screen); }
                     catch (Exception ex) { Trace.WriteLine("layout failed: " + ex.Message, "Forms"); }
                 }
+        }
+
+        // The screen has room for every row of a shown list (the screen text lists them all), so each row
+        // appears once, as the list's renderer reports rows scrolled into view (ItemAppearing).
+        void RowsAppear(ContentPage page)
+        {
+            foreach (var list in page.Descendants().OfType<ListView>().Where(l => !l.IsGroupingEnabled && Shown(l)).ToList())
+            {
+                var cells = (ITemplatedItemsList<Cell>)list.TemplatedItems;
+                foreach (var cell in Enumerable.Range(0, cells.Count).Select(i => cells[i]).ToList())
+                {
+                    if (appeared.TryGetValue(cell, out _))
+                        continue;
+                    appeared.Add(cell, null);
+                    list.SendCellAppearing(cell);
+                }
+            }
         }
 
         static void Chain(Page page, List<Page> pages)
@@ -483,6 +516,15 @@ namespace PhoneHost
                 MainLoop.Invoke(() => { if (focused != null) Focus(focused, false); });
         }
 
+        // A disabled layout takes the touches meant for the views in it (as the platform's renderers do).
+        static bool Usable(Element element)
+        {
+            for (; element != null; element = element.Parent)
+                if (element is VisualElement v && !v.IsEnabled)
+                    return false;
+            return true;
+        }
+
         static bool Shown(Element element)
         {
             for (; element != null; element = element.Parent)
@@ -513,7 +555,8 @@ namespace PhoneHost
 
         bool IsIdle()
         {
-            if (MainLoop.HasWork || Volatile.Read(ref activeRequests) > 0)
+            // A shown busy indicator means the app is still loading.
+            if (MainLoop.HasWork || Volatile.Read(ref activeRequests) > 0 || (Busy != null && dialogs.Count == 0))
                 return false;
             var settle = MainLoop.Operations > 0 && dialogs.Count == 0 ? Options.BusySettle : Options.Settle;
             return MainLoop.QuietFor >= settle.TotalMilliseconds;
