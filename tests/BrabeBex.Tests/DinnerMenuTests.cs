@@ -97,8 +97,9 @@ namespace BrabeBex.Tests
             Phone.Tap("Add");
 
             var screen = OpenMenu("Dinners");
-            Assert.Contains("From\ndate = " + DateTime.Today.AddDays(-15).ToString("d") + "\n" + DateTime.Today.AddDays(-15).ToString("d"), screen);
-            Assert.Contains(Monday.AddDays(-5).ToString("d") + " | Meal Detail | Packed lunch: Cheese sandwich, Fruit, flapjack and water | Cost | £2.40", screen);
+            var from = DateTime.Today.AddDays(-15).ToString("dd/MM/yyyy");
+            Assert.Contains($"From\ndate = {from}\n{from}", screen);
+            Assert.Contains(Monday.AddDays(-5).ToString("dd/MM/yyyy") + " | Meal Detail | Packed lunch: Cheese sandwich, Fruit, flapjack and water | Cost | £2.40", screen);
             Assert.Equal(5, screen.Split('\n').Count(l => l.StartsWith("  - Dinner Date")));
 
             screen = Phone.Tap("Payments");

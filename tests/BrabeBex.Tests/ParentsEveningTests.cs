@@ -32,7 +32,8 @@ namespace BrabeBex.Tests
 
             var screen = OpenMenu("Parents' Evening");
             Assert.Contains("DashboardParentsEveningListingPage", screen);
-            Assert.Matches(@"Spring Term Parents' Evening\n.+\nBooking will close on .+\n\[\]\nAutumn Parents' Evening\n.+\nBooking closed on ", screen);
+            var deadline = DateTime.Today.AddDays(7);
+            Assert.Matches(@"Spring Term Parents' Evening\n.+\nBooking will close on " + deadline.Day + @"(st|nd|rd|th) " + deadline.ToString("MMMM yyyy") + @", 18:00\n\[button\]\nAutumn Parents' Evening\n.+\nBooking closed on ", screen);
         }
 
         [Fact]

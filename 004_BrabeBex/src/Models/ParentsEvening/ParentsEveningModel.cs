@@ -48,11 +48,11 @@ namespace BrabeBex.Models.ParentsEvening
 						{
 								try
 								{
-										// This relies on the "f" pattern starting with a two-digit
-										// day and ending in a space plus a five-character time.
-										// For example, "05 March 2024 14:30" becomes "5th March
-										// 2024, 14:30".
-										string dateStr = BookingDeadline.ToString("f");
+										// A two-digit day first and a space plus a five-character
+										// time last (not the culture's "f", which may start with
+										// the weekday). For example, "05 March 2024 14:30" becomes
+										// "5th March 2024, 14:30".
+										string dateStr = BookingDeadline.ToString("dd MMMM yyyy HH:mm");
 
 										String dateOfMonth = BookingDeadline.Day.ToString();
 										// Days 11, 12 and 13 fall to the default, giving "11th",
