@@ -1066,6 +1066,7 @@ namespace BrabeBex
             ParentsEveningAppointmentCollection = new ObservableCollection<ParentsEveningBookedAppointmentsModel>();
 
             ParentsEveningTimeSlotCollection = new ObservableCollection<ParentsEveningTimeSlotsModel>();
+            CachedListOfPeople = new List<StaffList>();
 
             ConfigurationData = new ConfigurationModel();
 
