@@ -130,7 +130,7 @@ namespace PhoneHost
                     break;
                 case Button b:
                     var caption = !string.IsNullOrEmpty(b.Text) ? b.Text : !string.IsNullOrEmpty(b.StyleId) ? "#" + b.StyleId : b.ImageSource != null ? Source(b.ImageSource) : "button";
-                    var button = Add(NodeKind.Button, $"[{caption}]" + (b.IsEnabled ? "" : " (disabled)"), b, string.IsNullOrEmpty(b.Text) ? TakeLabel() : b.Text);
+                    var button = Add(NodeKind.Button, $"[{caption}]" + (b.IsEnabled ? "" : " (disabled)"), b, string.IsNullOrEmpty(b.Text) ? TakeLabel() : b.Text, Source(b.ImageSource));
                     button.Tap = () => Enabled(b.IsEnabled, caption, () => { b.SendPressed(); b.SendReleased(); b.SendClicked(); });
                     if (caption == "button" && string.IsNullOrEmpty(b.Text)) // a bare button laid over its siblings takes the taps on their texts
                         button.Names.AddRange(Nodes.Where(n => n != button && n.Element?.Parent == b.Parent).SelectMany(n => n.Names).ToList());
@@ -313,6 +313,8 @@ namespace PhoneHost
             row.Names.AddRange(texts.Where(t => !string.IsNullOrWhiteSpace(t)));
             if (tap != null)
                 row.Tap = () => Enabled(list.IsEnabled && cell.IsEnabled, text, tap);
+            // A blank button over the row takes the row's taps.
+            row.Tap = Nodes.Skip(start).FirstOrDefault(n => n.Element is Button b && string.IsNullOrEmpty(b.Text) && b.ImageSource == null)?.Tap ?? row.Tap;
             Nodes.Insert(start, row);
         }
 
