@@ -44,6 +44,7 @@ namespace BrabeBex.Tests
         public virtual void Dispose()
         {
             Server.StopAsync().GetAwaiter().GetResult();
+            Server.DisposeAsync().AsTask().GetAwaiter().GetResult();
         }
     }
 
