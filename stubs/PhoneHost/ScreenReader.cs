@@ -237,7 +237,8 @@ namespace PhoneHost
             var name = !string.IsNullOrEmpty(placeholder) ? $"\"{placeholder}\"" : !string.IsNullOrEmpty(input.StyleId) ? "#" + input.StyleId : "";
             var node = Add(NodeKind.Input, $"{kind} {name} = {text}{(input.IsFocused ? " (focused)" : "")}{(input.IsEnabled && !input.IsReadOnly ? "" : " (read-only)")}",
                 input, placeholder, TakeLabel());
-            node.Tap = () => input.Focus();
+            if (input.IsEnabled) // a disabled entry takes no taps: they reach what lies over it
+                node.Tap = () => input.Focus();
         }
 
         string TakeLabel()

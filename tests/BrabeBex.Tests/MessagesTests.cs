@@ -6,7 +6,7 @@ using Xunit;
 namespace BrabeBex.Tests
 {
     /// <summary>
-    /// Messages (the conversation list of the menu's "Messages" entry) and the announcements tab,
+    /// Messages (the conversation list of the menu's "Messages" entry), the inbox (its "Inbox" entry) and the announcements tab,
     /// run from the app's start as Sarah at Brookfield (contact 5001, pupil Oliver).
     /// </summary>
     public class MessagesTests : AppTestBase
@@ -116,6 +116,61 @@ namespace BrabeBex.Tests
             var staff = Phone.Tap("Add_Account_Listing.png");
             Assert.Contains("- " + Brookfield, staff);
             Assert.DoesNotContain("Mrs Khan", staff);
+        }
+
+        [Fact]
+        public void InboxOpensAReceivedMessageAsReadAndListsTheSentOnes()
+        {
+            SignInAtBrookfield();
+            var screen = OpenMenu("Inbox");
+            Assert.Contains($"- {Brookfield} | Harvest Festival donations |", screen);
+            Assert.DoesNotContain("Dentist appointment", screen);
+
+            screen = Phone.Tap("Harvest Festival donations");
+            Assert.Contains("Please send tins and packets for the food bank by Friday.", screen);
+            Assert.Contains("[*My Child (1)]", screen);
+            Assert.True(State.Messages.Single(m => m.ID == 2).IsRead);
+
+            Phone.Tap("Back");
+            screen = Phone.Tap("Sent");
+            Assert.Contains($"- {Brookfield} | Dentist appointment |", screen);
+            Assert.DoesNotContain("Harvest Festival donations", screen);
+        }
+
+        [Fact]
+        public void InboxComposesToATeacherAndRepliesFromTheDetail()
+        {
+            SignInAtBrookfield();
+            OpenMenu("Inbox");
+            Phone.Tap("ComposeMailButton.png");
+            Phone.Tap("To");
+            Phone.Tap("Mrs Khan");
+            Phone.Type("Subject", "Recorder");
+            Phone.Type("Message", "Yes, she will bring it on Monday.");
+            Assert.Contains("MessageSentAlertView", Phone.Tap("Send"));
+            Phone.Tap("Ok");
+            Assert.Equal("Yes, she will bring it on Monday.", LastSentTo(802).Message);
+
+            Phone.Tap("Reading records");
+            Assert.Contains("entry \" \" = Mr Hughes (read-only)", Phone.Tap("Reply"));
+            Phone.Type("Subject", "Re: Reading records");
+            Phone.Type("Message", "Thank you for the book list.");
+            Phone.Tap("Send");
+            Assert.Equal("Re: Reading records", LastSentTo(801).Subject);
+        }
+
+        [Fact]
+        public void InboxEditModeDeletesTheSelectedMessages()
+        {
+            SignInAtBrookfield();
+            OpenMenu("Inbox");
+            Phone.Tap("Edit");
+            Phone.Tap("Welcome back");
+            var screen = Phone.Tap("Delete");
+
+            Assert.DoesNotContain("Welcome back", screen);
+            Assert.Contains("Harvest Festival donations", screen);
+            Assert.DoesNotContain(State.Messages, m => m.ID == 1);
         }
 
         [Fact]

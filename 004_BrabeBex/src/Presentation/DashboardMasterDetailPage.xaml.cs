@@ -64,6 +64,7 @@ namespace BrabeBex.Presentation
             { "ParentEvening", typeof(DashboardParentsEveningListingPage) },
             { "ParentalConsents", typeof(DashboardParentalConsentsPage) },
             { "Messages", typeof(DashboardConversationListPage) },
+            { "Inbox", typeof(MessageListingPage) },
             { "ImportantDocuments", typeof(DashboardImportantDocumentsPage) },
             { "Data Collection Form", typeof(DashboardStudentDetailsPage) },
             { "Options", typeof(OptionsPage) },
