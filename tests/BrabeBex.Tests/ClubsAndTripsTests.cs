@@ -76,8 +76,8 @@ namespace BrabeBex.Tests
             Assert.Equal("Hold", hold.Status);
             Assert.True(hold.Expires > DateTime.Now.AddMinutes(15));
 
-            Phone.Tap("Basket");
-            screen = Phone.WaitUntil(s => s.Contains("Kingswood Residential (Deposit)"), TimeSpan.FromSeconds(10));
+            screen = Phone.Tap("Basket");
+            Assert.Contains("Kingswood Residential (Deposit)", screen);
             Assert.Contains("£60.00", screen);
         }
 

@@ -66,7 +66,7 @@ namespace BrabeBex.Tests
         protected string Restart()
         {
             Phone.Dispose();
-            Global.Reset();
+            EndProcess();
             Plugin.Settings.CrossSettings.Current = null;
             Phone = new Phone(new PhoneOptions { DataFolder = DeviceFolder });
             return Phone.Start();
@@ -95,8 +95,18 @@ namespace BrabeBex.Tests
         public override void Dispose()
         {
             Phone.Dispose();
-            Global.Reset();
+            EndProcess();
             base.Dispose();
+        }
+
+        /// <summary>
+        /// The app's static state as a new process starts it. The basket tab is one page for the
+        /// process: left shown when its phone went away, it would never appear again.
+        /// </summary>
+        static void EndProcess()
+        {
+            Global.Reset();
+            Global.ProductPage = new BrabeBex.Presentation.Store.CartListingPageView();
         }
     }
 }
