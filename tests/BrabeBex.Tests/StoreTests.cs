@@ -18,9 +18,16 @@ namespace BrabeBex.Tests
         {
             SignIn(Sarah, SarahPassword);
             Phone.Tap("Brookfield Primary School");
-            // The Basket tab is a static page: a new app process would have a new one.
-            Phone.MainLoop.Invoke(() => Global.ProductPage = new BrabeBex.Presentation.Store.CartListingPageView());
             return Phone.Tap("Add");
+        }
+
+        /// <summary>Sarah puts the shop's Book Bag in the basket.</summary>
+        void BookBagInBasket()
+        {
+            SignInAsSarah();
+            OpenMenu("School Shop");
+            TapOver("Book Bag");
+            Phone.Tap("Add to Basket");
         }
 
         /// <summary>Taps the area a text-less button lays over the text (a product's picture, a popup's row), or the
@@ -91,10 +98,7 @@ namespace BrabeBex.Tests
         [Fact]
         public void BasketChangesQuantityRemovesAndClears()
         {
-            SignInAsSarah();
-            OpenMenu("School Shop");
-            TapOver("Book Bag");
-            Phone.Tap("Add to Basket");
+            BookBagInBasket();
             TapOver("School Fund Donation");
             Phone.Tap("Add to Basket");
             Phone.Type("#entryPriceAmount", "5");
@@ -118,10 +122,7 @@ namespace BrabeBex.Tests
         [Fact]
         public void SavedCardIsDeclinedUntilTheProviderPays()
         {
-            SignInAsSarah();
-            OpenMenu("School Shop");
-            TapOver("Book Bag");
-            Phone.Tap("Add to Basket");
+            BookBagInBasket();
             PayBasketWithSavedCard();
             var screen = Phone.WaitUntil(s => s.Contains("Payment Status"), PaymentPage);
             Assert.Contains("There has been a problem whilst paying for your order", screen);
@@ -219,10 +220,7 @@ namespace BrabeBex.Tests
         [Fact]
         public void BasketPaidOfflineOrFromADinnerBalance()
         {
-            SignInAsSarah();
-            OpenMenu("School Shop");
-            TapOver("Book Bag");
-            Phone.Tap("Add to Basket");
+            BookBagInBasket();
             Phone.Tap("Basket");
             Phone.Tap("Checkout");
             Phone.Tap("Use PayPoint Balance");
@@ -258,10 +256,7 @@ namespace BrabeBex.Tests
         public void NewCardIsSavedAndASavedCardDeleted()
         {
             State.CardPaymentsSucceed = true;
-            SignInAsSarah();
-            OpenMenu("School Shop");
-            TapOver("Book Bag");
-            Phone.Tap("Add to Basket");
+            BookBagInBasket();
             Phone.Tap("Basket");
             Phone.Tap("Checkout");
             Phone.Tap("Use PayPoint Balance");
@@ -298,10 +293,7 @@ namespace BrabeBex.Tests
         public void AnAppBelowTheMinimumVersionCannotBuy()
         {
             const string Outdated = "You are not currently using the latest version of the MyChildAtSchool App.";
-            SignInAsSarah();
-            OpenMenu("School Shop");
-            TapOver("Book Bag");
-            Phone.Tap("Add to Basket");
+            BookBagInBasket();
             var current = State.MinimumAppVersion;
             State.MinimumAppVersion = "99.0";
 
@@ -393,10 +385,7 @@ namespace BrabeBex.Tests
         public void WorldPayPageDeclinesUntilTheProviderPays()
         {
             State.School("100234").Settings["IsWorldPayEnabled"] = "True";
-            SignInAsSarah();
-            OpenMenu("School Shop");
-            TapOver("Book Bag");
-            Phone.Tap("Add to Basket");
+            BookBagInBasket();
             PayBasketWithSavedCard();
             var screen = Phone.WaitUntil(s => s.Contains("Payment Status"), PaymentPage);
             Assert.Contains("Your payment was declined by the card provider.", screen);
