@@ -76,21 +76,20 @@ public static class PupilEndpoints
             var day = new DateTime(y, m, d);
             var colours = AttendanceColours(s, ctx.Caller().School);
             var sessions = Sessions(ctx.Caller().School, p, Dates.AcademicYear(day)).Where(x => x.Date == day).ToList();
-            return new
+            var lessons = sessions.Count == 0 ? new List<object>() : p.Records.Timetable.Where(l => l.Day == (int)day.DayOfWeek).OrderBy(l => l.Start).Select(l =>
             {
-                Table = sessions.Count == 0 ? new List<object>() : p.Records.Timetable.Where(l => l.Day == (int)day.DayOfWeek).OrderBy(l => l.Start).Select(l =>
+                var mark = sessions.FirstOrDefault(x => x.Name == (TimeSpan.Parse(l.Start) < new TimeSpan(12, 0, 0) ? "AM" : "PM"))?.Mark ?? "-";
+                var (category, sign) = Meaning(mark);
+                var start = Dates.At(day, l.Start);
+                return (object)new
                 {
-                    var mark = sessions.FirstOrDefault(x => x.Name == (TimeSpan.Parse(l.Start) < new TimeSpan(12, 0, 0) ? "AM" : "PM"))?.Mark ?? "-";
-                    var (category, sign) = Meaning(mark);
-                    var start = Dates.At(day, l.Start);
-                    return (object)new
-                    {
-                        SubjectID = p.Records.Timetable.Select(x => x.Subject).Distinct().ToList().IndexOf(l.Subject) + 1, SubjectName = l.Subject, SubjectColour = l.Colour, Mark = mark, MarkMeaning = colours[category].Label,
-                        AttendanceDate = Dates.Iso(start), PeriodName = l.Period, MarkSign = sign, TextColour = colours[category].Colour,
-                        AttendanceMonth = day.Month, AttendanceYear = day.Year, Minute = (int)(Dates.At(day, l.End) - start).TotalMinutes
-                    };
-                }).ToList()
-            };
+                    SubjectID = p.Records.Timetable.Select(x => x.Subject).Distinct().ToList().IndexOf(l.Subject) + 1, SubjectName = l.Subject, SubjectColour = l.Colour, Mark = mark, MarkMeaning = colours[category].Label,
+                    AttendanceDate = Dates.Iso(start), PeriodName = l.Period, MarkSign = sign, TextColour = colours[category].Colour,
+                    AttendanceMonth = day.Month, AttendanceYear = day.Year, Minute = (int)(Dates.At(day, l.End) - start).TotalMinutes
+                };
+            }).ToList();
+            // A day without lessons is answered with an error, which the app shows as no attendance for the day.
+            return lessons.Count == 0 ? new { error = "No attendance found for this day." } : (object)new { Table = lessons };
         }));
 
         api.MapGet("/eventRecords/mcas/eventsTableConfiguration", (SchoolState s) => Results.Json(s.Seed.BehaviourFields.OrderBy(f => f.PositionFromTop)));

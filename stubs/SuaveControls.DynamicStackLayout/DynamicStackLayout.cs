@@ -1,7 +1,8 @@
 // Stand-in for SuaveControls' DynamicStackLayout: a StackLayout whose children are made from
-// ItemsSource through ItemTemplate (a DataTemplateSelector picks the template per item).
+// ItemsSource through ItemTemplate (a DataTemplateSelector picks the template per item) when ItemsSource is set.
+// Later changes to the collection leave the rows as they are: the callers remove a row themselves
+// (the basket) or set ItemsSource again to redraw.
 using System.Collections;
-using System.Collections.Specialized;
 using Xamarin.Forms;
 
 namespace SuaveControls.DynamicStackLayout
@@ -10,7 +11,7 @@ namespace SuaveControls.DynamicStackLayout
     {
         public static readonly BindableProperty ItemsSourceProperty =
             BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(DynamicStackLayout),
-                propertyChanged: (b, o, n) => ((DynamicStackLayout)b).OnItemsSourceChanged(o as IEnumerable, n as IEnumerable));
+                propertyChanged: (b, o, n) => ((DynamicStackLayout)b).Rebuild());
 
         public static readonly BindableProperty ItemTemplateProperty =
             BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(DynamicStackLayout),
@@ -27,17 +28,6 @@ namespace SuaveControls.DynamicStackLayout
             get => (DataTemplate)GetValue(ItemTemplateProperty);
             set => SetValue(ItemTemplateProperty, value);
         }
-
-        void OnItemsSourceChanged(IEnumerable oldItems, IEnumerable newItems)
-        {
-            if (oldItems is INotifyCollectionChanged oldObservable)
-                oldObservable.CollectionChanged -= OnCollectionChanged;
-            if (newItems is INotifyCollectionChanged newObservable)
-                newObservable.CollectionChanged += OnCollectionChanged;
-            Rebuild();
-        }
-
-        void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => Rebuild();
 
         void Rebuild()
         {

@@ -60,6 +60,9 @@ namespace BrabeBex.Tests
             Assert.Contains("[L] | P1 (08:50)", screen);
             Assert.Contains("| Late", screen);
             Assert.Contains("[P] | P5 (14:00)", screen);
+
+            var saturday = DateTime.Today.AddDays(-((int)DateTime.Today.DayOfWeek + 1) % 7);
+            Assert.Contains("No attendance found", PickDay(saturday));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Framework.Persistence.Persistence;
 using PhoneHost;
 using SchoolServer;
 using Xunit;
@@ -201,6 +202,27 @@ namespace BrabeBex.Tests
             Phone.Tap("Accounts");
 
             Assert.Contains("SelectChildPopUpView", Phone.Tap("Ms Sarah Collins"));
+        }
+
+        [Fact]
+        public void RemovingAnAccountDropsItsDeviceRegistrationsOnTheServerAndTheDevice()
+        {
+            SignInAsSarah();
+            Phone.WaitUntil(s => Devices().Count == 2, TimeSpan.FromSeconds(10));
+            Phone.Tap("Accounts");
+            Phone.Tap("#btnAddAccount");
+            Phone.Type("#userNameEntry", Mark);
+            Phone.Type("#passwordEntry", MarkPassword);
+            Dashboard(Phone.Tap("Add"));
+            Phone.WaitUntil(s => Devices().Count == 3, TimeSpan.FromSeconds(10));
+
+            Phone.Tap("Accounts");
+            Phone.Tap("Remove");
+            Assert.DoesNotContain(Sarah, Phone.Answer("Yes"));
+
+            Assert.Equal(6102, Devices().Single().PersonID);
+            var records = new PersistenceService().GetObject<List<RegisterUserDeviceModel>>("DeviceRequestCollection");
+            Assert.Equal(Mark, records.Single().Email);
         }
 
         [Fact]

@@ -113,6 +113,7 @@ namespace BrabeBex.Tests
             TapOver("Book Bag");
             screen = Phone.Answer("Yes");
             Assert.DoesNotContain("Book Bag", screen);
+            Assert.Contains("School Fund Donation", screen);
             Assert.Contains("£5.00", screen);
             screen = Phone.Tap("Clear Basket");
             Assert.Contains("No Item Available", screen);
@@ -352,7 +353,6 @@ namespace BrabeBex.Tests
         [Fact]
         public void RunningBalanceSessionsBookedAfterAQuickCheckoutTopUp()
         {
-            State.CardPaymentsSucceed = true;
             var club = State.School("100234").Clubs.First(k => k.ID == 521);
             var days = SchoolServer.Derived.Sessions(State.School("100234"), club)
                 .Where(d => d > DateTime.Today && !Booked(d)).Take(2).ToList();
@@ -364,6 +364,20 @@ namespace BrabeBex.Tests
             if (days[1].Month != days[0].Month)
                 Phone.Tap(">");
             Phone.Tap(days[1].Day.ToString());
+            TopUpByCard();
+            Phone.WaitUntil(s => s.Contains("Payment Status"), PaymentPage);
+            Assert.Contains("Breakfast Club (OutstandingBalanceDetailPage)", Phone.Answer("OK"));
+
+            State.CardPaymentsSucceed = true;
+            TopUpByCard();
+            Phone.WaitUntil(s => s.Contains("Order Placed Successfully"), PaymentPage);
+            Assert.True(Booked(days[0]) && Booked(days[1]));
+            Assert.Contains("Breakfast Club (OutstandingBalanceDetailPage)", Phone.Tap("Done"));
+            Assert.Contains("Breakfast Club | Number of Sessions: 8 | £6.00", OpenMenu("Outstanding Payments"));
+        }
+
+        void TopUpByCard()
+        {
             var screen = Phone.Tap("#SessionButton");
             Assert.Contains("Please top up at least £10", screen);
             screen = Phone.Answer("Top up");
@@ -374,11 +388,6 @@ namespace BrabeBex.Tests
             Phone.Type("City", "Leeds");
             Phone.Type("Postal Code", "LS1 4AB");
             Phone.Tap("Confirm & Pay");
-
-            Phone.WaitUntil(s => s.Contains("Order Placed Successfully"), PaymentPage);
-            Assert.True(Booked(days[0]) && Booked(days[1]));
-            Assert.Contains("Breakfast Club (OutstandingBalanceDetailPage)", Phone.Tap("Done"));
-            Assert.Contains("Breakfast Club | Number of Sessions: 8 | £6.00", OpenMenu("Outstanding Payments"));
         }
 
         [Fact]

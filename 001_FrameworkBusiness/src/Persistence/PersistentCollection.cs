@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Framework.Persistence.Contracts.Persistence;
+using Newtonsoft.Json;
 
 namespace Framework.Persistence.Persistence
 {
@@ -33,9 +34,14 @@ namespace Framework.Persistence.Persistence
         public bool Remove(T item)
         {
             var items = Items();
-            var removed = items.Remove(item);
+            // The list is read afresh on every call, so an item handed out earlier is found by its stored form.
+            var index = items.FindIndex(i => EqualityComparer<T>.Default.Equals(i, item) || JsonConvert.SerializeObject(i) == JsonConvert.SerializeObject(item));
+            if (index >= 0)
+            {
+                items.RemoveAt(index);
+            }
             _persistenceService.InsertObject(_key, items);
-            return removed;
+            return index >= 0;
         }
 
         public void Clear()

@@ -138,6 +138,7 @@ namespace BrabeBex.Presentation.QuickCheckout
                     LogHelper.LogCartListWillClear("PaymentContentView - CheckStatusAsync");
                     Global.cartListing.Clear();
                     Global.ProductPage.Content = new CartListingContentView();
+                    await CloseQuickCheckoutAsync();
                     if (Global.IsSavingNewCard)
                     {
                         await DeleteCard();
@@ -212,6 +213,7 @@ namespace BrabeBex.Presentation.QuickCheckout
                         LogHelper.LogCartListWillClear("PaymentContentView - CheckStatusAsync");
                         Global.cartListing.Clear();
                         Global.ProductPage.Content = new CartListingContentView();
+                        await CloseQuickCheckoutAsync();
                         if (Global.IsSavingNewCard)
                         {
                             await DeleteCard(); 
@@ -236,6 +238,7 @@ namespace BrabeBex.Presentation.QuickCheckout
                         // This branch leaves the cart as it is, so the parent can try again with
                         // the same items.
                         Global.ProductPage.Content = new CartListingContentView();
+                        await CloseQuickCheckoutAsync();
                         if (Global.IsSavingNewCard)
                         {
                             await DeleteCard();
@@ -253,6 +256,20 @@ namespace BrabeBex.Presentation.QuickCheckout
             }
         }
 
+
+        /// <summary>
+        /// Closes the quick-checkout pages (this payment page and the checkout under it), as the flow is left
+        /// after a payment.
+        /// </summary>
+        private async Task CloseQuickCheckoutAsync()
+        {
+            // The main page's navigation: this view's own one ends with its page.
+            var navigation = Application.Current.MainPage.Navigation;
+            while (navigation.ModalStack.LastOrDefault() is QuickPaymentPage || navigation.ModalStack.LastOrDefault() is QuickCheckoutPage)
+            {
+                await navigation.PopModalAsync(false);
+            }
+        }
 
         /// <summary>
         /// Reports the final result to the server after the secure card check. It retries up to 5
@@ -378,6 +395,7 @@ namespace BrabeBex.Presentation.QuickCheckout
                     LogHelper.LogCartListWillClear("PaymentContentView - Connectivity_ConnectivityChanged");
                     Global.cartListing.Clear();
                     Global.ProductPage.Content = new CartListingContentView();
+                    await CloseQuickCheckoutAsync();
                     break;
             }
         }
@@ -396,6 +414,7 @@ namespace BrabeBex.Presentation.QuickCheckout
 
                     await Application.Current.MainPage.DisplayAlert("Payment Status", message, "OK");
                     Global.ProductPage.Content = new CartListingContentView();
+                    await CloseQuickCheckoutAsync();
                 }
                 else
                 {
