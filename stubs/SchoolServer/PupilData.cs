@@ -157,12 +157,21 @@ public class ConsentType { public int ParentalConsentTypeID { get; set; } public
 
 public static class Dates
 {
-    /// <summary>Start year of the school year (September) holding the day.</summary>
-    public static int AcademicYear(DateTime day) => day.Month >= 9 ? day.Year : day.Year - 1;
+    // The stand-in school's years are 52 weeks each, and the current one began on the Monday 15 weeks before this
+    // week's, so that today always lies at the same place in the seeded year (in its week of "Y-12-15"), whatever
+    // day the server runs on. A year is named by the start year of the real school year holding today.
+    static int CurrentYear => DateTime.Today.Month >= 9 ? DateTime.Today.Year : DateTime.Today.Year - 1;
+
+    /// <summary>First day (a Monday) of the stand-in school year.</summary>
+    public static DateTime YearStart(int year) => Monday(DateTime.Today).AddDays(7 * (52 * (year - CurrentYear) - 15));
+
+    /// <summary>The stand-in school year holding the day.</summary>
+    public static int AcademicYear(DateTime day) => CurrentYear + (int)Math.Floor((day.Date - YearStart(CurrentYear)).Days / 364.0);
 
     /// <summary>
-    /// Seed dates: "Y-09-04" / "Y+1-02-17" (Y = start year of the given school year, default the current one),
-    /// "+3" / "-10" (days from today), "-1w3" (weekday 3 of the week one week back) or a plain date.
+    /// Seed dates: "Y-09-04" / "Y+1-02-17" (that day of the given school year, default the current one, as it falls
+    /// in the school year that began on Monday 1 September 2025), "+3" / "-10" (days from today), "-1w3" (weekday 3
+    /// of the week one week back) or a plain date.
     /// </summary>
     public static DateTime Resolve(string text, int? year = null)
     {
@@ -172,10 +181,10 @@ public static class Dates
         if (text[0] == '+' || text[0] == '-') return DateTime.Today.AddDays(int.Parse(text, CultureInfo.InvariantCulture));
         if (text[0] == 'Y')
         {
-            var y = year ?? AcademicYear(DateTime.Today);
             var dash = text.IndexOf('-');
-            if (dash > 1) y += int.Parse(text.Substring(1, dash - 1), CultureInfo.InvariantCulture);
-            return DateTime.ParseExact(y + text.Substring(dash), "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            var later = dash > 1 ? int.Parse(text.Substring(1, dash - 1), CultureInfo.InvariantCulture) : 0;
+            var day = DateTime.ParseExact(2025 + later + text.Substring(dash), "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            return YearStart(year ?? AcademicYear(DateTime.Today)).AddDays((day - new DateTime(2025, 9, 1)).Days);
         }
         return DateTime.Parse(text, CultureInfo.InvariantCulture);
     }

@@ -31,8 +31,8 @@ public static class PupilEndpoints
             var current = Dates.AcademicYear(DateTime.Today);
             return new { Table = new[] { current, current - 1 }.Select(y => new
             {
-                YearID = y, YearName = $"{y}/{y + 1}", YearStartDate = Dates.Iso(new DateTime(y, 9, 1)),
-                YearEndDate = Dates.Iso(new DateTime(y + 1, 8, 31)), IsCurrentYear = y == current
+                YearID = y, YearName = $"{y}/{y + 1}", YearStartDate = Dates.Iso(Dates.YearStart(y)),
+                YearEndDate = Dates.Iso(Dates.YearStart(y + 1).AddDays(-1)), IsCurrentYear = y == current
             }) };
         }));
 
@@ -305,7 +305,7 @@ public static class PupilEndpoints
             }
             return Results.Json(new
             {
-                Table = Enumerable.Range(0, (new DateTime(year + 1, 9, 1) - new DateTime(year, 9, 1)).Days).Select(i => new DateTime(year, 9, 1).AddDays(i)).Select(d =>
+                Table = Enumerable.Range(0, (Dates.YearStart(year + 1) - Dates.YearStart(year)).Days).Select(i => Dates.YearStart(year).AddDays(i)).Select(d =>
                 {
                     var code = Code(d);
                     var l = legend.First(x => x.Item1 == code);
@@ -428,7 +428,7 @@ public static class PupilEndpoints
     static IEnumerable<Session> Sessions(School school, Pupil p, int year)
     {
         var now = DateTime.Now;
-        for (var d = new DateTime(year, 9, 1); d <= now.Date && d < new DateTime(year + 1, 9, 1); d = d.AddDays(1))
+        for (var d = Dates.YearStart(year); d <= now.Date && d < Dates.YearStart(year + 1); d = d.AddDays(1))
         {
             if (!Dates.IsSchoolDay(school, d, year)) continue;
             var exception = p.Records.Attendance.FirstOrDefault(a => Dates.Resolve(a.Date) == d);

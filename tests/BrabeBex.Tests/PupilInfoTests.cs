@@ -74,7 +74,7 @@ namespace BrabeBex.Tests
 
             var screen = OpenMenu("Behaviour");
             Assert.Equal(15, screen.Split('\n').Count(l => l.StartsWith("  - ")));
-            Assert.Contains("  - Merit 1 | 01/09/", screen);
+            Assert.Contains("  - Merit 1 | " + SchoolDate("Y-09-01").ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), screen);
 
             screen = Phone.Tap("Homework Not Completed");
             Assert.Contains("Recorded by\nMme Dubois", screen);
@@ -204,7 +204,7 @@ namespace BrabeBex.Tests
             SignInAsSarahAtBrookfield();
 
             var screen = OpenMenu("Important Documents");
-            Assert.Contains("Term Dates | Published on: 01/09/", screen);
+            Assert.Contains("Term Dates | Published on: " + SchoolDate("Y-09-01").ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), screen);
 
             screen = Phone.Tap("Uniform Policy");
             Assert.Contains("device: open document Uniform Policy.pdf", screen);
