@@ -55,14 +55,14 @@ namespace BrabeBex.Tests
             Assert.DoesNotContain("Authorised Absence 0.00%", screen);
             Assert.Contains("Unauthorised Absence 0.00%", screen);
 
+            var saturday = DateTime.Today.AddDays(-((int)DateTime.Today.DayOfWeek + 1) % 7);
+            Assert.Contains("No attendance found", PickDay(saturday));
+
             screen = PickDay(SchoolDate("Y-10-14"));
             Assert.Contains(SchoolDate("Y-10-14").ToString("MMMM yyyy", CultureInfo.InvariantCulture) + "]", screen);
             Assert.Contains("[L] | P1 (08:50)", screen);
             Assert.Contains("| Late", screen);
             Assert.Contains("[P] | P5 (14:00)", screen);
-
-            var saturday = DateTime.Today.AddDays(-((int)DateTime.Today.DayOfWeek + 1) % 7);
-            Assert.Contains("No attendance found", PickDay(saturday));
         }
 
         [Fact]
