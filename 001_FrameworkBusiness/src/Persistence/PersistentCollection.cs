@@ -35,7 +35,8 @@ namespace Framework.Persistence.Persistence
         {
             var items = Items();
             // The list is read afresh on every call, so an item handed out earlier is found by its stored form.
-            var index = items.FindIndex(i => EqualityComparer<T>.Default.Equals(i, item) || JsonConvert.SerializeObject(i) == JsonConvert.SerializeObject(item));
+            var stored = JsonConvert.SerializeObject(item);
+            var index = items.FindIndex(i => EqualityComparer<T>.Default.Equals(i, item) || JsonConvert.SerializeObject(i) == stored);
             if (index >= 0)
             {
                 items.RemoveAt(index);
