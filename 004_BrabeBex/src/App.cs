@@ -144,7 +144,7 @@ namespace BrabeBex
                 // Only the splash is replaced; any other page the user is on is left as it is.
                 if (MainPage is AppUpdatePage)
                 {
-                    MainPage = new FirstPinPage();
+                    MainPage = new NavigationPage(new FirstPinPage());
                 }
             }
             catch (Exception ex)
