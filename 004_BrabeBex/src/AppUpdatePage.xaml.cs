@@ -49,6 +49,7 @@ namespace BrabeBex
             {
                 // A failed check does not block launch; the user still goes on to PIN entry.
                 Log.Logger.Error(ex, "Splash - Check minimum app version failed!");
+                DependencyService.Get<IProgressInterface>().Hide();
                 Application.Current.MainPage = new NavigationPage(new FirstPinPage());
             }
         }
