@@ -139,6 +139,10 @@ namespace BrabeBex.DataAccess
                 request.AddParameter("application/json", JsonConvert.SerializeObject(getFileRequest), ParameterType.RequestBody);
                 IRestResponse response = await client.ExecuteTaskAsync(request);
                 LogHelper.LogWebServiceResponse(response, false);
+                if (!response.IsSuccessful)
+                {
+                    return "";
+                }
                 // The content is a JSON string literal, so its quotes are removed to get the plain
                 // name. For example, "\"report.pdf\"" becomes "report.pdf".
                 string fileName = response.Content.Replace("\"", "");
