@@ -366,7 +366,7 @@ namespace BrabeBex.DataAccess
 
 				LogHelper.LogWebServiceResponse(response, false);
 
-                return true;
+                return response.IsSuccessful;
             }
             catch (Exception e1)
             {
