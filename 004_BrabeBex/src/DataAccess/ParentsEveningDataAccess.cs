@@ -186,11 +186,11 @@ namespace BrabeBex.DataAccess
                 var responce = await taskCompletion.Task;
                 LogHelper.LogWebServiceResponse(responce, false);
 
-                // The service answers with the text "true" or "false"; anything other than exactly
-                // "false" shows the success alert, yet the return value comes from
+                // The service answers with the text "true" or "false"; only content that parses as
+                // true shows the success alert, and the return value comes from
                 // Convert.ToBoolean, which throws on other text and sends control to the catch,
                 // returning false.
-                if (responce.Content != "false")
+                if (bool.TryParse(responce.Content, out bool booked) && booked)
                 {
                     await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(" ", "Evening booked successfully", "OK");
                 }
@@ -247,9 +247,9 @@ namespace BrabeBex.DataAccess
 
                 var responce = await taskCompletion.Task;
                 LogHelper.LogWebServiceResponse(responce, false);
-                // Returns true whenever a response arrives, whatever its content or status; only
-                // an exception gives false.
-                return true;
+                // Returns true when the request completes with a success status; a transport
+                // error, an error status or an exception gives false.
+                return responce.IsSuccessful;
 
             }
             catch (Exception e)
@@ -384,9 +384,9 @@ namespace BrabeBex.DataAccess
 
                 var responce = await taskCompletion.Task;
                 LogHelper.LogWebServiceResponse(responce, false);
-                // True means only that a response came back; the service's content is logged but
-                // not checked.
-                return true;
+                // True means the request completed with a success status; the service's content
+                // is logged but not checked.
+                return responce.IsSuccessful;
 
             }
             catch (Exception e)
