@@ -119,10 +119,9 @@ namespace BrabeBex.DataAccess
             try
             {
                 // The path is student/year/pageSize/pageNo with a fixed page size of 10, which the
-                // page arithmetic below depends on. The student ID comes from the field read at
-                // construction, not from the value just read from Settings, so a child changed
-                // after construction is not picked up here.
-                var request = new RestRequest(Constant.STUDENT_BEHAVIOUR + _selectedChildInfo.studentID + "/" + SelectedYearInfo.YearID +"/"+"10"+"/" +Convert.ToString(pageNo), Method.GET);
+                // page arithmetic below depends on. The student ID comes from the value just read
+                // from Settings.
+                var request = new RestRequest(Constant.STUDENT_BEHAVIOUR + SelectedChildInfo.studentID + "/" + SelectedYearInfo.YearID +"/"+"10"+"/" +Convert.ToString(pageNo), Method.GET);
                 request.AddHeader("Content-type", "application/json");
                 request.AddHeader("Authorization", "Bearer  " + token);
                 request.AddHeader("ContactID", Helpers.Settings.userID);
