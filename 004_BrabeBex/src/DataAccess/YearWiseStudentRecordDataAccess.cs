@@ -230,6 +230,7 @@ namespace BrabeBex.DataAccess
 
                 JArray dataYearToDateAttendance = (JArray)responseLoginData.GetValue("Table5");
                 // An empty "Table5" clears the year-to-date totals, so readers must handle null.
+                YearToDateAttendanceCollection.Clear();
                 if (dataYearToDateAttendance.Count == 0)
                 {
                     Global.yearToDateAttendanceData = null;
@@ -237,6 +238,7 @@ namespace BrabeBex.DataAccess
                 else
                 {
                     Global.yearToDateAttendanceData = new YearToDateAttendanceModel(dataYearToDateAttendance);
+                    YearToDateAttendanceCollection.Add(Global.yearToDateAttendanceData);
                 }
 
                 return responseLoginData;
@@ -252,8 +254,8 @@ namespace BrabeBex.DataAccess
         }
 
         /// <summary>
-        /// This collection is never filled here. The percentage methods below index item 0 and
-        /// throw on an empty collection.
+        /// This collection is filled by GetAttendanceDetail from "Table5". The percentage methods
+        /// below index item 0 and throw on an empty collection.
         /// </summary>
         private ObservableCollection<YearToDateAttendanceModel> YearToDateAttendanceCollection = new ObservableCollection<YearToDateAttendanceModel>();
         /// <summary>
