@@ -24,8 +24,8 @@ namespace BrabeBex.Models
             get
             {
                 // Diary events show their event date; every other type shows the posting date. A
-                // null AnnouncementType throws here.
-                DateTime dateString_Var = AnnouncementType.Equals("DiaryEvent") ? EventDate : Date;
+                // null AnnouncementType shows the posting date.
+                DateTime dateString_Var = "DiaryEvent".Equals(AnnouncementType) ? EventDate : Date;
                 string dateString = "" + dateString_Var.Day;
                 // Ordinal suffix follows the same rule as the quiz dates, e.g. 21 gives "21st", 11
                 // gives "11th".
@@ -68,14 +68,14 @@ namespace BrabeBex.Models
             // error is swallowed, leaving a partly filled object.
             try
             {
-                AnnouncementID = (int)obj.SelectToken("AnnouncementID");
+                AnnouncementID = (int?)obj.SelectToken("AnnouncementID") ?? 0;
                 Title = (string)obj.SelectToken("Title");
                 Date = Common.ExtractDateFromString((string)obj.SelectToken("Date"));
                 From = (string)obj.SelectToken("From");
                 Message = (string)obj.SelectToken("Message");
-                // Casting a missing or null token to bool throws, which stops filling EventDate
-                // and AnnouncementType.
-                IsRead = (bool)obj.SelectToken("IsRead");
+                // A missing or null IsRead token reads as false, so EventDate and
+                // AnnouncementType are still filled.
+                IsRead = (bool?)obj.SelectToken("IsRead") ?? false;
                 EventDate = Common.ExtractDateFromString((string)obj.SelectToken("EventDate"));
                 AnnouncementType = (string)obj.SelectToken("AnnouncementType");
             }
