@@ -94,10 +94,11 @@ namespace BrabeBex.Models.ClubsAndTrips
             PriceOptionMin = Common.CheckNullValueForDouble(data, "PriceOptionMin");
 
             var clubScheduleDays = new ObservableCollection<ClubDays>();
-            // The cast and the loop assume ClubScheduleDays is present as an array. If it is
-            // absent, SelectToken returns null and the foreach throws; any other token type makes
+            // The cast assumes ClubScheduleDays, when present and not null, is an array. If it is
+            // absent or null, no days are added; any other token type makes
             // the cast throw.
-            JArray languageSkillsObj = (JArray)data.SelectToken("ClubScheduleDays");
+            JToken scheduleDaysToken = data.SelectToken("ClubScheduleDays");
+            JArray languageSkillsObj = scheduleDaysToken == null || scheduleDaysToken.Type == JTokenType.Null ? new JArray() : (JArray)scheduleDaysToken;
             foreach (JToken skill in languageSkillsObj)
             {
                 var clubDays = new ClubDays()
