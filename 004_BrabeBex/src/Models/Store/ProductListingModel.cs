@@ -75,11 +75,10 @@ namespace BrabeBex.Models.Store
                 ConsentRequired = (bool)response.SelectToken("ConsentRequired");
                 ConsentMessage = (string)response.SelectToken("ConsentMessage");
                 IsPartPay = (bool)response.SelectToken("IsPartPay");
-                // The cast to non-nullable DateTime throws on a null token, so a product without
-                // display dates never reaches DisplayEndDate even though both properties are
-                // nullable.
-                DisplayStartDate = (DateTime)response.SelectToken("DisplayStartDate");
-                DisplayEndDate = (DateTime)response.SelectToken("DisplayEndDate");
+                // The casts to nullable DateTime leave either display date null when its token is
+                // missing or null, so each date is read independently of the other.
+                DisplayStartDate = (DateTime?)response.SelectToken("DisplayStartDate");
+                DisplayEndDate = (DateTime?)response.SelectToken("DisplayEndDate");
             }
             catch (Exception ex)
             {
