@@ -273,23 +273,23 @@ namespace BrabeBex.DataAccess
 
         }
         /// <summary>
-        /// Authorised absence percentage, computed from AbsentMarks. double.Parse throws on null or
-        /// non-numeric marks. A zero total gives infinity, or NaN when the count is also 0.
+        /// Authorised absence percentage, computed from AbsentMarks. A null or non-numeric mark
+        /// reads as 0. A zero total gives infinity, or NaN when the count is also 0.
         /// </summary>
         public double Authorized_Absent_Percentage()
         {
-            double total = double.Parse(YearToDateAttendanceCollection[0].TotalMarks);
-            double aAbsent = double.Parse(YearToDateAttendanceCollection[0].AbsentMarks);
+            double.TryParse(YearToDateAttendanceCollection[0].TotalMarks, out double total);
+            double.TryParse(YearToDateAttendanceCollection[0].AbsentMarks, out double aAbsent);
             return ((aAbsent * 100) / total);
         }
         /// <summary>
-        /// Unauthorised absence percentage, computed from UAbsentMarks. Parse and zero-total
+        /// Unauthorised absence percentage, computed from UAbsentMarks. Parsing and zero-total
         /// behaviour are the same as above.
         /// </summary>
         public double Unauthorized_Absent_Percentage()
         {
-            double total = double.Parse(YearToDateAttendanceCollection[0].TotalMarks);
-            double uaAbsent = double.Parse(YearToDateAttendanceCollection[0].UAbsentMarks);
+            double.TryParse(YearToDateAttendanceCollection[0].TotalMarks, out double total);
+            double.TryParse(YearToDateAttendanceCollection[0].UAbsentMarks, out double uaAbsent);
             return ((uaAbsent * 100) / total);
         }
 
@@ -298,8 +298,8 @@ namespace BrabeBex.DataAccess
         /// </summary>
         public double NotTaken_Percentage()
         {
-            double total = double.Parse(YearToDateAttendanceCollection[0].TotalMarks);
-            double notTaken = double.Parse(YearToDateAttendanceCollection[0].NotTakenMarks);
+            double.TryParse(YearToDateAttendanceCollection[0].TotalMarks, out double total);
+            double.TryParse(YearToDateAttendanceCollection[0].NotTakenMarks, out double notTaken);
             return ((notTaken * 100) / total);
         }
 
@@ -308,8 +308,8 @@ namespace BrabeBex.DataAccess
         /// </summary>
         public double Late_Percentage()
         {
-            double total = double.Parse(YearToDateAttendanceCollection[0].TotalMarks);
-            double late = double.Parse(YearToDateAttendanceCollection[0].LateMarks);
+            double.TryParse(YearToDateAttendanceCollection[0].TotalMarks, out double total);
+            double.TryParse(YearToDateAttendanceCollection[0].LateMarks, out double late);
             return ((late * 100) / total);
         }
     }

@@ -113,9 +113,7 @@ namespace BrabeBex.Models
 
             if (Global.ConfigurationData.IncludeLateIntoPresentFigure == true)
             {
-                // This uses Parse, not TryParse, so a null or non-numeric LateMarks throws when
-                // the setting is on.
-                lateMarks = double.Parse(this.LateMarks);
+                Double.TryParse(this.LateMarks, out lateMarks);
             }
 
             var Present = totalmarks + lateMarks;
@@ -141,13 +139,15 @@ namespace BrabeBex.Models
         }
 
         /// <summary>
-        /// Unlike the two methods above, these use Parse and throw on a null or non-numeric count
-        /// or total.
+        /// Like the two methods above, these use TryParse, so a null or non-numeric count or total
+        /// is read as 0.
         /// </summary>
         public double UnauthorizedAbsentPercentage()
         {
-            var Total = double.Parse(this.TotalMarks);
-            var Absent = double.Parse(this.UAbsentMarks);
+            var Total = 0.0;
+            Double.TryParse(this.TotalMarks, out Total);
+            var Absent = 0.0;
+            Double.TryParse(this.UAbsentMarks, out Absent);
 
             var pPercent = ((Absent * 100) / Total);
             var newP = double.Parse(pPercent.ToString("0.00"));
@@ -156,8 +156,10 @@ namespace BrabeBex.Models
 
         public double NotTakenPercentage()
         {
-            var Total = double.Parse(this.TotalMarks);
-            var Absent = double.Parse(this.NotTakenMarks);
+            var Total = 0.0;
+            Double.TryParse(this.TotalMarks, out Total);
+            var Absent = 0.0;
+            Double.TryParse(this.NotTakenMarks, out Absent);
 
             var pPercent = ((Absent * 100) / Total);
             var newP = double.Parse(pPercent.ToString("0.00"));
@@ -166,8 +168,10 @@ namespace BrabeBex.Models
 
         public double LatePercentage()
         {
-            var Total = double.Parse(this.TotalMarks);
-            var Absent = double.Parse(this.LateMarks);
+            var Total = 0.0;
+            Double.TryParse(this.TotalMarks, out Total);
+            var Absent = 0.0;
+            Double.TryParse(this.LateMarks, out Absent);
 
             var pPercent = ((Absent * 100) / Total);
             var newP = double.Parse(pPercent.ToString("0.00"));
