@@ -131,6 +131,10 @@ namespace BrabeBex.Presentation
             int state = 0;
             var appLogger = AppContainer.ServiceProvider.GetRequiredService<IAppLogger>();
             var logger = Serilog.Log.ForContext<AddAccountPage>().ForContext("LoginEmail", userNameEntry.Text);
+            if (!isAddButtonEnable)
+            {
+                return;
+            }
             try
             {
                 try
@@ -254,8 +258,8 @@ namespace BrabeBex.Presentation
             }
             finally
             {
-                // This runs on every exit, including the early returns for a busy guard or a
-                // validation failure, so the button can always be tapped again afterwards.
+                // This runs on every exit once the busy guard has passed, including the early
+                // return for a validation failure, so the button can always be tapped again afterwards.
                 isAddButtonEnable = true;
                 appLogger.SetAppCenterUserDetails();
             }
