@@ -54,9 +54,19 @@ namespace BrabeBex.Presentation.ClubsAndTrips
             if (_clubAttachments == null)
             {
                 DependencyService.Get<IProgressInterface>().Show("Loading...");
-                var data = await _clubsAndTripsDataAccessObject.GetAvailableClubsListingDetail(clubAttachment.ClubID.ToString(), true);
-                _clubAttachments = data.ClubAttachmentList.ToList();
-                DependencyService.Get<IProgressInterface>().Hide();
+                try
+                {
+                    var data = await _clubsAndTripsDataAccessObject.GetAvailableClubsListingDetail(clubAttachment.ClubID.ToString(), true);
+                    _clubAttachments = data?.ClubAttachmentList?.ToList();
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex);
+                }
+                finally
+                {
+                    DependencyService.Get<IProgressInterface>().Hide();
+                }
             }
             // Guards the cached list before the lookup, since both the first tap and later taps
             // reach this point.
