@@ -33,7 +33,7 @@ namespace BrabeBex.Presentation.ClubsAndTrips
 
         /// <summary>
         /// async void: the constructor cannot await this, so the view appears before data arrives
-        /// and any exception is swallowed by the catch below.
+        /// and any exception is caught below, which then shows the empty message.
         /// </summary>
         private async void GetAvailableClubsAndTRipsListing()
         {
@@ -78,7 +78,8 @@ namespace BrabeBex.Presentation.ClubsAndTrips
             }
             catch (Exception ex)
             {
-
+                listViewAvailbleClubsAndTrips.IsVisible = false;
+                lblEmpty.IsVisible = true;
             }
             finally
             {
@@ -131,7 +132,7 @@ namespace BrabeBex.Presentation.ClubsAndTrips
             }
             catch (Exception ex)
             {
-
+                await Application.Current.MainPage.DisplayAlert(" ", "Unable to load details. Please try again.", Constant.OK_Message);
             }
             finally
             {
