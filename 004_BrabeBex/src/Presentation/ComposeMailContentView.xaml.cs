@@ -255,7 +255,7 @@ namespace BrabeBex.Presentation
             try
             {
                 // The button stays disabled while sending so a double tap cannot post twice. The
-                // finally block turns it back on on every path, including swallowed exceptions.
+                // finally block turns it back on on every path, including exceptions.
                 sendButton.IsEnabled = false;
 
                 if (string.IsNullOrEmpty(EntryTo.Text))
@@ -291,9 +291,8 @@ namespace BrabeBex.Presentation
                 }
                 else
                 {
-                    // Every path after Show reaches Hide only inside the token branch. If the
-                    // connection is lost or no token comes back, the progress indicator stays on
-                    // screen.
+                    // Every path after Show reaches Hide, including a lost connection or a
+                    // missing token, so the progress indicator does not stay on screen.
                     DependencyService.Get<IProgressInterface>().Show("Loading...");
 
                     {
@@ -358,10 +357,15 @@ namespace BrabeBex.Presentation
                                 }
 
                             }
+                            else
+                            {
+                                DependencyService.Get<IProgressInterface>().Hide();
+                            }
 
                         }
                         else
                         {
+                            DependencyService.Get<IProgressInterface>().Hide();
                             await Application.Current.MainPage.DisplayAlert(" ", Constant.LOST_CONNECTIVITY, "ok");
                         }
 
@@ -373,7 +377,8 @@ namespace BrabeBex.Presentation
             }
             catch (Exception)
             {
-
+                DependencyService.Get<IProgressInterface>().Hide();
+                await Application.Current.MainPage.DisplayAlert(" ", "Message not sent", "OK");
             }
             finally
             {

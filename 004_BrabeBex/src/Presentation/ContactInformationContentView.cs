@@ -82,8 +82,15 @@ namespace BrabeBex.Presentation
         }
         private async void Handle_Clicked(object sender, EventArgs e)
         {
-            await SendButtonPressed();
-
+            try
+            {
+                await SendButtonPressed();
+            }
+            catch (Exception)
+            {
+                DependencyService.Get<IProgressInterface>().Hide();
+                await App.Current.MainPage.DisplayAlert(" ", "Not Sent", "OK");
+            }
         }
         private async void BtnAddress_ClickedAsync(object sender, EventArgs e)
         {
