@@ -205,6 +205,10 @@ namespace BrabeBex.Presentation.DashBoardPages
                 emptyLabel.IsVisible = true;
                 listView.IsVisible = false;
             }
+            finally
+            {
+                DependencyService.Get<IProgressInterface>().Hide();
+            }
         }
     }
 }
