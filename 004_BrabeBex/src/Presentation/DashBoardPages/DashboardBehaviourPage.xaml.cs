@@ -104,11 +104,18 @@ namespace BrabeBex.Presentation.DashBoardPages
                 // More loads only when the row that appeared is the last row of the most recently
                 // fetched page, because totalBehavioutList holds just that page. pageNo stays at
                 // or below Global.noOfBehaviourPages, so with 3 pages, pages 2 and 3 load and then
-                // loading stops. An empty page makes the index throw, and the catch swallows it.
+                // loading stops.
                 if (data == totalBehavioutList[totalBehavioutList.Count - 1] && pageNo < Global.noOfBehaviourPages)
                 {
+                    var previousList = totalBehavioutList;
                     pageNo += 1;
                     await AssignBehaviorList(false);
+                    if (totalBehavioutList.Count == 0)
+                    {
+                        // Nothing arrived, so the page is requested again when the last row reappears.
+                        pageNo -= 1;
+                        totalBehavioutList = previousList;
+                    }
                 }
             }
             catch (Exception)
@@ -206,8 +213,8 @@ namespace BrabeBex.Presentation.DashBoardPages
                 }
                 else
                 {
-                    // When offline, an empty collection comes back, so nothing is added and pageNo
-                    // is not rolled back.
+                    // When offline, an empty collection comes back, so nothing is added and
+                    // LoadMoreItems rolls pageNo back.
                     await Application.Current.MainPage.DisplayAlert(" ", Constant.LOST_CONNECTIVITY, Constant.OK_Message);
                     return new ObservableCollection<StudentBehaviourModel>();
                 }
