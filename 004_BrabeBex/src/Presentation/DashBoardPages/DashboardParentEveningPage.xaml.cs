@@ -389,6 +389,7 @@ namespace BrabeBex.Presentation.DashBoardPages
             }
             catch (Exception ex)
         {
+            DependencyService.Get<IProgressInterface>().Hide();
             Console.WriteLine(ex);
         }
 
