@@ -482,8 +482,13 @@ namespace BrabeBex.Presentation.DashBoardPages
         {
             var selectedAdditionalContact = e.SelectedItem as AdditionalContact;
 
-            // Throws if the selected item is null or not an AdditionalContact, for example when
-            // the selection is cleared.
+            // A null item or one that is not an AdditionalContact, for example when the selection
+            // is cleared, is ignored.
+            if (selectedAdditionalContact == null)
+            {
+                return;
+            }
+
             if (selectedAdditionalContact.IsCancellable)
             {
                 // The selected contact is passed to subscribers for editing, and then this pop-up
