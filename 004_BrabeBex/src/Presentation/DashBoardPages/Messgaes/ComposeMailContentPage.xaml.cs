@@ -184,16 +184,24 @@ namespace BrabeBex.Presentation.DashBoardPages.Messgaes
                                     await Application.Current.MainPage.DisplayAlert(" ", "Message not sent", "OK");
                                 }
                             }
+                            else
+                            {
+                                DependencyService.Get<IProgressInterface>().Hide();
+                                await Application.Current.MainPage.DisplayAlert(" ", "Message not sent", "OK");
+                            }
 
                     }
                     else
                     {
+                        DependencyService.Get<IProgressInterface>().Hide();
                         await Application.Current.MainPage.DisplayAlert(" ", Constant.LOST_CONNECTIVITY, "ok");
                     }
                 }
             }
             catch (Exception)
             {
+                DependencyService.Get<IProgressInterface>().Hide();
+                await Application.Current.MainPage.DisplayAlert(" ", "Message not sent", "OK");
             }
             finally
             {
