@@ -119,6 +119,7 @@ namespace BrabeBex.Presentation.DashBoardPages
             }
             catch (Exception ex)
             {
+                await DisplayAlert("", "Unable to book the time slot. Please try again.", Constant.OK_Message);
             }
             finally
             {
