@@ -142,6 +142,10 @@ namespace BrabeBex.Presentation
             catch (Exception)
             {
             }
+            finally
+            {
+                DependencyService.Get<IProgressInterface>().Hide();
+            }
         }
     }
 }
