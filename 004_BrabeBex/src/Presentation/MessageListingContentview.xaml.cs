@@ -632,7 +632,7 @@ namespace BrabeBex.Presentation
 			}
 			finally
 			{				
-					ComposeButton.IsVisible = true;
+					SetComposeButtonVisibility();
 			}
 		}
     }
