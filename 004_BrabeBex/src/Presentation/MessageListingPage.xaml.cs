@@ -64,7 +64,11 @@ namespace BrabeBex.Presentation
                     }
                 }
                 catch (Exception)
-                { return; }
+                {
+                    shouldDisplayPage = true;
+                    DependencyService.Get<IProgressInterface>().Hide();
+                    await DisplayAlert("Error", "Unable to load messages. Please try again.", "OK");
+                }
                 finally
                 {
                     // Runs on every path, including errors and appearances that skip loading, so
