@@ -36,6 +36,7 @@ namespace BrabeBex.Presentation.QuickCheckout
                 {
                      DependencyService.Get<IProgressInterface>().Hide();
                       Log.Logger.Error(ex, "QuickOrderConfirmationPage - Save Dinner Menu Selection Failed!!!");
+                    await DisplayAlert("Error", "Your order could not be saved. Please try again.", "OK");
 
                     return;
                 }
@@ -49,8 +50,20 @@ namespace BrabeBex.Presentation.QuickCheckout
 
             if( Global.StudentClubsAndTripsSchedule != null)
             {
-                var objClubsAndTripsDeviceStorageInterface = new ClubsAndTripsDataAccess();
-                var boolSaveClubsAndTripsSchedule  = await objClubsAndTripsDeviceStorageInterface.SaveStudentClubSchedule(Global.StudentClubsAndTripsSchedule);
+                try
+                {
+                    var objClubsAndTripsDeviceStorageInterface = new ClubsAndTripsDataAccess();
+                    var boolSaveClubsAndTripsSchedule  = await objClubsAndTripsDeviceStorageInterface.SaveStudentClubSchedule(Global.StudentClubsAndTripsSchedule);
+                    if (!boolSaveClubsAndTripsSchedule)
+                    {
+                        await DisplayAlert("Error", "Your order could not be saved. Please try again.", "OK");
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Log.Logger.Error(ex, "QuickOrderConfirmationPage - Save Club Schedule Failed!!!");
+                    await DisplayAlert("Error", "Your order could not be saved. Please try again.", "OK");
+                }
             }
         }
     }
