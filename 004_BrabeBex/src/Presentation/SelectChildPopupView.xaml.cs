@@ -95,6 +95,7 @@ namespace BrabeBex.Presentation
                 }
                 else
                 {
+                    Global.cartListing.Clear();
                     MessagingCenter.Send<object>(this, "UpdateAccountsList");
                 }
 
@@ -185,10 +186,6 @@ namespace BrabeBex.Presentation
                 if (!answer)
                 {
                     return;
-                }
-                else
-                {
-                    Global.cartListing.Clear();
                 }
             }
 

@@ -133,6 +133,7 @@ namespace BrabeBex.Presentation
                     }
                     else
                     {
+                        Global.cartListing.Clear();
                         Xamarin.Forms.MessagingCenter.Send<object>(this, "UpdateAccountsList");
                     }
                 }
