@@ -260,6 +260,10 @@ namespace BrabeBex.Presentation.Store
                 listViewCartItemListing.Children.RemoveAt(model.Index);
                 LogHelper.LogCartListWillRemoveItem(model, "CartListingContentView - Handle_Clicked_1");
                 Global.cartListing.Remove(model);
+                if (model.BasketReservationID > 0)
+                {
+                    RemoveClubReservation(model.BasketReservationID);
+                }
             }
 
             model.ProductCount -= 1;
