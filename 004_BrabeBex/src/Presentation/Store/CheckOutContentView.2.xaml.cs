@@ -803,7 +803,7 @@ namespace BrabeBex.Presentation.Store
 					new RowDefinition { Height = GridLength.Auto },
 					new RowDefinition { Height = GridLength.Auto },
 					new RowDefinition { Height = GridLength.Auto },
-					new RowDefinition { Height = GridLength.Auto }
+					new RowDefinition { Height = new GridLength(1, GridUnitType.Star) }
 				},
 				Children = { scrollView, headerBackground, navigationGrid, amountStack, selectPaymentStack }
 			};
