@@ -193,6 +193,7 @@ namespace BrabeBex.Presentation.Store
             catch (Exception ex)
             {
                 Logger.Error(ex, "{@Method} Failed", nameof(BtnConfirm_ClickedAsync));
+                await Application.Current.MainPage.DisplayAlert(" ", "Your order could not be completed. Please check your orders before trying again.", Constant.OK_Message);
             }
             finally
             {
