@@ -141,7 +141,7 @@ namespace BrabeBex.Presentation.Store
         {
             try
             {
-                var enteredDepositAmount = Convert.ToDouble(enteredAmountStr);
+                var enteredDepositAmount = Convert.ToDouble(enteredAmountStr, System.Globalization.CultureInfo.InvariantCulture);
 
                 if (Global.ConfigurationData.MCASApplyMinimumDinnerDeposit)
                 {
@@ -201,14 +201,14 @@ namespace BrabeBex.Presentation.Store
                                     // The limit is tested on the combined total, so an existing
                                     // 9,000.00 plus a new 1,000.00 gives 10,000.00 and leaves the
                                     // entry unchanged.
-                                    dinnerMoneyPrice = cartItem.Price + Convert.ToDouble(entryDepositAmount.Text);
+                                    dinnerMoneyPrice = cartItem.Price + Convert.ToDouble(entryDepositAmount.Text, System.Globalization.CultureInfo.InvariantCulture);
                                     if (dinnerMoneyPrice <= 9999.99)
                                     {
                                         // ItemId is reset to "0" whenever the existing entry's
                                         // price is increased, matching the value used for a new
                                         // dinner money entry.
                                         cartItem.ItemId = "0";
-                                        cartItem.Price += Convert.ToDouble(entryDepositAmount.Text);
+                                        cartItem.Price += Convert.ToDouble(entryDepositAmount.Text, System.Globalization.CultureInfo.InvariantCulture);
                                     }
                                     LogHelper.LogCartListWillUpdateDinnerItem(cartItem, "DinnerMoneyContentView - AddButton_Clicked");
                                     break;
@@ -241,7 +241,7 @@ namespace BrabeBex.Presentation.Store
                         cartDetail.ProductName = "Dinner Money Deposit for";
                         cartDetail.ProductImage = "";
                         cartDetail.ProductDetail = selectedStudentData.studentName;
-                        cartDetail.Price = Convert.ToDouble(entryDepositAmount.Text);
+                        cartDetail.Price = Convert.ToDouble(entryDepositAmount.Text, System.Globalization.CultureInfo.InvariantCulture);
                         cartDetail.IsItemOfTypeDiningMoney = true;
                         cartDetail.TypeId = 2;
                         cartDetail.StudentId = selectedStudentData.studentID;
