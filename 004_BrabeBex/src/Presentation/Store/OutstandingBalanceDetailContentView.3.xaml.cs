@@ -64,7 +64,6 @@ namespace BrabeBex.Presentation.Store
             stackPref.Children.Clear();
             stackPref.IsVisible = false;
 
-            stackCalendarSelect.Children.Clear();
             stackCalendarSelect.IsVisible = false;
             if (((StoreClubActivity)RunningClub.ClubDefinition.ClubActivities.ElementAt(0)).IsCalendarBooking)
             {
@@ -112,11 +111,7 @@ namespace BrabeBex.Presentation.Store
                 BorderRadius = 20
             };
 
-            _BtnAddNewChild.GestureRecognizers.Add(new TapGestureRecognizer()
-            {
-                CommandParameter = AddViewEnum.Switching,
-                Command = new Command(() => this.AddNewChild(AddViewEnum.Switching))
-            });
+            _BtnAddNewChild.Clicked += (sender, e) => this.AddNewChild(AddViewEnum.Switching);
 
             BoxView LineViewBottom = new BoxView()
             {
@@ -127,6 +122,8 @@ namespace BrabeBex.Presentation.Store
 
             // Add your child button at the bottom.
             PaymentStackLayout.Children.Add(_BtnAddNewChild);
+
+            (PaymentButton.Parent as Layout<View>)?.Children.Remove(PaymentButton);
 
             StackLayout footerStackLayout = new StackLayout
             {
