@@ -64,20 +64,25 @@ namespace BrabeBex.Presentation.Store
         public async Task PopulateAttachmentList()
         {
             DependencyService.Get<IProgressInterface>().Show("Loading...");
-            var dataAccess = new ClubsAndTripsDataAccess();
-            var clubsListingDetail = await dataAccess.GetAvailableClubsListingDetail(outstandingBalance.ClubID, false);
-
-            if (clubsListingDetail.ClubAttachmentList.Count > 0)
+            try
             {
-                AttachmentsStackLayout.IsVisible = true;
-                AttachmentsListView.ItemsSource = clubsListingDetail.ClubAttachmentList;
-                // Each attachment row is given 40 units, so 3 attachments give a list height of
-                // 120.
-                int height = clubsListingDetail.ClubAttachmentList.Count * 40;
-                AttachmentsListView.HeightRequest = height;
-            }
+                var dataAccess = new ClubsAndTripsDataAccess();
+                var clubsListingDetail = await dataAccess.GetAvailableClubsListingDetail(outstandingBalance.ClubID, false);
 
-            DependencyService.Get<IProgressInterface>().Hide();
+                if (clubsListingDetail?.ClubAttachmentList?.Count > 0)
+                {
+                    AttachmentsStackLayout.IsVisible = true;
+                    AttachmentsListView.ItemsSource = clubsListingDetail.ClubAttachmentList;
+                    // Each attachment row is given 40 units, so 3 attachments give a list height of
+                    // 120.
+                    int height = clubsListingDetail.ClubAttachmentList.Count * 40;
+                    AttachmentsListView.HeightRequest = height;
+                }
+            }
+            finally
+            {
+                DependencyService.Get<IProgressInterface>().Hide();
+            }
         }
 
         async void AttachmentsListView_OnItemTapped(object sender, ItemTappedEventArgs e)
@@ -88,14 +93,24 @@ namespace BrabeBex.Presentation.Store
             if (_clubAttachments == null)
             {
                 DependencyService.Get<IProgressInterface>().Show("Loading...");
-                var dataAccess = new ClubsAndTripsDataAccess();
-                // The listing call passes true here and false in PopulateAttachmentList, so the
-                // list shown and the file data opened come from separate requests.
-                var clubsListingDetail = await dataAccess.GetAvailableClubsListingDetail(outstandingBalance.ClubID, true);
-                // An empty list is kept as a cache too, so a club with no attachments is not
-                // fetched again.
-                _clubAttachments = clubsListingDetail.ClubAttachmentList.ToList();
-                DependencyService.Get<IProgressInterface>().Hide();
+                try
+                {
+                    var dataAccess = new ClubsAndTripsDataAccess();
+                    // The listing call passes true here and false in PopulateAttachmentList, so the
+                    // list shown and the file data opened come from separate requests.
+                    var clubsListingDetail = await dataAccess.GetAvailableClubsListingDetail(outstandingBalance.ClubID, true);
+                    // An empty list is kept as a cache too, so a club with no attachments is not
+                    // fetched again.
+                    _clubAttachments = clubsListingDetail.ClubAttachmentList.ToList();
+                }
+                catch (Exception ex)
+                {
+                    System.Console.WriteLine(ex);
+                }
+                finally
+                {
+                    DependencyService.Get<IProgressInterface>().Hide();
+                }
             }
 
             if (_clubAttachments == null)
