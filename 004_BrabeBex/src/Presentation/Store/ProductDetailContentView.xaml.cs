@@ -163,8 +163,8 @@ namespace BrabeBex.Presentation.Store
 
                 if (_selectedModel.HasVariations)
                 {
-                    // The progress indicator is hidden only on success. If the fetch throws, the
-                    // catch does not hide it.
+                    // The progress indicator is hidden on success, and by the catch if the fetch
+                    // throws.
                     DependencyService.Get<IProgressInterface>().Show("Loading...");
 
                     ObservableCollection<ProductVariationDetailModel> productVariationDetailList = await new StoreDataAccess().GetProductVariationDetails(_selectedModel.ProductID, studentInfo.studentID);
@@ -181,6 +181,7 @@ namespace BrabeBex.Presentation.Store
             catch (Exception ex)
             {
                 Log.Logger.Error(ex, "ProductVariationAddToBasketButtonClicked failed!");
+                DependencyService.Get<IProgressInterface>().Hide();
                 _isBusy = false;
             }
 
@@ -229,7 +230,7 @@ namespace BrabeBex.Presentation.Store
                 }
 
                 // The limit and merge checks only run when the basket already has items. Otherwise
-                // the code goes straight to adding a new line with a count of 1.
+                // the code goes straight to adding a new line with a count of 1 when stock allows.
                 if (Global.cartListing != null && Global.cartListing.Count > 0)
                 {
                     #region Check For Account Limit
@@ -306,7 +307,7 @@ namespace BrabeBex.Presentation.Store
                         }
                     }
                 }
-                if (!isItemAlreadyPresent)
+                if (!isItemAlreadyPresent && (this._selectedModel.AvailableQuantity >= 1 || this._selectedModel.AvailableQuantity == -1))
                 {
                     ProductInCartModel productInCart = new ProductInCartModel();
 
