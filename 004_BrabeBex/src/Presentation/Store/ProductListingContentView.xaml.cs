@@ -329,9 +329,12 @@ namespace BrabeBex.Presentation.Store
 
         private void FilterClearAllClicked(object sender, System.EventArgs e)
         {
-            foreach (var data in Global.CategoryCollection)
+            if (Global.CategoryCollection != null)
             {
-                data.CheckBoxImage = "EmptyBox.png";
+                foreach (var data in Global.CategoryCollection)
+                {
+                    data.CheckBoxImage = "EmptyBox.png";
+                }
             }
 
             // The list is emptied before applying, so the apply step takes its no-selection path
