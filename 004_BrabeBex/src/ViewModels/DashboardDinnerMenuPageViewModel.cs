@@ -212,9 +212,9 @@ namespace BrabeBex.ViewModels
             }
             finally
             {
-                // Cleared even after a failure, so every later load fetches by StartDate/EndDate
+                // Cleared once a week has been chosen, so every later load fetches by StartDate/EndDate
                 // instead of locating the week again.
-                _isFirstTime = false;
+                _isFirstTime = CurrentDinnerMenuSelectionWeek == null;
             }
         }
 
