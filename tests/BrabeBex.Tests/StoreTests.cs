@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -118,6 +119,30 @@ namespace BrabeBex.Tests
             screen = Phone.Tap("Clear Basket");
             Assert.Contains("No Item Available", screen);
             Assert.Contains("£0.00", screen);
+
+            // A product the school has run out of is not put in the empty basket.
+            State.School("100234").Products.First(p => p.ID == 301).Stock = 0;
+            Phone.Tap("My Child");
+            OpenMenu("School Shop");
+            TapOver("Book Bag");
+            Assert.Contains("You've reached the maximum amount you can purchase.", Phone.Tap("Add to Basket"));
+            Phone.Answer("OK");
+            Assert.Contains("No Item Available", Phone.Tap("Basket"));
+        }
+
+        [Fact]
+        public void BasketStaysWhenTheSwitchToAnotherSchoolsPupilIsNotMade()
+        {
+            BookBagInBasket();
+            Phone.Tap("My Child");
+            Phone.Tap("menu");
+            Phone.Tap("#btnSwitchChild");
+            Phone.Tap("Jack Collins");
+            Assert.Contains("Changing school will clear your basket.", Phone.Tap("Select"));
+            Assert.Contains("User profile will change to user 'Mrs Sarah Collins'", Phone.Answer("Yes"));
+            Phone.Answer("No");
+            Phone.Back();
+            Assert.Contains("Book Bag", Phone.Tap("Basket"));
         }
 
         [Fact]
@@ -148,9 +173,17 @@ namespace BrabeBex.Tests
             SignInAsSarah();
             var screen = OpenMenu("Dinner Money");
             Assert.Contains("£47.20", screen);
-            Phone.Type("Deposit Amount", "10");
+            // On a phone whose numbers take a decimal comma, the point typed is still the decimal point.
+            var culture = Phone.MainLoop.Invoke(() => CultureInfo.CurrentCulture);
+            var decimalComma = (CultureInfo)culture.Clone();
+            decimalComma.NumberFormat.NumberDecimalSeparator = ",";
+            decimalComma.NumberFormat.NumberGroupSeparator = ".";
+            Phone.MainLoop.Invoke(() => CultureInfo.CurrentCulture = decimalComma);
+            Phone.Type("Deposit Amount", "10.00");
             screen = Phone.Tap("Add To Basket");
+            Phone.MainLoop.Invoke(() => CultureInfo.CurrentCulture = culture);
             Assert.Contains("Dinner Money Deposit for", screen);
+            Assert.Contains("£10,00", screen);
             PayBasketFromPayPoint();
 
             Phone.Tap("My Child");
