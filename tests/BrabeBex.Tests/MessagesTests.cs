@@ -119,6 +119,15 @@ namespace BrabeBex.Tests
         }
 
         [Fact]
+        public void InboxOffersNoComposeWhenNeitherTeachersNorTheSchoolCanBeContacted()
+        {
+            State.School("100234").Settings["MCASClassListPanelPopupAllowMessageTeacherDirectly"] = "False";
+            State.School("100234").Settings["MCASNotificationSettingsEnableContactSchool"] = "False";
+            SignInAtBrookfield();
+            Assert.DoesNotContain("ComposeMailButton.png", OpenMenu("Inbox"));
+        }
+
+        [Fact]
         public void InboxOpensAReceivedMessageAsReadAndListsTheSentOnes()
         {
             SignInAtBrookfield();
