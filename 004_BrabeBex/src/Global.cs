@@ -832,8 +832,7 @@ namespace BrabeBex
                 if (jwtToken != null)
                 {
                     AnnouncementListingDataAccess announcementListingDataAccess = new AnnouncementListingDataAccess();
-                    var announcementListCollection = await announcementListingDataAccess.GetAnnouncementList(jwtToken);
-                    announcementLists = announcementListCollection;
+                    announcementLists = await announcementListingDataAccess.GetAnnouncementList(jwtToken);
                 }
             }
             catch (Exception ex)

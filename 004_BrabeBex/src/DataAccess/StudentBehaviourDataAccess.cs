@@ -198,9 +198,7 @@ namespace BrabeBex.DataAccess
         public async Task<bool> GetBehaviourConfigurationOptions()
         {
             ObservableCollection<BehaviourConfigurationModel> configurationCollection = new ObservableCollection<BehaviourConfigurationModel>();
-            string token;
-            var task = await DataAccess.GetToken(false);
-            token = task;
+            string token = await DataAccess.GetToken(false);
             // If no token is available, nothing is fetched and the earlier cached configuration
             // stays in place.
             if (token != null)

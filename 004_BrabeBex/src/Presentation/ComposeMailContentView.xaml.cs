@@ -195,9 +195,7 @@ namespace BrabeBex.Presentation
         {
             _result = new ObservableCollection<TeacherListingModel>();
 
-            string tokenResult;
-            string accessTokenresult = await DataAccess.DataAccess.GetToken(false);
-            tokenResult = accessTokenresult;
+            string tokenResult = await DataAccess.DataAccess.GetToken(false);
             if (tokenResult != null)
             {
                 string webServiceurl = Constant.TEACHER_LISTING + Helpers.Settings.userID;
@@ -304,9 +302,7 @@ namespace BrabeBex.Presentation
                             // comparison below has nothing to measure against. For example, 12
                             // before and 13 after counts as success.
                             await IsOldSend();
-                            string tokenResult;
-                            string accessTokenresult = await DataAccess.DataAccess.GetToken(false);
-                            tokenResult = accessTokenresult;
+                            string tokenResult = await DataAccess.DataAccess.GetToken(false);
                             if (tokenResult != null)
                             {
                                 // A recipient passed in by the detail-page constructor overrides
@@ -324,7 +320,7 @@ namespace BrabeBex.Presentation
                                 // runs on a stale value.
                                 if (BrabeBex.DataAccess.DataAccess.CheckConnection())
                                 {
-                                    var isSend = await IsSend();
+                                    await IsSend();
                                 }
                                 else
                                 {
@@ -395,9 +391,7 @@ namespace BrabeBex.Presentation
             // The counter is reset first so a failed fetch reports zero rather than a count left
             // over from an earlier call.
             _numberOfSendMessages = 0;
-            string tokenResult;
-            string accessTokenresult = await DataAccess.DataAccess.GetToken(false);
-            tokenResult = accessTokenresult;
+            string tokenResult = await DataAccess.DataAccess.GetToken(false);
             {
                 // This fetches the user's whole sent folder and counts its rows. The cost grows
                 // with mailbox size, not with the one new message.
@@ -421,9 +415,7 @@ namespace BrabeBex.Presentation
             // This mirrors IsSend but writes the "before" count. The two methods must hit the same
             // endpoint for the difference to mean anything.
             _numberOfOldMessages = 0;
-            string tokenResult;
-            string accessTokenresult = await DataAccess.DataAccess.GetToken(false);
-            tokenResult = accessTokenresult;
+            string tokenResult = await DataAccess.DataAccess.GetToken(false);
             {
                 string webServiceurl = Constant.FIND_MESSAGES + Helpers.Settings.userID + "/Sent";
                 JObject data = await DataAccess.DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(webServiceurl, tokenResult, "");

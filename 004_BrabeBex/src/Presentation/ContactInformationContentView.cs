@@ -233,7 +233,7 @@ namespace BrabeBex.Presentation
                         // If another message from the same user lands in between, or the server
                         // list is trimmed, the comparison reports "Not Sent" even when the post
                         // succeeded.
-                        bool isSend = await IsSend();
+                        await IsSend();
                         // The return value of IsSend is not used here. When the response has no
                         // "Table", both counters stay 0, so 0 == 0 + 1 fails and "Not Sent" is
                         // shown.

@@ -140,9 +140,7 @@ namespace BrabeBex.Presentation.DashBoardPages
                     DependencyService.Get<IProgressInterface>().Show("Loading...");
                 }
 
-                string accessToken;
-                var GetAccessToken = await DataAccess.DataAccess.GetToken(false);
-                accessToken = GetAccessToken;
+                string accessToken = await DataAccess.DataAccess.GetToken(false);
 
                 if (!string.IsNullOrEmpty(accessToken))
                 {

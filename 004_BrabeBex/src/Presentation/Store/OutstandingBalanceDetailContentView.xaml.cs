@@ -212,8 +212,7 @@ namespace BrabeBex.Presentation.Store
                 DependencyService.Get<IProgressInterface>().Show("Loading...");
                 // outstandingBalance is replaced with the fresh server value; a null result closes
                 // the modal instead of showing details.
-                var ob = await new ClubsAndTripsDataAccess().GetClubOutstandingBalance(outstandingBalance.ClubID);
-                outstandingBalance = ob;
+                outstandingBalance = await new ClubsAndTripsDataAccess().GetClubOutstandingBalance(outstandingBalance.ClubID);
                 if (outstandingBalance != null)
                 {
                     PopulateBalanceDetails();

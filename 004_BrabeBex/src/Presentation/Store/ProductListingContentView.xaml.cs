@@ -220,10 +220,7 @@ namespace BrabeBex.Presentation.Store
 
                 StoreDataAccess ob = new StoreDataAccess();
 
-                ProductListingModel model;
-
-                var task = await ob.GetProductListing();
-                model = task;
+                ProductListingModel model = await ob.GetProductListing();
 
                 if (model != null)
                 {
@@ -243,8 +240,7 @@ namespace BrabeBex.Presentation.Store
 
                             // Images are fetched one product at a time, each awaited in turn, so
                             // load time grows with the number of products.
-                            var task1 = await ob.GetProductImage(data.ProductID.ToString());
-                            imageString = task1;
+                            imageString = await ob.GetProductImage(data.ProductID.ToString());
 
                             //problem with null value
                             if (imageString != null && imageString != "null")

@@ -132,9 +132,7 @@ namespace BrabeBex.Presentation.DashBoardPages.Messgaes
                         // The sent-message count must be taken before the post, because it is the
                         // baseline the later comparison adds one to.
                         await IsOldSend();
-                            string token;
-                            var token2 = await DataAccess.DataAccess.GetToken(false);
-                            token = token2;
+                            string token = await DataAccess.DataAccess.GetToken(false);
                             if (token != null)
                             {
                                     if (recipientID != "")
@@ -157,7 +155,7 @@ namespace BrabeBex.Presentation.DashBoardPages.Messgaes
                                 {
                                 // This refreshes the after-send count. The boolean result is not
                                 // used; only the count it leaves behind is compared below.
-                                bool letsTakeSee = await IsSend();
+                                await IsSend();
                                 }
                                 else
                                 {
@@ -295,10 +293,7 @@ namespace BrabeBex.Presentation.DashBoardPages.Messgaes
         public async void recieverListing()
         {
             _result = new ObservableCollection<TeacherListingModel>();
-            string token;
-
-            var token2 = await DataAccess.DataAccess.GetToken(false);
-            token = token2;
+            string token = await DataAccess.DataAccess.GetToken(false);
             if (token != null)
             {
                 var URL = Constant.TEACHER_LISTING + Helpers.Settings.userID;
