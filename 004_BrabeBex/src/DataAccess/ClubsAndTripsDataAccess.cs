@@ -31,13 +31,13 @@ namespace BrabeBex.DataAccess
                 // The query flag is formatted by bool.ToString, so it is sent as "True" or
                 // "False".
                 string endPoint = Constant.AVAILABLE_CLUBS_AND_TRIPS_DETAIL + ClubId + "/" + Settings.userID + "/" + selectChildModel.studentID + $"?shouldDownloadAttachmentData={shouldDownloadAttachmentData}";
-                string JsonString = await DataAccess.GetToken(false);
+                string accessToken = await DataAccess.GetToken(false);
 
 
-                if (JsonString != null)
+                if (accessToken != null)
                 {
 
-                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, JsonString);
+                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, accessToken);
 
                     JArray availableClubsArray = (JArray)parsedResponse.GetValue("ClubInformation");
 
@@ -154,15 +154,15 @@ namespace BrabeBex.DataAccess
 
             try
             {
-                string JsonString = await DataAccess.GetToken(false);
+                string accessToken = await DataAccess.GetToken(false);
 
-                if (JsonString != null)
+                if (accessToken != null)
                 {
                     var request = new RestRequest(endPoint, Method.GET);
                     request.AddHeader("Content-type", "application/json");
                     // The header value has two spaces after "Bearer", unlike the other requests in
                     // this class. The server receives exactly this string.
-                    request.AddHeader("Authorization", "Bearer  " + JsonString);
+                    request.AddHeader("Authorization", "Bearer  " + accessToken);
                     request.AddHeader("ContactID", Settings.userID);
                     // Private schools are routed through a proxy. The proxy needs the school id as
                     // a header as well as the base URL.
@@ -221,14 +221,14 @@ namespace BrabeBex.DataAccess
             try
             {
 
-                string JsonString = await DataAccess.GetToken(false);
+                string accessToken = await DataAccess.GetToken(false);
 
               
                 // The token is not null-checked here. A null token gives an "Authorization: Bearer
                 // " header with nothing after it, and the request is still sent.
                 RestRequest request = new RestRequest(Constant.WraparoundClubReservation, Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                request.AddHeader("Authorization", "Bearer " + JsonString);
+                request.AddHeader("Authorization", "Bearer " + accessToken);
                 request.AddHeader("ContactID", Settings.userID);
                 if (Settings.IsPrivateSchool)
                 {
@@ -272,13 +272,13 @@ namespace BrabeBex.DataAccess
             try
             {
 
-                string JsonString = await DataAccess.GetToken(false);
+                string accessToken = await DataAccess.GetToken(false);
 
               
 
                 RestRequest request = new RestRequest(Constant.SAVE_STUDENT_CLUB_SCHEDULES, Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                request.AddHeader("Authorization", "Bearer " + JsonString);
+                request.AddHeader("Authorization", "Bearer " + accessToken);
                 request.AddHeader("ContactID", Settings.userID);
                 if (Settings.IsPrivateSchool)
                 {
@@ -321,12 +321,12 @@ namespace BrabeBex.DataAccess
             try
             {
 
-                string JsonString = await DataAccess.GetToken(false);
+                string accessToken = await DataAccess.GetToken(false);
 
                
                 RestRequest request = new RestRequest(Constant.SAVE_STUDENT_CLUB_PREFERENCES, Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                request.AddHeader("Authorization", "Bearer " + JsonString);
+                request.AddHeader("Authorization", "Bearer " + accessToken);
                 request.AddHeader("ContactID", Settings.userID);
                 if (Settings.IsPrivateSchool)
                 {
@@ -373,11 +373,11 @@ namespace BrabeBex.DataAccess
             {
                 SelectChildModel selectChildModel = JsonConvert.DeserializeObject<SelectChildModel>(Settings.SelectedStudentInformation);
                 string endPoint = Constant.AVAILABLE_CLUBS_AND_TRIPS_DETAIL + clubID + "/" + Settings.userID + "/" + selectChildModel.studentID + $"?shouldDownloadAttachmentData={shouldDownloadAttachmentData}";
-                string JsonString = await DataAccess.GetToken(false);
-                if (!string.IsNullOrEmpty(JsonString))
+                string accessToken = await DataAccess.GetToken(false);
+                if (!string.IsNullOrEmpty(accessToken))
                 {
 
-                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, JsonString);
+                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, accessToken);
                     StudentClubsAndTripsPreferences.EnrolledRunningBalanceClubDetails detailsModel = new StudentClubsAndTripsPreferences.EnrolledRunningBalanceClubDetails();
 
                     JArray clubInfoArray = (JArray)parsedResponse.GetValue("ClubInformation");
@@ -448,8 +448,8 @@ namespace BrabeBex.DataAccess
             {
                 SelectChildModel selectChildModel = JsonConvert.DeserializeObject<SelectChildModel>(Settings.SelectedStudentInformation);
                 string studentId = selectChildModel.studentID;
-                string JsonString = await DataAccess.GetToken(false);
-                JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(Constant.FIND_OUTSTANDING_BALANCES + studentId, JsonString);
+                string accessToken = await DataAccess.GetToken(false);
+                JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(Constant.FIND_OUTSTANDING_BALANCES + studentId, accessToken);
 
                 JArray passesArray = (JArray)parsedResponse.GetValue("Table");
                 // The token is not checked for null here, unlike the other requests. A missing
@@ -507,12 +507,12 @@ namespace BrabeBex.DataAccess
                 SelectChildModel selectChildModel = JsonConvert.DeserializeObject<SelectChildModel>(Settings.SelectedStudentInformation);
                 string endPoint = Constant.ENROLLED_GROUP_TYPE + selectChildModel.studentID + "/" + type.ToString();
 
-                string JsonString = await DataAccess.GetToken(false);
+                string accessToken = await DataAccess.GetToken(false);
 
-                if (JsonString != null)
+                if (accessToken != null)
                 {
 
-                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, JsonString);
+                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, accessToken);
 
                     JArray studentClubsAndTripsArray = (JArray)parsedResponse.GetValue("Table");
 
@@ -552,12 +552,12 @@ namespace BrabeBex.DataAccess
                 SelectChildModel selectChildModel = JsonConvert.DeserializeObject<SelectChildModel>(Settings.SelectedStudentInformation);
                 string endPoint = Constant.AVAILABLE_GROUP_TYPE + selectChildModel.studentID + "/" + type.ToString();
 
-                string JsonString = await DataAccess.GetToken(false);
+                string accessToken = await DataAccess.GetToken(false);
 
-                if (JsonString != null)
+                if (accessToken != null)
                 {
 
-                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, JsonString);
+                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, accessToken);
 
                     JArray availableClubsArray = (JArray)parsedResponse.GetValue("Table");
 
@@ -591,12 +591,12 @@ namespace BrabeBex.DataAccess
                 SelectChildModel selectChildModel = JsonConvert.DeserializeObject<SelectChildModel>(Settings.SelectedStudentInformation);
                 string endPoint = Constant.WAITING_LIST_GROUP_TYPE + selectChildModel.studentID + "/" + type.ToString();
 
-                string JsonString = await DataAccess.GetToken(false);
+                string accessToken = await DataAccess.GetToken(false);
 
-                if (JsonString != null)
+                if (accessToken != null)
                 {
 
-                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, JsonString);
+                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, accessToken);
                     JArray waitinglistClubsAndTripsArray = (JArray)parsedResponse.GetValue("Table");
 
                     if (waitinglistClubsAndTripsArray != null)
@@ -657,12 +657,12 @@ namespace BrabeBex.DataAccess
                 SelectChildModel selectChildModel = JsonConvert.DeserializeObject<SelectChildModel>(Settings.SelectedStudentInformation);
                 string endPoint = Constant.CLUBS_AND_TRIPS_ADDTOCLUBWAITINGLIST + clubID + "/" + selectChildModel.studentID + "/" + Settings.userID;
 
-                string JsonString = await DataAccess.GetToken(false);
+                string accessToken = await DataAccess.GetToken(false);
 
-                if (JsonString != null)
+                if (accessToken != null)
                 {
 
-                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, JsonString);
+                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, accessToken);
                     JArray waitinglistClubsAndTripsArray = (JArray)parsedResponse.GetValue("Table");
 
                     if (waitinglistClubsAndTripsArray != null)
@@ -696,12 +696,12 @@ namespace BrabeBex.DataAccess
                 SelectChildModel selectChildModel = JsonConvert.DeserializeObject<SelectChildModel>(Settings.SelectedStudentInformation);
                 string endPoint = Constant.CLUBS_AND_TRIPS_FINDCLUBWAITINGLIST + "/" + selectChildModel.studentID + "/" + groupType.ToString();
 
-                string JsonString = await DataAccess.GetToken(false);
+                string accessToken = await DataAccess.GetToken(false);
 
-                if (JsonString != null)
+                if (accessToken != null)
                 {
 
-                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, JsonString);
+                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, accessToken);
                     JArray waitinglistClubsAndTripsArray = (JArray)parsedResponse.GetValue("Table");
 
                     if (waitinglistClubsAndTripsArray != null)
@@ -741,12 +741,12 @@ namespace BrabeBex.DataAccess
                 SelectChildModel selectChildModel = JsonConvert.DeserializeObject<SelectChildModel>(Settings.SelectedStudentInformation);
                 string endPoint = Constant.CLUBS_AND_TRIPS_REMOVEFROMCLUBWAITINGLIST + "/" + clubID.ToString() + "/" + selectChildModel.studentID;
 
-                string JsonString = await DataAccess.GetToken(false);
+                string accessToken = await DataAccess.GetToken(false);
 
-                if (JsonString != null)
+                if (accessToken != null)
                 {
 
-                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, JsonString);
+                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, accessToken);
 
                     if (parsedResponse == null)
                     {
@@ -769,7 +769,7 @@ namespace BrabeBex.DataAccess
         /// </summary>
         public async Task<bool> CheckClubReservation(int clubID)
         {
-            string JsonString;
+            string accessToken;
             string endPoint;
             RestRequest request;
             IRestResponse response;
@@ -781,7 +781,7 @@ namespace BrabeBex.DataAccess
                 var completionSource = new TaskCompletionSource<IRestResponse>();
                 SelectChildModel selectedStudentData = JsonConvert.DeserializeObject<SelectChildModel>(Settings.SelectedStudentInformation);
 
-                JsonString = await DataAccess.GetToken(false);
+                accessToken = await DataAccess.GetToken(false);
 
 
                 endPoint = Constant.CHECK_CLUB_RESERVATION + clubID.ToString() + "/" + selectedStudentData.studentID + "/" + Settings.userID;
@@ -789,7 +789,7 @@ namespace BrabeBex.DataAccess
                 request = new RestRequest(endPoint, Method.GET);
                 {
                     request.AddHeader("Content-Type", "application/json");
-                    request.AddHeader("Authorization", "Bearer " + JsonString);
+                    request.AddHeader("Authorization", "Bearer " + accessToken);
                     request.AddHeader("ContactID", Settings.userID);
                     if (Settings.IsPrivateSchool)
                     {
@@ -836,10 +836,10 @@ namespace BrabeBex.DataAccess
             try
             {
                 string endPoint = Constant.GET_CLUB_RESERVATION + Settings.userID;
-                string JsonString = await DataAccess.GetToken(false);
-                if (JsonString != null)
+                string accessToken = await DataAccess.GetToken(false);
+                if (accessToken != null)
                 {
-                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, JsonString);
+                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, accessToken);
 
                     JArray reservationArray = (JArray)parsedResponse.GetValue("BasketReservations");
                     var ClubBasketId = reservationArray[0].SelectToken("BasketClubReservationID");
@@ -870,10 +870,10 @@ namespace BrabeBex.DataAccess
             try
             {
                 string endPoint = Constant.REMOVE_CLUB_RESERVATION + reservationID.ToString();
-                string JsonString = await DataAccess.GetToken(false);
-                if (JsonString != null)
+                string accessToken = await DataAccess.GetToken(false);
+                if (accessToken != null)
                 {
-                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, JsonString);
+                    JObject parsedResponse = await DataAccess.GetRequestHavingJSONContentTypeWithNoParameter(endPoint, accessToken);
                 }
             }
             catch (Exception e)

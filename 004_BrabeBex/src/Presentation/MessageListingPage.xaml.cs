@@ -41,13 +41,13 @@ namespace BrabeBex.Presentation
                         shouldDisplayPage = false;
                         await Task.Delay(100);
                         DependencyService.Get<IProgressInterface>().Show("Loading...");
-                        var userId = await DataAccess.DataAccess.GetToken(false);
+                        var accessToken = await DataAccess.DataAccess.GetToken(false);
                         // Activity is logged only when a token is available; an empty or null
                         // token skips logging but still shows content.
-                        if (!string.IsNullOrEmpty(userId))
+                        if (!string.IsNullOrEmpty(accessToken))
                         {
                             await DataAccess.SaveUserActivityDataAccess.SaveUserActivity(Constant.DATA_REQUEST, Constant.MESSAGES_MESSAGE,
-                                  userId, null, null);
+                                  accessToken, null, null);
                         }
                         if (Helpers.Settings.IsNotificationReceived && Device.RuntimePlatform == "iOS")
                         {

@@ -98,12 +98,12 @@ namespace BrabeBex.Models.ClubsAndTrips
             // absent or null, no days are added; any other token type makes
             // the cast throw.
             JToken scheduleDaysToken = data.SelectToken("ClubScheduleDays");
-            JArray languageSkillsObj = scheduleDaysToken == null || scheduleDaysToken.Type == JTokenType.Null ? new JArray() : (JArray)scheduleDaysToken;
-            foreach (JToken skill in languageSkillsObj)
+            JArray scheduleDays = scheduleDaysToken == null || scheduleDaysToken.Type == JTokenType.Null ? new JArray() : (JArray)scheduleDaysToken;
+            foreach (JToken day in scheduleDays)
             {
                 var clubDays = new ClubDays()
                 {
-                    Day = skill.ToString(),
+                    Day = day.ToString(),
                     Image = "Message_Deselected.png"
                 };
 
