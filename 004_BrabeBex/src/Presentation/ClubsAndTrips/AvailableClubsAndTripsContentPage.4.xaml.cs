@@ -4,7 +4,7 @@ namespace BrabeBex.Presentation.ClubsAndTrips {
     
     
     public partial class AvailableClubsAndTripsContentPage {
-        private sealed partial class xs {
+        private sealed partial class InstalmentTemplate {
 
             internal object[] parentValues;
 
@@ -80,13 +80,13 @@ namespace BrabeBex.Presentation.ClubsAndTrips {
             }
         }
 
-        private sealed partial class xt {
+        private sealed partial class RunningBalanceKeyTemplate {
 
             internal object[] parentValues;
 
             internal AvailableClubsAndTripsContentPage root;
 
-            public xt() {
+            public RunningBalanceKeyTemplate() {
             }
         }
     }

@@ -5,7 +5,7 @@ namespace BrabeBex.Presentation.ClubsAndTrips
 
     public partial class AvailableClubsAndTripsContentPage : ContentPage
     {
-        private sealed partial class xt
+        private sealed partial class RunningBalanceKeyTemplate
         {
             internal object LoadDataTemplate()
             {

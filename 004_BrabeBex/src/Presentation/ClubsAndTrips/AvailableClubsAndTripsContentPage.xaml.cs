@@ -40,8 +40,8 @@ namespace BrabeBex.Presentation.ClubsAndTrips
         {
             this.groupType = groupType;
             _isEnrolled = isEnrolled;
-            clubInstalmentsListView.ItemTemplate = new DataTemplate(() => new xs { parentValues = new object[] { this } }.LoadDataTemplate());
-            listviewRunningBalanceKey.ItemTemplate = new DataTemplate(() => new xt { root = this, parentValues = new object[] { this } }.LoadDataTemplate());
+            clubInstalmentsListView.ItemTemplate = new DataTemplate(() => new InstalmentTemplate { parentValues = new object[] { this } }.LoadDataTemplate());
+            listviewRunningBalanceKey.ItemTemplate = new DataTemplate(() => new RunningBalanceKeyTemplate { root = this, parentValues = new object[] { this } }.LoadDataTemplate());
         }
 
         /// <summary>

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 namespace BrabeBex.Presentation.DashBoardPages {
     public partial class DataCollectionPopUpView : global::Rg.Plugins.Popup.Pages.PopupPage {
-        private sealed partial class sb {
+        private sealed partial class LanguageTemplate {
             internal DataCollectionPopUpView root;
             /// <summary>
             /// Builds one list row: a three-column grid where each drop-down is a transparent

@@ -10,12 +10,12 @@ namespace BrabeBex.Presentation.DashBoardPages
         /// Builds one row of the paramedical-support list; the bound item must expose
         /// ParamedicalSupportTypeDescription, Image and ParamedicalSupportTypeID.
         /// </summary>
-        sealed class sc
+        sealed class ParamedicTemplate
         {
             internal object[] parentValues;
             internal DataCollectionPopUpView root;
 
-            public sc()
+            public ParamedicTemplate()
             { }
 
             /// <summary>
@@ -83,15 +83,15 @@ namespace BrabeBex.Presentation.DashBoardPages
         }
 
         /// <summary>
-        /// Same row layout as sc, bound to MedicalConditionDescription and MedicalConditionID and
+        /// Same row layout as ParamedicTemplate, bound to MedicalConditionDescription and MedicalConditionID and
         /// wired to MedicalCondition_Item_Clicked.
         /// </summary>
-        sealed class sd
+        sealed class MedicalConditionTemplate
         {
             internal object[] parentValues;
             internal DataCollectionPopUpView root;
 
-            public sd()
+            public MedicalConditionTemplate()
             { }
 
             internal object LoadDataTemplate()
@@ -128,7 +128,7 @@ namespace BrabeBex.Presentation.DashBoardPages
                 Grid.SetRow(itemButton, 0);
                 Grid.SetColumn(itemButton, 0);
                 Grid.SetColumnSpan(itemButton, 2);
-                // root must be set before this runs, as in sc.
+                // root must be set before this runs, as in ParamedicTemplate.
                 itemButton.Clicked += root.MedicalCondition_Item_Clicked;
                 itemButton.SetBinding(Button.CommandParameterProperty, "MedicalConditionID");
                 grid.Children.Add(itemButton);
@@ -143,15 +143,15 @@ namespace BrabeBex.Presentation.DashBoardPages
         }
 
         /// <summary>
-        /// Same row layout as sc, bound to DisabilityDescription and DisabilityID and wired to
+        /// Same row layout as ParamedicTemplate, bound to DisabilityDescription and DisabilityID and wired to
         /// Disability_Item_Clicked.
         /// </summary>
-        sealed class se
+        sealed class DisabilityTemplate
         {
             internal object[] parentValues;
             internal DataCollectionPopUpView root;
 
-            public se()
+            public DisabilityTemplate()
             { }
 
             internal object LoadDataTemplate()
@@ -188,7 +188,7 @@ namespace BrabeBex.Presentation.DashBoardPages
                 Grid.SetRow(itemButton, 0);
                 Grid.SetColumn(itemButton, 0);
                 Grid.SetColumnSpan(itemButton, 2);
-                // root must be set before this runs, as in sc.
+                // root must be set before this runs, as in ParamedicTemplate.
                 itemButton.Clicked += root.Disability_Item_Clicked;
                 itemButton.SetBinding(Button.CommandParameterProperty, "DisabilityID");
                 grid.Children.Add(itemButton);

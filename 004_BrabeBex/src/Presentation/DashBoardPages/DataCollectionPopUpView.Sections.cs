@@ -51,10 +51,10 @@ namespace BrabeBex.Presentation.DashBoardPages
 
             telephoneListView.ItemTemplate = new DataTemplate(LoadTelephoneCell);
             emailListView.ItemTemplate = new DataTemplate(LoadEmailDataTemplate);
-            languageListView.ItemTemplate = new DataTemplate(new sb { root = this }.LoadDataTemplate);
-            paramedicListView.ItemTemplate = new DataTemplate(new sc { root = this }.LoadDataTemplate);
-            medicalConditionListView.ItemTemplate = new DataTemplate(new sd { root = this }.LoadDataTemplate);
-            disabilityListView.ItemTemplate = new DataTemplate(new se { root = this }.LoadDataTemplate);
+            languageListView.ItemTemplate = new DataTemplate(new LanguageTemplate { root = this }.LoadDataTemplate);
+            paramedicListView.ItemTemplate = new DataTemplate(new ParamedicTemplate { root = this }.LoadDataTemplate);
+            medicalConditionListView.ItemTemplate = new DataTemplate(new MedicalConditionTemplate { root = this }.LoadDataTemplate);
+            disabilityListView.ItemTemplate = new DataTemplate(new DisabilityTemplate { root = this }.LoadDataTemplate);
             previousSchoolsListView.ItemTemplate = CreatePreviousSchoolItemTemplate();
             additionalContactsListView.ItemTemplate = LoadDataTemplate();
 

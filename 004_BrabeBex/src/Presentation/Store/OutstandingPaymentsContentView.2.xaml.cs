@@ -395,7 +395,7 @@ namespace BrabeBex.Presentation.Store
                 IsVisible = false,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Footer = "",
-                ItemTemplate = new DataTemplate(new ms { root = this }.LoadDataTemplate)
+                ItemTemplate = new DataTemplate(new OutstandingBalanceTemplate { root = this }.LoadDataTemplate)
             };
             listViewOutstandingBalances.ItemTapped += ListViewOutstandingBalance_ItemSelected;
             Grid.SetRow(listViewOutstandingBalances, 0);

@@ -5,12 +5,12 @@ namespace BrabeBex.Presentation.Store
 {
 	public partial class OutstandingPaymentsContentView
 	{
-		private sealed class ms
+		private sealed class OutstandingBalanceTemplate
 		{
 			internal object[] parentValues;
 			internal OutstandingPaymentsContentView root;
 
-			public ms()
+			public OutstandingBalanceTemplate()
 			{
 			}
 
