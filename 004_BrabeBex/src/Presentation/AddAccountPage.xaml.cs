@@ -131,6 +131,9 @@ namespace BrabeBex.Presentation
             int state = 0;
             var appLogger = AppContainer.ServiceProvider.GetRequiredService<IAppLogger>();
             var logger = Serilog.Log.ForContext<AddAccountPage>().ForContext("LoginEmail", userNameEntry.Text);
+            // isAddButtonEnable works as a re-entry guard, because an async void handler
+            // can run again while an earlier tap is still awaiting. Every exit path after it must
+            // set it back to true, and the outer finally makes sure of that.
             if (!isAddButtonEnable)
             {
                 return;
@@ -139,13 +142,6 @@ namespace BrabeBex.Presentation
             {
                 try
                 {
-                    // isAddButtonEnable works as a re-entry guard, because an async void handler
-                    // can run again while an earlier tap is still awaiting. Every exit path must
-                    // set it back to true, and the outer finally makes sure of that.
-                    if (!isAddButtonEnable)
-                    {
-                        return;
-                    }
                     isAddButtonEnable = false;
                     var message = Validate();
                     if (!string.IsNullOrEmpty(message))
