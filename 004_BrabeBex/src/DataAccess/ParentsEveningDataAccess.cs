@@ -186,15 +186,15 @@ namespace BrabeBex.DataAccess
                 var responce = await taskCompletion.Task;
                 LogHelper.LogWebServiceResponse(responce, false);
 
-                // The service answers with the text "true" or "false"; only content that parses as
-                // true shows the success alert, and the return value comes from
-                // Convert.ToBoolean, which throws on other text and sends control to the catch,
-                // returning false.
-                if (bool.TryParse(responce.Content, out bool booked) && booked)
+                // The service answers with the text "true" or "false". Convert.ToBoolean throws on
+                // other text and sends control to the catch, returning false, so only "true" shows
+                // the success alert.
+                var booked = Convert.ToBoolean(responce.Content);
+                if (booked)
                 {
                     await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(" ", "Evening booked successfully", "OK");
                 }
-                return Convert.ToBoolean(responce.Content); //Booking succesful message
+                return booked; //Booking succesful message
 
             }
             catch (Exception e)
