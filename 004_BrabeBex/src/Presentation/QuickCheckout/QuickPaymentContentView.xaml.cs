@@ -148,6 +148,12 @@ namespace BrabeBex.Presentation.QuickCheckout
                 }
 
                 result = await webviewPayment.EvaluateJavaScriptAsync("getstatusfromapp()");
+                // A check still waiting for the page when another one ended polling leaves the
+                // outcome to that one.
+                if (!_shouldRepeat)
+                {
+                    return;
+                }
 
                 if (result != null && !string.IsNullOrEmpty(result))
                 {
@@ -249,10 +255,20 @@ namespace BrabeBex.Presentation.QuickCheckout
             catch (Exception ex)
             {
                 // A parsing or script failure also stops polling, so a bad result is not retried
-                // every second.
+                // every second. When no outcome was handled yet, the parent is told and the
+                // quick-checkout pages close, leaving the basket as it is.
+                var isOutcomeHandled = !_shouldRepeat;
                 _shouldRepeat = false;
 
                 Logger.Error(ex, "{Method} Failed for {Result}", "CheckStatusAsync", result);
+                if (!isOutcomeHandled)
+                {
+                    var message = "There has been a problem whilst paying for your order (order number " + _orderNumber +
+                                  "). Please contact the school and ask them to check your order status with the bank.";
+                    await Application.Current.MainPage.DisplayAlert("Payment Status", message, "OK");
+                    Global.ProductPage.Content = new CartListingContentView();
+                    await CloseQuickCheckoutAsync();
+                }
             }
         }
 
@@ -404,9 +420,11 @@ namespace BrabeBex.Presentation.QuickCheckout
         {
             try
             {
-                // A page that fails to load sends the user back to the cart, and the cart is kept.
+                // A page that fails to load ends the payment (and the polling) and sends the user
+                // back to the cart, and the cart is kept.
                 if (e.Result != WebNavigationResult.Success)
                 {
+                    _shouldRepeat = false;
                     Logger.Error("WebviewPayment_OnNavigated returned NOT SUCCESS with {Url}", e.Url);
                     StackLayoutMain.IsVisible = false;
                     var message = "There has been a problem whilst paying for your order (order number " + _orderNumber +

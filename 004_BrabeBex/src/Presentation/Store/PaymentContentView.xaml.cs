@@ -143,6 +143,12 @@ namespace BrabeBex.Presentation.Store
                 }
 
                 result = await webviewPayment.EvaluateJavaScriptAsync("getstatusfromapp()");
+                // A check still waiting for the page when another one ended polling leaves the
+                // outcome to that one.
+                if (!_shouldRepeat)
+                {
+                    return;
+                }
 
                 // Any non-empty answer from the page ends the wait: every branch below sets
                 // _shouldRepeat to false, so the timer stops on its next tick.
@@ -244,10 +250,17 @@ namespace BrabeBex.Presentation.Store
             }
             catch (Exception ex)
             {
-                // Any parse or script failure stops polling for good, with no message shown to the
-                // parent.
+                // Any parse or script failure stops polling for good. When no outcome was handled
+                // yet, the parent is told and sent back to the basket, which is kept.
+                var isOutcomeHandled = !_shouldRepeat;
                 _shouldRepeat = false;
                 Logger.Error(ex, "{Method} Failed for {Result}", nameof(CheckStatusAsync), result);
+                if (!isOutcomeHandled)
+                {
+                    string msg = string.Format("There has been a problem whilst paying for your order (order number {0}). Please contact the school and ask them to check your order status with the bank.", _orderNumber);
+                    await Application.Current.MainPage.DisplayAlert("Payment Status", msg, "OK");
+                    Global.ProductPage.Content = new CartListingContentView();
+                }
             }
         }
 
@@ -371,10 +384,11 @@ namespace BrabeBex.Presentation.Store
         {
             try
             {
-                // Any navigation result other than Success sends the parent back to the basket,
-                // which here is not cleared.
+                // Any navigation result other than Success ends the payment (and the polling) and
+                // sends the parent back to the basket, which here is not cleared.
                 if (e.Result.ToString() != "Success")
                 {
+                    _shouldRepeat = false;
                     Logger.Error("WebviewPayment_OnNavigated returned NOT SUCCESS with {Url}", e.Url);
                     StackLayoutMain.IsVisible = false;
 
