@@ -123,6 +123,15 @@ namespace BrabeBex.Tests
             Assert.Contains("Please select one item from each option of Menu 1.", screen);
             Phone.Answer("OK");
             Assert.Empty(ThursdayMeals());
+
+            // The school locks the day while the menu is open: the refused save is reported.
+            State.School("100234").Dinner.CutOffDaysCount = 30;
+            Phone.Tap("Yoghurt");
+            screen = Phone.Tap("Submit");
+            Assert.Contains("Your order could not be saved. Please try again.", screen);
+            Phone.Answer("OK");
+            Assert.Contains("DashboardDinnerMenuDetailPage", Phone.Screen());
+            Assert.Empty(ThursdayMeals());
         }
 
         [Fact]

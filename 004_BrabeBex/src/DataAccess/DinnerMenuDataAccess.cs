@@ -191,10 +191,10 @@ namespace BrabeBex.DataAccess
         }
 
         /// <summary>
-        /// Posts the selections as JSON. The server's status is only logged and never returned, so
-        /// the caller cannot tell whether the save succeeded.
+        /// Posts the selections as JSON and returns whether the server took them; a failure or no
+        /// token gives false.
         /// </summary>
-        public async Task SaveStudentMenuSelections(StudentMenuSelections menuSelections)
+        public async Task<bool> SaveStudentMenuSelections(StudentMenuSelections menuSelections)
         {
             try
             {
@@ -231,12 +231,14 @@ namespace BrabeBex.DataAccess
                     var response = await taskCompletionSource.Task;
                     IRestResponse stuAttendanceHistroryResponse = response;
                     Helpers.LogHelper.LogWebServiceResponse(stuAttendanceHistroryResponse);
+                    return response.IsSuccessful;
                 }
             }
             catch (Exception e)
             {
                 Log.Logger.Error(e, "SaveStudentMenuSelections failed!");
             }
+            return false;
         }
         /// <summary>
         /// Removes the menu selections of one dinner register entry. The request is a GET with the

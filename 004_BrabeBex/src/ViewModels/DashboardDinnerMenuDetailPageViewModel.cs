@@ -184,8 +184,13 @@ namespace BrabeBex.ViewModels
                 }
 
                 DependencyService.Get<IProgressInterface>().Show("Loading...");
-                await _dinnerMenuDataAccess.SaveStudentMenuSelections(selections);
+                var isSaved = await _dinnerMenuDataAccess.SaveStudentMenuSelections(selections);
                 DependencyService.Get<IProgressInterface>().Hide();
+                if (!isSaved)
+                {
+                    await Application.Current.MainPage.DisplayAlert("Error", "Your order could not be saved. Please try again.", Constant.OK_Message);
+                    return;
+                }
                 await CloseAsync();
             }
             catch (Exception ex)

@@ -29,7 +29,11 @@ namespace BrabeBex.Presentation.QuickCheckout
                 {
                      DependencyService.Get<IProgressInterface>().Show("Loading...");
                     var objDinnerMenuDataAccess = new DinnerMenuDataAccess();
-                    await objDinnerMenuDataAccess.SaveStudentMenuSelections(Global.StudentMenuSelections);
+                    if (!await objDinnerMenuDataAccess.SaveStudentMenuSelections(Global.StudentMenuSelections))
+                    {
+                        DependencyService.Get<IProgressInterface>().Hide();
+                        await DisplayAlert("Error", "Your order could not be saved. Please try again.", "OK");
+                    }
                     return;
                 }
                 catch (Exception ex)
