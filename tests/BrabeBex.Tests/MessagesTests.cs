@@ -64,6 +64,12 @@ namespace BrabeBex.Tests
             Phone.Tap(Brookfield);
             Phone.Type("#Entry1", "The tins will come in on Friday.", enter: true);
             Assert.Equal("The tins will come in on Friday.", LastSentTo(0)?.Message);
+            // A message the server refuses (too long) is reported and stays in the entry.
+            var tooLong = new string('a', 8001);
+            Phone.Type("#Entry1", tooLong);
+            Assert.Contains("Message not sent", Phone.Tap("#sendMessage"));
+            Phone.Answer("OK");
+            Assert.Contains("entry #Entry1 = " + tooLong, Phone.Screen());
 
             Phone.Back();
             Phone.WaitUntil(s => s.Contains($"- {Brookfield} | The tins will come in on Friday. |"), Wait);

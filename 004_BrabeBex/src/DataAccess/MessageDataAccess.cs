@@ -724,8 +724,8 @@ namespace BrabeBex.DataAccess
         /// Method to Send School Message
         /// </summary>
         /// <param name="message">message</param>
-        /// <returns></returns>
-        public async Task SendSchoolMessage(Messages message)
+        /// <returns>Whether the server took the message</returns>
+        public async Task<bool> SendSchoolMessage(Messages message)
         {
             try
             {
@@ -739,13 +739,13 @@ namespace BrabeBex.DataAccess
                     composeMessageModel.messageSubject = message.Subject;
                     composeMessageModel.messageBody = message.Message;
                 }
-                // The response is not checked, so the caller cannot tell whether the send
-                // succeeded.
                 response = await DataAccess.postRequestWebService_rawContentType(Constant.SEND_SCHOOL_MESSAGE, composeMessageModel);
+                return response;
             }
             catch (Exception exception)
             {
                 Log.Logger.Error(exception, $"{nameof(SendSchoolMessage)} failed!");
+                return false;
             }
         }
         /// <summary>

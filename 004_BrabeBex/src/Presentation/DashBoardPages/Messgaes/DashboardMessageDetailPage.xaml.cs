@@ -222,15 +222,21 @@ namespace BrabeBex.Presentation.DashBoardPages.Messgaes
                     };
                     // RecipientId -1 is the school office conversation, which has its own send
                     // call.
+                    bool isSent;
                     if (_conversation.RecipientId == -1)
                     {
-                        await msgData.SendSchoolMessage(newMessage);
+                        isSent = await msgData.SendSchoolMessage(newMessage);
                     }
                     else
                     {
-                        await msgData.SendMessage(newMessage,_conversation.RecipientId.ToString());
+                        isSent = await msgData.SendMessage(newMessage,_conversation.RecipientId.ToString());
                     }
-                    // The text is cleared only after a send succeeds. If the send throws, the
+                    if (!isSent)
+                    {
+                        await Application.Current.MainPage.DisplayAlert(" ", "Message not sent", "OK");
+                        return;
+                    }
+                    // The text is cleared only after a send succeeds. If the send fails, the
                     // typed text stays for a retry.
                     Entry1.Text = "";
                     sendMessage.IsEnabled = true;
