@@ -42,24 +42,32 @@ namespace BrabeBex.Presentation
         {
             base.OnAppearing();
 
-            var accountStore = AppContainer.ServiceProvider.GetRequiredService<IAccountStore>();
-            var baseAddressProvider = AppContainer.ServiceProvider.GetRequiredService<IBaseAddressProvider>();
-            var personWebServices = AppContainer.ServiceProvider.GetRequiredService<IPersonWebServices>();
-            var serviceTokenProvider = AppContainer.ServiceProvider.GetRequiredService<IServiceTokenProvider>();
-
-            var accountProfile = accountStore.GetSelectedAccountProfile(_selectAccountModel.Account);
-
-            var serviceToken = await serviceTokenProvider.GetTokenAsync(_selectAccountModel.Account, accountProfile, false);
-
-            foreach (var studentContact in _studentContacts)
+            try
             {
-                var userPhoto = await GetUserPhotoAsync(serviceToken,
-                    studentContact.SelectAccountContactModel.SchoolId,
-                    studentContact.SelectAccountContactModel.ContactId, baseAddressProvider,
-                    personWebServices);
+                var accountStore = AppContainer.ServiceProvider.GetRequiredService<IAccountStore>();
+                var baseAddressProvider = AppContainer.ServiceProvider.GetRequiredService<IBaseAddressProvider>();
+                var personWebServices = AppContainer.ServiceProvider.GetRequiredService<IPersonWebServices>();
+                var serviceTokenProvider = AppContainer.ServiceProvider.GetRequiredService<IServiceTokenProvider>();
 
-                studentContact.ContactPhotoImageSource =
-                    ImageSource.FromStream(() => new System.IO.MemoryStream(userPhoto));
+                var accountProfile = accountStore.GetSelectedAccountProfile(_selectAccountModel.Account);
+
+                var serviceToken = await serviceTokenProvider.GetTokenAsync(_selectAccountModel.Account, accountProfile, false);
+
+                foreach (var studentContact in _studentContacts)
+                {
+                    var userPhoto = await GetUserPhotoAsync(serviceToken,
+                        studentContact.SelectAccountContactModel.SchoolId,
+                        studentContact.SelectAccountContactModel.ContactId, baseAddressProvider,
+                        personWebServices);
+
+                    studentContact.ContactPhotoImageSource =
+                        ImageSource.FromStream(() => new System.IO.MemoryStream(userPhoto));
+                }
+            }
+            catch (Exception ex)
+            {
+                // Without a token the photos are not loaded and the list shows without them.
+                Serilog.Log.Logger.Error(ex, "Loading the profile photos failed!");
             }
         }
 

@@ -43,22 +43,30 @@ namespace BrabeBex.Presentation
         {
             base.OnAppearing();
 
-            var appEnvironment = AppContainer.ServiceProvider.GetRequiredService<IAppEnvironment>();
-            var baseAddressProvider = AppContainer.ServiceProvider.GetRequiredService<IBaseAddressProvider>();
-            var personWebServices = AppContainer.ServiceProvider.GetRequiredService<IPersonWebServices>();
-            var serviceTokenProvider = AppContainer.ServiceProvider.GetRequiredService<IServiceTokenProvider>();
-
-            var serviceToken = await serviceTokenProvider.GetTokenAsync(false);
-
-            foreach (var studentContact in _studentContacts)
+            try
             {
-                var userPhoto = await GetUserPhotoAsync(serviceToken,
-                    studentContact.GroupedStudentContact.SchoolId,
-                    studentContact.GroupedStudentContact.ContactId, baseAddressProvider,
-                    personWebServices);
+                var appEnvironment = AppContainer.ServiceProvider.GetRequiredService<IAppEnvironment>();
+                var baseAddressProvider = AppContainer.ServiceProvider.GetRequiredService<IBaseAddressProvider>();
+                var personWebServices = AppContainer.ServiceProvider.GetRequiredService<IPersonWebServices>();
+                var serviceTokenProvider = AppContainer.ServiceProvider.GetRequiredService<IServiceTokenProvider>();
 
-                studentContact.ContactPhotoImageSource =
-                    ImageSource.FromStream(() => new System.IO.MemoryStream(userPhoto));
+                var serviceToken = await serviceTokenProvider.GetTokenAsync(false);
+
+                foreach (var studentContact in _studentContacts)
+                {
+                    var userPhoto = await GetUserPhotoAsync(serviceToken,
+                        studentContact.GroupedStudentContact.SchoolId,
+                        studentContact.GroupedStudentContact.ContactId, baseAddressProvider,
+                        personWebServices);
+
+                    studentContact.ContactPhotoImageSource =
+                        ImageSource.FromStream(() => new System.IO.MemoryStream(userPhoto));
+                }
+            }
+            catch (Exception ex)
+            {
+                // Without a token the photos are not loaded and the list shows without them.
+                Serilog.Log.Logger.Error(ex, "Loading the profile photos failed!");
             }
         }
 

@@ -189,7 +189,7 @@ namespace BrabeBex.Presentation.ClubsAndTrips
 
         /// <summary>
         /// This overload sets no title and no subscription, and groupType stays at 1. Calling it
-        /// with true opens straight on the waiting-list tab.
+        /// with true opens straight on the waiting-list tab, with false on the enrolled tab.
         /// </summary>
         public ClubsAndTripsContentPage(bool WaitingListClubsAndTrip = false, string clubId = null)
         {
@@ -197,6 +197,11 @@ namespace BrabeBex.Presentation.ClubsAndTrips
             if (WaitingListClubsAndTrip)
             {
                 WaitingListClubsAndTrips();
+            }
+            else
+            {
+                _isEnrolledClubsAndTipsViewAppeared = false;
+                EnrolledClubsAndTrips(null, null);
             }
         }
 

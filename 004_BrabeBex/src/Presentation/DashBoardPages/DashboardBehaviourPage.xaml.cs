@@ -220,6 +220,7 @@ namespace BrabeBex.Presentation.DashBoardPages
             catch (Exception)
             {
                 DependencyService.Get<IProgressInterface>().Hide();
+                await Application.Current.MainPage.DisplayAlert(" ", Constant.SOMETHING_WENT_WRONG, Constant.OK_Message);
                 return new ObservableCollection<StudentBehaviourModel>();
             }
         }

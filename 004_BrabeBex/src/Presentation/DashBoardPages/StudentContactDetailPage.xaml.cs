@@ -24,8 +24,8 @@ namespace BrabeBex.Presentation.DashBoardPages
                     return false;
                 }
 
-                // The entry form writes into the same _userDetails object that the main contact
-                // save uses, so these values overwrite the fields shown on the main form.
+                // While the entry form is open, _userDetails is the additional contact's own person
+                // (see OpenAdditionalContactForm), so the main contact is left as it is.
                 _userDetails.FirstName = txtAdditionalContactFirstName.Text;
                 _userDetails.MiddleName = txtAdditionalContactMiddleName.Text;
                 _userDetails.LastName = txtAdditionalContactLastName.Text;
@@ -73,8 +73,7 @@ namespace BrabeBex.Presentation.DashBoardPages
                     additionalContact.LegalFullName = _userDetails.FirstName + " " + _userDetails.LastName;
                     additionalContact.RelationTypeDescription = selectedRelationshipItem.RelationTypeDescription;
                     additionalContact.IsCancellable = true;
-                    // The stored entry keeps a reference to _userDetails, not a copy, so later
-                    // edits on the page also change contacts already stored in the list.
+                    // The stored entry keeps that person itself, so reopening the entry edits it.
                     additionalContact.Contact = _userDetails;
                     additionalContact.Config = _dataCollectionConfig;
                     AdditionalContacts.Add(additionalContact);

@@ -34,15 +34,13 @@ namespace BrabeBex.Presentation.Paypoint
             try
             {
                 DependencyService.Get<IProgressInterface>().Show("Loading...");
+                // The brightness is saved before the fetch, so closing restores it on every path.
+                CurrentDeviceBrightnessValue = brightnessService.GetBrightness();
                 StoreDataAccess storeDataAccess = new StoreDataAccess();
                 BarCodeString = await storeDataAccess.GetPaypointBarcodeString();
                 if (!string.IsNullOrEmpty(BarCodeString))
                 {
                     imageViewBarode.IsVisible = true;
-                    // The brightness is saved only when a barcode is shown. The value is static,
-                    // so on other paths closing restores the last value saved by any instance, or
-                    // 0 if none was ever saved.
-                    CurrentDeviceBrightnessValue = brightnessService.GetBrightness();
                     brightnessService.SetBrightness(1.0f);
                     lblNoBarcode.IsVisible = false;
                     

@@ -345,8 +345,8 @@ namespace BrabeBex.Presentation.Store
                             sagePay.OriginURL = Constant.GetMCASBaseUrl(schoolInfo.SchoolID) + "/MCAS";
 
                             // Adds browser and screen details to the request. A failure here is
-                            // caught by the catch below, so the order can go on with these fields
-                            // unset.
+                            // caught by the catch below, so with WorldPay the order can go on with
+                            // these fields unset.
                             await AddBrowserParams(sagePay);
                         }
                         else
@@ -420,6 +420,13 @@ namespace BrabeBex.Presentation.Store
                 catch (Exception ex)
                 {
                     Log.Logger.Error(ex, "Create SagePay Request failed!");
+                    // Without WorldPay a failure here leaves the card details unset or skips the
+                    // address checks, so the order is not sent.
+                    if (!Global.ConfigurationData.IsWorldPayEnabled)
+                    {
+                        await Application.Current.MainPage.DisplayAlert(" ", Constant.SOMETHING_WENT_WRONG, Constant.OK_Message);
+                        return;
+                    }
                 }
 
                 Service.PaymentProcessObj paymentProcess = new Service.PaymentProcessObj
